@@ -1,0 +1,29 @@
+using Common.Helper.CustomSerializers;
+using Common.Helper.Extention;
+using Common.Helper.Querying;
+using Common.Model;
+using Common.Model.Filter;
+using DbManager.DbOperatons;
+using DbManager.Interfaces;
+using StandardRestaurantServerHelper.Model;
+using System.Data.Entity;
+using System.Linq.Expressions;
+using Z.EntityFramework.Extensions;
+using Icon = DbManager.DbOperatons.Icon;
+using MyPlant = DbManager.DbOperatons.Plants;
+
+namespace DbManager
+{
+    public partial class DbManager : IDbRestaurantDevices, IDbInterface, IDbAccountingAccounts, IDbAccountingLeadgerEntry, IDbCashCategories,
+        IDbCap, IDbEvents, IDbCoupons, IDbGroups, IDbItemVariant, IDbMobile, IDbPointFidelityLeadgerEntry, IDbPaymentLeadgerEntry,
+        IDbItemValueLeadgerEntry, IDbItemLeadgerEntry, IDbBalances,
+        IDbCashBarrier, IDbCustomers, IDbDocuments,
+        IDbItemList, IDbNumerations, IDbItems,
+        IDbItemsCategories, IDbRestaurantIngredients, IDbRestaurant,
+        IDbLogin, IDbOrder, IDbPayment, IDbRates, IDbPaymentTypes,
+        IDbSellPromo, IDbServerConfig, IDbAdvancedStatistics, IDbSuppliers,
+        IDbUser, IDbDepartment, IDbPaymentMethods, IDbImportsBuffer, IDbServerSlave,
+        IDbGiftCards, IDbScheduledExecution, IDbTicketsType, IDbVat, IDbLettureIa, IDbAvvisi, IDbViews, IDbNation, IDbWarehouse, IDbOnStartup, IDbPriceGroups
+    {
+    }
+}

@@ -1,0 +1,289 @@
+#nullable disable
+using Common.Helper;
+using Common.Helper.Extention;
+using Common.Helper.Interfaces;
+using Common.Model;
+using Common.Model.Filter;
+using DbCashManager;
+using DbManager;
+using DbManager.DbOperatons;
+using DbManager.Interfaces;
+using MySqlConnector;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Entity;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Infrastructure;
+using System.Data.SqlTypes;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
+using Z.EntityFramework.Extensions;
+namespace DbManager
+{
+  /// <summary>
+  /// Class with all database functions
+  /// </summary>
+  public partial class DbManager : IDbRestaurantDevices, IDbInterface, IDbAccountingAccounts, IDbAccountingLeadgerEntry, IDbCashCategories, IDbCap, IDbEvents, IDbCoupons, IDbGroups, IDbItemVariant, IDbMobile, IDbPointFidelityLeadgerEntry, IDbPaymentLeadgerEntry, IDbItemValueLeadgerEntry, IDbItemLeadgerEntry, IDbBalances, IDbCashBarrier, IDbCustomers, IDbDocuments, IDbItemList, IDbNumerations, IDbItems, IDbItemsCategories, IDbRestaurantIngredients, IDbRestaurant, IDbLogin, IDbOrder, IDbPayment, IDbRates, IDbPaymentTypes, IDbSellPromo, IDbServerConfig, IDbAdvancedStatistics, IDbSuppliers, IDbUser, IDbDepartment, IDbPaymentMethods, IDbImportsBuffer, IDbServerSlave, IDbGiftCards, IDbScheduledExecution, IDbTicketsType, IDbVat, IDbLettureIa, IDbAvvisi, IDbViews, IDbNation, IDbWarehouse, IDbOnStartup, IDbPriceGroups
+  {
+    int IDbRestaurant.GetRestaurantFormatsCount(RestaurantFormatsFilter filter)
+    {
+      // A null filter is replaced by a default RestaurantFormatsFilter. The count runs through
+      // ReadWithNolock.
+      using (DatabaseEntities databaseEntities = new DatabaseEntities(true, new int?(180)))
+        return databaseEntities.ReadWithNolock<int>((Common.Helper.ExecuteTransactionHandler<int>) (trans => ((IQueryable<RestaurantFormats>) ((DbQuery<RestaurantFormats>) databaseEntities.RestaurantFormats).AsNoTracking()).Count<RestaurantFormats>(this.getRestaurantFormatsFilter(filter ?? new RestaurantFormatsFilter(new long?(), false, true)))));
+    }
+
+    RestaurantFormatModel IDbRestaurant.AddOrUpdateRestaurantFormat(RestaurantFormatModel model)
+    {
+      using (DatabaseEntities dbContext = new DatabaseEntities(false, new int?(180)))
+      {
+        RestaurantFormatModel res = (RestaurantFormatModel) null;
+        this.executeTransaction<bool>(dbContext, (ExecuteTransactionHandler<bool>) (transaction =>
+        {
+          res = this.addOrUpdateRestaurantFormat(dbContext, model);
+          // res stays null when the format was not saved, and the caller gets that null.
+          return res != null;
+        }), IsolationLevel.ReadCommitted);
+        return res;
+      }
+    }
+
+    bool IDbRestaurant.DeleteRestaurantFormats(RestaurantFormatModel[] models)
+    {
+      using (DatabaseEntities dbContext = new DatabaseEntities(false, new int?(180)))
+        return this.executeTransaction<bool>(dbContext, (ExecuteTransactionHandler<bool>) (transaction =>
+        {
+          // A null models array deletes nothing. Price rows for these format ids are deleted
+          // before the formats, so none refer to a deleted format. Groups emptied by the deletes
+          // are removed last.
+          long[] array = ((IEnumerable<RestaurantFormatModel>) (models ?? new RestaurantFormatModel[0])).Select<RestaurantFormatModel, long>((Func<RestaurantFormatModel, long>) (m => m.ID)).ToArray<long>();
+          DbContextExtensions.DeleteFromQuery<RestaurantItemFormatPrices>(((IQueryable<RestaurantItemFormatPrices>) dbContext.RestaurantItemFormatPrices).Where<RestaurantItemFormatPrices>((Expression<Func<RestaurantItemFormatPrices, bool>>) (w => ((IEnumerable<long>) array).Contains<long>(w.FormatId))));
+          DbContextExtensions.DeleteFromQuery<RestaurantFormats>(((IQueryable<RestaurantFormats>) dbContext.RestaurantFormats).Where<RestaurantFormats>((Expression<Func<RestaurantFormats, bool>>) (w => ((IEnumerable<long>) array).Contains<long>(w.ID))));
+          this.removeEmptyFormatGroups(dbContext);
+          return true;
+        }), IsolationLevel.ReadCommitted);
+    }
+
+    private Expression<Func<RestaurantFormats, bool>> getRestaurantFormatsFilter(RestaurantFormatsFilter filter)
+    {
+      // The seed predicate matches every row with a positive ID, so each optional clause has
+      // something to combine with.
+      Expression<Func<RestaurantFormats, bool>> restaurantFormatsFilter = (Expression<Func<RestaurantFormats, bool>>) (l => l.ID > 0L);
+      if (filter.ID.HasValue)
+        restaurantFormatsFilter = DBUtility.AndAlso<RestaurantFormats>(restaurantFormatsFilter, (Expression<Func<RestaurantFormats, bool>>) (l => l.ID == filter.ID.Value), false);
+      if (!StringExtender.IsNullOrEmpties(filter.Format))
+        restaurantFormatsFilter = DBUtility.AndAlso<RestaurantFormats>(restaurantFormatsFilter, (Expression<Func<RestaurantFormats, bool>>) (l => l.Format.Contains(filter.Format)), filter.IsOrLogic);
+      if (filter.GroupId.HasValue)
+        restaurantFormatsFilter = DBUtility.AndAlso<RestaurantFormats>(restaurantFormatsFilter, (Expression<Func<RestaurantFormats, bool>>) (l => l.GroupId == filter.GroupId.Value), filter.IsOrLogic);
+      if (filter.Enabled.HasValue)
+        restaurantFormatsFilter = DBUtility.AndAlso<RestaurantFormats>(restaurantFormatsFilter, (Expression<Func<RestaurantFormats, bool>>) (l => l.Enabled == filter.Enabled.Value), filter.IsOrLogic);
+      return restaurantFormatsFilter;
+    }
+
+    private RestaurantFormatModel[] getRestaurantFormats(
+      DatabaseEntities db,
+      RestaurantFormatsFilter filter)
+    {
+      Expression<Func<RestaurantFormats, bool>> restaurantFormatsFilter = this.getRestaurantFormatsFilter(filter);
+      // Group names are loaded once so mapping a row needs no extra query.
+      Dictionary<long, string> dictionary = ((IEnumerable<RestaurantFormatGroups>) ((DbQuery<RestaurantFormatGroups>) db.RestaurantFormatGroups).AsNoTracking()).ToDictionary<RestaurantFormatGroups, long, string>((Func<RestaurantFormatGroups, long>) (g => g.ID), (Func<RestaurantFormatGroups, string>) (g => g.FormatGroup));
+      // Order by group, then SortOrder, then Format, so that Skip/Take pages come out in a stable
+      // order from one call to the next.
+      IQueryable<RestaurantFormats> source = ((IQueryable<RestaurantFormats>) ((IQueryable<RestaurantFormats>) ((IQueryable<RestaurantFormats>) ((IQueryable<RestaurantFormats>) ((DbQuery<RestaurantFormats>) db.RestaurantFormats).AsNoTracking()).Where<RestaurantFormats>(restaurantFormatsFilter)))).OrderBy<RestaurantFormats, long?>((Expression<Func<RestaurantFormats, long?>>) (o => o.GroupId)).ThenBy<RestaurantFormats, int>((Expression<Func<RestaurantFormats, int>>) (o => o.SortOrder)).ThenBy<RestaurantFormats, string>((Expression<Func<RestaurantFormats, string>>) (o => o.Format));
+      if (!filter.All)
+      {
+        (int start, int num) = this.getStartAndStopVirtualization((Func<int>) (() => ((IQueryable<RestaurantFormats>) ((DbQuery<RestaurantFormats>) db.RestaurantFormats).AsNoTracking()).Count<RestaurantFormats>(restaurantFormatsFilter)), (GenericFilter) filter);
+        // Take counts rows from start up to num; for example, start 20 and num 40 take 20 rows.
+        int takeValue = num - start;
+        // The lambda overloads send start and takeValue to SQL as parameters, not as constants in
+        // the query text.
+        source = ((IQueryable<RestaurantFormats>) ((IQueryable<RestaurantFormats>) source.Skip<RestaurantFormats>((Expression<Func<int>>) (() => start))).Take<RestaurantFormats>((Expression<Func<int>>) (() => takeValue)));
+      }
+      // Rows are loaded before mapping because toRestaurantFormatModel and ToDateTime cannot be
+      // turned into SQL.
+      return ((IEnumerable<RestaurantFormats>) ((IEnumerable<RestaurantFormats>) source.ToArray<RestaurantFormats>()).Select<RestaurantFormats, RestaurantFormatModel>((Func<RestaurantFormats, RestaurantFormatModel>) (f => toRestaurantFormatModel(f, dictionary)))).ToArray<RestaurantFormatModel>();
+    }
+
+    /// <summary>
+    /// GroupName is null when the format has no group or its group id is missing from groups.
+    /// </summary>
+    private static RestaurantFormatModel toRestaurantFormatModel(RestaurantFormats curr, Dictionary<long, string> groups)
+    {
+      return new RestaurantFormatModel()
+      {
+        ID = curr.ID,
+        GroupId = curr.GroupId,
+        GroupName = !curr.GroupId.HasValue || !groups.TryGetValue(curr.GroupId.Value, out string str) ? (string) null : str,
+        Format = curr.Format,
+        SortOrder = curr.SortOrder,
+        Enabled = curr.Enabled,
+        IsDefault = curr.IsDefault,
+        PriceMultiplier = curr.PriceMultiplier,
+        PriceAdd = curr.PriceAdd,
+        ExtrasMultiplier = curr.ExtrasMultiplier,
+        RoundingStep = curr.RoundingStep,
+        StockMultiplier = curr.StockMultiplier,
+        CreatedBy = curr.CreatedBy,
+        CreationDate = curr.CreationDate.ToDateTime(),
+        UpdateBy = curr.UpdateBy,
+        UpdateDate = curr.UpdateDate.ToDateTime()
+      };
+    }
+
+    private RestaurantFormatModel addOrUpdateRestaurantFormat(
+      DatabaseEntities db,
+      RestaurantFormatModel model)
+    {
+      // A null model or a blank Format returns null without writing anything.
+      if (model == null || string.IsNullOrWhiteSpace(model.Format))
+        return (RestaurantFormatModel) null;
+      // Author defaults to "System" and is cut to 20 characters.
+      string str1 = string.IsNullOrWhiteSpace(model.UpdateBy) ? "System" : model.UpdateBy;
+      if (str1.Length > 20)
+        str1 = str1.Substring(0, 20);
+      // One ticks value stamps the row and any new group, so their creation and update times
+      // match.
+      long ticks = DateTime.Now.Ticks;
+      // A format is never saved without a group; an unresolved group aborts the save.
+      long? nullable1 = this.resolveFormatGroup(db, model, str1, ticks);
+      if (!nullable1.HasValue)
+        return (RestaurantFormatModel) null;
+      RestaurantFormats row;
+      long? nullable2;
+      if (model.ID == 0L)
+      {
+        row = new RestaurantFormats()
+        {
+          CreatedBy = str1,
+          CreationDate = ticks
+        };
+        nullable2 = new long?();
+      }
+      else
+      {
+        row = ((IQueryable<RestaurantFormats>) db.RestaurantFormats).FirstOrDefault<RestaurantFormats>((Expression<Func<RestaurantFormats, bool>>) (t => t.ID == model.ID));
+        if (row == null)
+          return (RestaurantFormatModel) null;
+        // The previous group is kept so a move can be detected after the save.
+        nullable2 = row.GroupId;
+      }
+      row.GroupId = nullable1;
+      string str2 = model.Format.Trim();
+      // Format is trimmed and cut to 30 characters.
+      row.Format = str2.Length > 30 ? str2.Substring(0, 30) : str2;
+      row.SortOrder = model.SortOrder;
+      // A default format is always stored as enabled.
+      row.Enabled = model.Enabled || model.IsDefault;
+      row.IsDefault = model.IsDefault;
+      // Non-positive multipliers fall back to 1.0.
+      row.PriceMultiplier = model.PriceMultiplier > 0.0 ? model.PriceMultiplier : 1.0;
+      row.PriceAdd = model.PriceAdd;
+      row.ExtrasMultiplier = model.ExtrasMultiplier > 0.0 ? model.ExtrasMultiplier : 1.0;
+      // RoundingStep has a floor of 0.1; for example, 0 or 0.05 becomes 0.1.
+      row.RoundingStep = model.RoundingStep >= 0.1 ? model.RoundingStep : 0.1;
+      row.StockMultiplier = model.StockMultiplier > 0.0 ? model.StockMultiplier : 1.0;
+      row.UpdateBy = str1;
+      row.UpdateDate = ticks;
+      if (model.ID == 0L)
+      {
+        db.RestaurantFormats.SingleInsert<RestaurantFormats>(row);
+      }
+      else
+      {
+        db.RestaurantFormats.SingleMerge<RestaurantFormats>(row);
+      }
+      // Only one default per group: other defaults in the target group are cleared. This runs
+      // after the save so row.ID is already set for a new row.
+      if (model.IsDefault)
+        DbContextExtensions.UpdateFromQuery<RestaurantFormats>(((IQueryable<RestaurantFormats>) db.RestaurantFormats).Where<RestaurantFormats>((Expression<Func<RestaurantFormats, bool>>) (w => w.ID != row.ID && w.IsDefault && w.GroupId == nullable1)), (Expression<Func<RestaurantFormats, RestaurantFormats>>) (u => new RestaurantFormats()
+        {
+          IsDefault = false
+        }));
+      // Only an update that moves a format to another group can empty its old group. New formats
+      // skip the cleanup.
+      if (nullable2.HasValue)
+      {
+        long? nullable3 = nullable2;
+        long? nullable4 = nullable1;
+        // Lifted comparison of two nullables. It is true when both are null or both hold the same
+        // value.
+        if (!(nullable3.GetValueOrDefault() == nullable4.GetValueOrDefault() & nullable3.HasValue == nullable4.HasValue))
+          this.removeEmptyFormatGroups(db);
+      }
+      // Group names are read again because a group may have been added or removed above. The row
+      // is reloaded so the caller sees the stored values.
+      Dictionary<long, string> dictionary = ((IEnumerable<RestaurantFormatGroups>) ((DbQuery<RestaurantFormatGroups>) db.RestaurantFormatGroups).AsNoTracking()).ToDictionary<RestaurantFormatGroups, long, string>((Func<RestaurantFormatGroups, long>) (g => g.ID), (Func<RestaurantFormatGroups, string>) (g => g.FormatGroup));
+      return toRestaurantFormatModel(((IQueryable<RestaurantFormats>) ((DbQuery<RestaurantFormats>) db.RestaurantFormats).AsNoTracking()).First<RestaurantFormats>((Expression<Func<RestaurantFormats, bool>>) (w => w.ID == row.ID)), dictionary);
+    }
+
+    private long? resolveFormatGroup(
+      DatabaseEntities db,
+      RestaurantFormatModel model,
+      string by,
+      long now)
+    {
+      // A non-blank GroupName takes precedence over GroupId. It is trimmed and cut to 30
+      // characters, then matched exactly against existing groups, and inserted when not found.
+      string str1 = (model.GroupName ?? string.Empty).Trim();
+      if (str1.Length > 30)
+        str1 = str1.Substring(0, 30);
+      if (str1.Length > 0)
+      {
+        RestaurantFormatGroups formatGroups1 = ((IQueryable<RestaurantFormatGroups>) ((DbQuery<RestaurantFormatGroups>) db.RestaurantFormatGroups).AsNoTracking()).FirstOrDefault<RestaurantFormatGroups>((Expression<Func<RestaurantFormatGroups, bool>>) (g => g.FormatGroup == str1));
+        if (formatGroups1 != null)
+          return new long?(formatGroups1.ID);
+        RestaurantFormatGroups formatGroups2 = new RestaurantFormatGroups()
+        {
+          FormatGroup = str1,
+          CreatedBy = by,
+          CreationDate = now,
+          UpdateBy = by,
+          UpdateDate = now
+        };
+        db.RestaurantFormatGroups.SingleInsert<RestaurantFormatGroups>(formatGroups2);
+        // SingleInsert fills the new group's ID, which becomes the format's GroupId.
+        return new long?(formatGroups2.ID);
+      }
+      // With a blank name, GroupId is kept only if that group exists. Otherwise null is returned
+      // and the caller saves nothing.
+      if (model.GroupId.HasValue && ((IQueryable<RestaurantFormatGroups>) ((DbQuery<RestaurantFormatGroups>) db.RestaurantFormatGroups).AsNoTracking()).Any<RestaurantFormatGroups>((Expression<Func<RestaurantFormatGroups, bool>>) (g => g.ID == model.GroupId.Value)))
+      {
+        long? groupId = model.GroupId;
+        return new long?(groupId.Value);
+      }
+      long? nullable = new long?();
+      return nullable;
+    }
+
+    private void removeEmptyFormatGroups(DatabaseEntities db)
+    {
+      // A group counts as empty when no format row points at it.
+      long[] empty = ((IQueryable<RestaurantFormatGroups>) ((DbQuery<RestaurantFormatGroups>) db.RestaurantFormatGroups).AsNoTracking()).Where<RestaurantFormatGroups>((Expression<Func<RestaurantFormatGroups, bool>>) (g => !((IQueryable<RestaurantFormats>) db.RestaurantFormats).Any<RestaurantFormats>((Expression<Func<RestaurantFormats, bool>>) (f => f.GroupId == (long?) g.ID)))).Select<RestaurantFormatGroups, long>((Expression<Func<RestaurantFormatGroups, long>>) (g => g.ID)).ToArray<long>();
+      if (empty.Length == 0)
+        return;
+      // Categories and items that use an empty group have FormatGroupId set to null before the
+      // group is deleted, so nothing is left pointing at a removed group.
+      DbContextExtensions.UpdateFromQuery<ItemsCategories>(((IQueryable<ItemsCategories>) db.ItemsCategories).Where<ItemsCategories>((Expression<Func<ItemsCategories, bool>>) (w => w.FormatGroupId.HasValue && ((IEnumerable<long>) empty).Contains<long>(w.FormatGroupId.Value))), (Expression<Func<ItemsCategories, ItemsCategories>>) (u => new ItemsCategories()
+      {
+        FormatGroupId = new long?()
+      }));
+      DbContextExtensions.UpdateFromQuery<Items>(((IQueryable<Items>) db.Items).Where<Items>((Expression<Func<Items, bool>>) (w => w.FormatGroupId.HasValue && ((IEnumerable<long>) empty).Contains<long>(w.FormatGroupId.Value))), (Expression<Func<Items, Items>>) (u => new Items()
+      {
+        FormatGroupId = new long?()
+      }));
+      DbContextExtensions.DeleteFromQuery<RestaurantFormatGroups>(((IQueryable<RestaurantFormatGroups>) db.RestaurantFormatGroups).Where<RestaurantFormatGroups>((Expression<Func<RestaurantFormatGroups, bool>>) (g => ((IEnumerable<long>) empty).Contains<long>(g.ID))));
+    }
+
+    private RestaurantItemFormatPriceModel[] getItemFormatPrices(
+      DatabaseEntities db,
+      long itemId)
+    {
+      // Per-context cache held in a ConditionalWeakTable, so an entry lives only as long as its
+      // DatabaseEntities. An item with no cached entry gets an empty array, never null.
+      return !DbManager._formatPricesByItem.GetValue(db, (ConditionalWeakTable<DatabaseEntities, Dictionary<long, RestaurantItemFormatPriceModel[]>>.CreateValueCallback) (d => new Dictionary<long, RestaurantItemFormatPriceModel[]>())).TryGetValue(itemId, out RestaurantItemFormatPriceModel[] restaurantItemFormatPriceModelArray) ? new RestaurantItemFormatPriceModel[0] : restaurantItemFormatPriceModelArray;
+    }
+  }
+}
