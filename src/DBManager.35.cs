@@ -1,6 +1,4 @@
-using Common.CommonModel;
 using Common.Enum;
-using Common.Exceptions;
 using Common.Helper;
 using Common.Helper.Extention;
 using Common.Model.Filter;
@@ -12,7 +10,6 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using Z.EntityFramework.Plus;
-using EntityState = Common.Enum.EntityState;
 
 namespace DbManager
 {

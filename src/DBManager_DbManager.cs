@@ -2,7 +2,6 @@ using System.Data.Common;
 using Common.Enum;
 using Common.Helper;
 using Common.Model;
-using Common.Model.Document;
 using Common.Model.Licenses;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;

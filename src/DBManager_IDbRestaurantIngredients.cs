@@ -1,7 +1,6 @@
 using Common.Helper.Extention;
 using Common.Model;
 using DbManager.DbOperatons;
-using StandardHelper.Common.Extention;
 using System.Data.Entity;
 
 namespace DbManager

@@ -87,15 +87,15 @@ namespace DbManager
                             {
                                 //Gestione documenti
                                 case ImportType.Document:
-                                    var importDocumentModel = importsBuffer.JsonContent.ToObject<ImportDocumentModel>();
+                                    var importDocumentModel = importsBuffer.JsonContent.ToObject<Common.Model.Imports.ImportDocumentModel>();
                                     foreach (var documentModel in importDocumentModel.Documents)
                                     {
-                                        addOrUpdateDocument(documentModel);
+                                        addOrUpdateDocuments(db, documentModel, true);
                                     }
 
                                     foreach (var ticketModel in importDocumentModel.Ticket)
                                     {
-                                        addOrUpdateTicket(ticketModel);
+                                        addOrUpdateTicketsType(db, ticketModel);
                                     }
                                     break;
                                 //Gestione Listini
@@ -103,12 +103,12 @@ namespace DbManager
                                     var priceChangeImported = importsBuffer.JsonContent.ToObject<PriceChangeModel[]>();
                                     foreach (var priceChange in priceChangeImported)
                                     {
-                                        processSinglePriceChange(priceChange);
+                                        processSinglePriceChange(db, priceChange);
                                     }
 
                                     // Runs once after all price changes in the row, not once per
                                     // change.
-                                    processSingleCalculate();
+                                    processSingleCalculate(db, priceChangeImported);
                                     break;
                                 //Gestione Fornitori
                                 case ImportType.Supplier:
@@ -118,11 +118,11 @@ namespace DbManager
 
                                     if (custModel.OperationCode == (int)DocumentStatus.ToDelete)
                                     {
-                                        deleteCustomer(custModel.ID);
+                                        deleteCustomer(db, custModel);
                                     }
                                     else
                                     {
-                                        addOrUpdateCustomers(custModel);
+                                        addOrUpdateCustomer(db, custModel);
                                     }
 
                                     break;

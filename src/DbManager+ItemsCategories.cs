@@ -14,7 +14,6 @@ using DbManager.DbOperatons;
 using DbManager.Interfaces;
 using Z.BulkOperations;
 using Z.EntityFramework.Plus;
-using Z.EntityFramework.Extensions;
 
 namespace DbManager
 {

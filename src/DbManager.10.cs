@@ -1,19 +1,10 @@
-using Common.BusinessPartner;
-using Common.BusinessPartner.FE;
-using Common.Customer;
-using Common.Entities;
 using Common.Enum;
 using Common.Helper;
 using Common.Helper.Extention;
-using DbCashManager;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
-using DbManager.Views;
 using StandardHelper;
-using StandardHelper.Common;
-using StandardHelper.Common.Model;
 using StandardHelper.Enum;
-using StandardHelper.Extention;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -23,8 +14,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using Z.EntityFramework.Plus;
 using static Common.Enum.EnumHelper;
-using static StandardHelper.Enum.ImportBufferEnum;
-using static StandardHelper.Enum.SellPromoEnum;
 
 namespace DbManager
 {

@@ -3,14 +3,12 @@ using Common.Helper;
 using Common.Helper.Extention;
 using DbCashManager;
 using DbManager.DbOperatons;
-using DbManager.Extensions;
 using DbManager.Interfaces;
 using StandardHelper.Models;
 using StandardHelper.Models.Internal;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
-using System.Global;
 using System.IO;
 using System.Linq;
 using Z.EntityFramework.Plus;
@@ -19,7 +17,6 @@ using Barcodes = DbCashManager.Barcodes;
 using CashCategories = DbCashManager.CashCategories;
 using Customers = DbCashManager.Customers;
 using Departments = DbCashManager.Departments;
-using Genders = DbCashManager.Genders;
 using GroupLines = DbCashManager.GroupLines;
 using Groups = DbCashManager.Groups;
 using ImageBuffer = DbCashManager.ImageBuffer;
@@ -32,6 +29,8 @@ using PriceTable = DbCashManager.PriceTable;
 using SellPromo = DbCashManager.SellPromo;
 using TicketsType = DbCashManager.TicketsType;
 using Users = DbCashManager.Users;
+using Common.Enum;
+using SellPromoType = DbManager.DbOperatons.SellPromoType;
 
 namespace DbManager
 {

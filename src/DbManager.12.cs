@@ -13,16 +13,8 @@ namespace DbManager
 
         #region Private Methods
 
-        /// <summary>
-        /// This list is static, so every DbManager instance shares it; addItemToElettronicPrice
-        /// only appends to it.
-        /// </summary>
-        private static List<StandardHelper.Models.Internal.ItemForElectronicPriceModel> _itemToSendToElectonicPrice;
 
 
-        private const int MaxDomandeAssistenteIa = 2000;
-        private const int ArticoliCivettaIa = 10;
-        private const int ScontoCivettaIa = 20;
 
         private void addItemToElettronicPrice(global::DbManager.DbOperatons.Items item, global::DbManager.DbOperatons.ServerConfig serverConfig)
         {

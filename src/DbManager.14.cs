@@ -11,19 +11,13 @@ namespace DbManager
     using Common.GlobalProperties;
     using Common.Helper;
     using Common.Helper.Extention;
-    using Common.Helper.ModelHelper;
-    using Common.Helper.StandardExtention;
-    using Common.Helper.Statistics;
     using Common.Model;
     using Common.Model.Filter;
 
-    using DbManager.DbOperatons;
-    using DbManager.Interfaces;
-    using DbManager.StandardExtention;
+    using global::DbManager.DbOperatons;
+    using global::DbManager.Interfaces;
 
-    using Z.EntityFramework.Extensions;
 
-    using FilterHelper = Common.Helper.FilterHelper;
 
     /// <summary>
     /// DbManager utilizzato come tramite per interfacciarsi al DB
@@ -34,15 +28,7 @@ namespace DbManager
         IDbPaymentTypes, IDbSellPromo, IDbServerConfig, IDbAdvancedStatistics, IDbSuppliers, IDbUser, IDbDepartment, IDbPaymentMethods, IDbImportsBuffer, IDbServerSlave,
         IDbGiftCards, IDbScheduledExecution, IDbTicketsType, IDbVat, IDbLettureIa, IDbAvvisi, IDbViews, IDbNation, IDbWarehouse, IDbOnStartup, IDbPriceGroups
     {
-        /// <summary>
-        /// The articoli civetta ia.
-        /// </summary>
-        private const int ArticoliCivettaIa = 10;
 
-        /// <summary>
-        /// The sconto civetta ia.
-        /// </summary>
-        private const int ScontoCivettaIa = 20;
 
         private Expression<Func<Customers, bool>> getCustomersFilter(DatabaseEntities db, CustomersFilter filter)
         {

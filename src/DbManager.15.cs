@@ -1,12 +1,9 @@
-using Action.Common.Model;
 using Common;
 using Common.Enum;
 using Common.Helper.Extention;
 using Common.Model;
 using DbManager.DbOperatons;
 using StandardHelper.Enum;
-using StandardHelper.Helpers;
-using StandardHelper.Model;
 using StandardHelper.Models;
 using System;
 using System.Collections.Generic;

@@ -4,13 +4,8 @@ using Common.Helper;
 using Common.Helper.Extention;
 using Common.Model;
 using Common.Model.Statistics;
-using Common.Service.ServiceHelper;
-using DbCashManager;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
-using DbManager.View;
-using DbManager.Views;
-using StandardHelper.Services.FileServices;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -376,7 +371,7 @@ namespace DbManager
                         if (line.UnitCost == 0)
                         {
                             // With no ItemsCost row for the item and warehouse, the cost is 0.
-                            var costActual = db.ItemsCost.Where(w => w.ItemId == (long)line.ItemId && w.WarehouseId == documentsModel.Warehouse.ID).Select(s => s.AvgCost).FirstOrDefault().GetValueOrDefault();
+                            var costActual = db.ItemsCost.Where(w => w.ItemId == (long)line.ItemId && w.WarehouseId == documentsModel.Warehouse.ID).Select(s => s.AvgCost).FirstOrDefault();
                             line.UnitPrice = costActual;
                             // For example, an average cost of 2.5 and a quantity of 4 give 10.00.
                             line.TotalCost = Math.Round(line.UnitPrice * line.Quantity, 2);

@@ -2,19 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using Common.Constants;
 using Common.Enum;
-using Common.Gateway.PaymentDocuments;
 using Common.Helper;
 using Common.Helper.Extention;
 using Common.Model;
-using Common.Model.Exports;
 using Common.Model.Filter;
-using Common.Ocr.IaPrediction;
-using DbManager.Common;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
-using Z.EntityFramework.Extensions;
 using Z.EntityFramework.Plus;
 
 namespace DbManager

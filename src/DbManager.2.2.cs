@@ -4,7 +4,6 @@ using Common.Helper.Extention;
 using Common.Model;
 using Common.Model.Filter;
 using DbManager.DbOperatons;
-using DbManager.Extentions;
 using StandardHelper.Helper;
 using System;
 using System.Collections.Generic;
@@ -13,7 +12,6 @@ using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
-using Warehouses = Common.Warehouses;
 
 namespace DbManager
 {

@@ -9,7 +9,6 @@ using DbManager.DbOperatons;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using Z.EntityFramework.Extensions;
 
 namespace DbManager
 {
@@ -52,7 +51,7 @@ namespace DbManager
         private RestaurantPrinterModel[] getRestaurantPrinters(DatabaseEntities db, RestaurantPrintersFilter filter)
         {
             var whereExp = getRestaurantPrintersFilter(db, filter);
-            var restaurantPrinters = db.RestaurantPrinters.AsNoTracking();
+            IQueryable<RestaurantPrinters> restaurantPrinters = db.RestaurantPrinters.AsNoTracking();
             // Server links are loaded only on a Server instance; getRestaurantPrinter(curr) reads
             // them under the same check.
             if (GlobalServerProperty.Instance().ServerType == ServerType.Server) restaurantPrinters = restaurantPrinters.Include(i => i.RestaurantPrintersServerMap);
@@ -91,7 +90,7 @@ namespace DbManager
 
         private RestaurantPrinterModel getRestaurantPrinter(DatabaseEntities db, long id)
         {
-            var restaurantPrinters = db.RestaurantPrinters.AsNoTracking();
+            IQueryable<RestaurantPrinters> restaurantPrinters = db.RestaurantPrinters.AsNoTracking();
             if (GlobalServerProperty.Instance().ServerType == ServerType.Server) restaurantPrinters = restaurantPrinters.Include(i => i.RestaurantPrintersServerMap);
             restaurantPrinters = restaurantPrinters.Where(w => w.ID == id);
 

@@ -10,35 +10,9 @@ using Common.Enum;
 using Common.Helper;
 using Common.Model.Filter;
 using Common.Helper.Extention;
-using Common.Helper.NullReferenceHelper;
 using System.Security.Cryptography;
-using Common.Model.SP;
 using StandardHelper;
-using Common.Model.Piattofigo;
-using Common.Model.Hmb;
-using Common.Model.StatisticheAvanzate;
-using Common.Model.PaymentMethods;
-using Common.Model.Utility;
-using Common.Model.Device;
-using Common.Model.Fiscal;
-using Common.Model.Group;
-using Common.Model.Event;
-using Common.Model.MelaSoft;
-using Common.Model.OwnerDescription;
-using Common.Model.Hris;
-using Common.Model.ExternalPayment;
-using Common.Model.Timbratrici;
-using Common.Model.Replicas;
-using Common.Model.Cashmag;
-using Common.Model.CashMag;
-using StandardHelper.Model;
-using Common.Model.Devices;
-using Common.Model.Loyalty;
 using System.Net.NetworkInformation;
-using Common.Model.ItemValidate;
-using Common.Model.Voucher;
-using Common.Helper.KitchenDisplayHelper;
-using Common.Helper.PrenotationDisplayHelper;
 
 namespace DbManager
 {

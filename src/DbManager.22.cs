@@ -1,7 +1,6 @@
 using System;
 using System.Data.Entity;
 using System.Linq;
-using Z.EntityFramework.Extensions;
 using Common.Model.Filter;
 using Common.Helper.Extention;
 using static DbManager.DbOperatons.GenerateCode;
@@ -88,7 +87,7 @@ namespace DbManager
                         {
                             Common.Model.DocumentsModel model = new Common.Model.DocumentsModel(docType)
                             {
-                                DocLinesModel = loadDocLine(db, 0, supp.ID, documentCode, documentDate)?.ToList()
+                                DocLinesModel = loadDocLine(db, 0, supp.ID, documentCode, documentDate, false)?.ToList()
                             };
                             if (model.DocLinesModel != null)
                             {

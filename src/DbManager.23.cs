@@ -2,14 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using Common.Context;
 using Common.Enum;
 using Common.Helper;
 using Common.Helper.Extention;
 using Common.Model;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
-using Z.EntityFramework.Extensions;
+using StandardHelper.Enum;
 
 namespace DbManager
 {

@@ -1,18 +1,13 @@
 using Common.Enum;
-using Common.Enums;
 using Common.Helper;
 using Common.Helper.Extention;
 using Common.Model;
-using Common.Model.Sync;
-using Common.Singletons;
 using DbManager.DbOperatons;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Net.Mail;
-using Z.EntityFramework.Extensions;
-using static Common.Enums.BillingEnum;
 using static DbManager.DbOperatons.DatabaseEntitiesExtensions;
 using static DbManager.DbOperatons.DatabaseEntitiesExtensions.InventoryHead;
 namespace DbManager

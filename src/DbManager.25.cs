@@ -3,7 +3,6 @@ using Common.Helper;
 using Common.Helper.Extention;
 using Common.Model;
 using DbManager.DbOperatons;
-using DbManager.Extentions;
 using StandardHelper.Helper;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Common.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Z.EntityFramework.Extensions;
 using Common.Helper.Extention;
 using DbManager.Interfaces;
 using System.Data.Entity;

@@ -1,14 +1,11 @@
 using System;
 using DbManager.Interfaces;
 using System.Linq;
-using StandardHelper.Models.Services.Request;
 using StandardHelper.Models.Services.Response;
 using StandardHelper.Models.Services.Interfaces;
 using Common;
 using Common.GlobalProperties;
-using Common.Pagination;
 using System.Data.Entity;
-using DbManager.DataManager;
 using System.Collections.Generic;
 using DbManager.DbOperatons;
 using StandardHelper.Models.Dto;

@@ -2,7 +2,6 @@ using Common.Helper;
 using Common.Helper.Extention;
 using DbManager;
 using DbManager.DbOperatons;
-using DbManager.MoodelTypeConverter;
 using StandardHelper.Models.Statistics;
 using System;
 using System.Collections.Generic;

@@ -4,20 +4,11 @@ using DbManager.DbOperatons;
 using Common.Model.Filter;
 using Common.Helper;
 using Common.Helper.Extention;
-using Common.Model.Items;
 using System.Collections.Generic;
-using Common.Model.Cap;
 using Common.Service.ServiceModel.Events;
 using StandardHelper.Models.Services.Interfaces;
 using Common.Model;
-using Common.Model.Query;
 using System.Data;
-using Common.Model.Dapper;
-using Common.Model.Base;
-using Common.Model.Orders;
-using Common.Model.Ordering;
-using Common.Model.Allocation;
-using Common.Model.Account;
 
 namespace DbManager
 {

@@ -2,8 +2,6 @@ using Common.Helper;
 using Common.Helper.Extention;
 using Common.Model;
 using Common.Model.Filter;
-using Common.Model.MediaModels;
-using Common.Models;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
 using StandardHelper;
@@ -14,7 +12,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using Z.BulkOperations;
-using Z.EntityFramework.Extensions;
 using Z.EntityFramework.Plus;
 
 namespace DbManager

@@ -1,16 +1,10 @@
-using Common.Helper.CustomSerializers;
 using Common.Helper.Extention;
-using Common.Helper.Querying;
 using Common.Model;
 using Common.Model.Filter;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
-using StandardRestaurantServerHelper.Model;
 using System.Data.Entity;
 using System.Linq.Expressions;
-using Z.EntityFramework.Extensions;
-using Icon = DbManager.DbOperatons.Icon;
-using MyPlant = DbManager.DbOperatons.Plants;
 
 namespace DbManager
 {

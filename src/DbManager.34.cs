@@ -1,20 +1,14 @@
 using Common.Enum;
 using Common.Model;
 using DbManager.Interfaces;
-using DbManager.StaticConfig;
-using EntityFramework.Extensions;
 using StandardHelper;
 using System;
 using System.Linq;
 using System.Linq.Expressions;
 using DbManager.DbOperatons;
-using Common.AdvancedStatistic;
 using Common.Model.Filter;
 using Common.Helper.Extention;
-using Common.Enums;
-using EngieFramework.Extensions.Context;
 using System.Data.Entity;
-using EF.Extensions.Context;
 using Common.Helper;
 
 namespace DbManager
@@ -148,7 +142,7 @@ namespace DbManager
 
         private Common.Model.ItemLeadgerEntryModel[] getItemLeadgerEntryModels(DatabaseEntities db, ItemLeadgerEntryFilter filter)
         {
-            Expression<Func<DbManager.DbOperatons.ItemLeadgerEntry, bool>> filter_linq = getItemLeadgerEntryFilter(db, filter);
+            Expression<Func<global::DbManager.DbOperatons.ItemLeadgerEntry, bool>> filter_linq = getItemLeadgerEntryFilter(db, filter);
 
             // The count goes in as a delegate built on the same predicate, so the window the
             // helper works out covers exactly the rows this query pages through.

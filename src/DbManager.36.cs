@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using Z.EntityFramework;
+using Common.Enum;
 
 namespace DbManager {
 

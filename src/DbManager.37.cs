@@ -7,7 +7,6 @@ using System.Data.Entity;
 using Common.Helper.Extention;
 using System.Data.Entity.Validation;
 using System.Runtime.CompilerServices;
-using Common.Configuration;
 
 namespace DbManager
 {
@@ -19,11 +18,6 @@ namespace DbManager
         IDbPriceGroups
     {
 
-        /// <summary>
-        /// Has no access modifier, so it is private to DbManager and visible across all its partial
-        /// files. A change affects every partial file that reads it.
-        /// </summary>
-        const int ArticoliCivettaIa = 10;
 
       
     }

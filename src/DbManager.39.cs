@@ -2,19 +2,11 @@ using Common;
 using Common.Enum;
 using Common.Helper;
 using Common.Model;
-using Common.Model.API;
-using Common.Model.Commands;
 using Common.Model.Filter;
 using Common.Model.Internal;
-using Common.Setup;
 using DbManager.DbOperatons;
-using DbManager.DbOperatons.ConfigModels;
-using DbManager.Helper;
 using DbManager.Interfaces;
-using DbManager.TableScope.Helpers;
-using DbManagerProprieta.TableManager;
 using StandardHelper;
-using StandardHelper.Validations;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -23,7 +15,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using Z.EntityFramework.Plus;
-using static DbManager.DbOperatons.Cap;
 
 namespace DbManager
 {

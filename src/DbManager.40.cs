@@ -1,24 +1,12 @@
 using Common.Enum;
-using Common.Extention;
 using Common.GlobalProperties;
 using Common.Helper;
 using Common.Helper.Extention;
-using Common.Helper.RestManager.Strutture.Rest.Request;
-using Common.Interfaces;
 using Common.Model;
-using Common.Model.DbmManager_model;
-using Common.Model.Dto;
-using Common.Model.DTO;
 using Common.Model.Filter;
-using Common.Model.Models.Filters;
-using Common.Model.MyAlerts;
-using Common.Model.MyEvents;
-using DbManager.DbManager_Extention;
 using DbManager.DbOperatons;
-using DbManager.Extensions;
 using DbManager.Interfaces;
 using StandardHelper.Enum;
-using StandardHelper.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -44,16 +32,7 @@ namespace DbManager
         IDbWarehouse, IDbOnStartup, IDbPriceGroups
 
     {
-        /// <summary>
-        /// Caches the menu-category tree once per context instance. An entry is released together
-        /// with its DatabaseEntities, so category changes made later through the same context are
-        /// not seen by resolveCanBeHalved.
-        /// </summary>
-        private static readonly ConditionalWeakTable<DatabaseEntities, Dictionary<long, MenuHalfNode>> _menuHalfTree =
-            new ConditionalWeakTable<DatabaseEntities, Dictionary<long, MenuHalfNode>>();
 
-        private const int MaxDomandeAssistenteIa = 2000;
-        private const int ScontoCivettaIa = 20;
 
         #region Private Methods
         /// <summary>
@@ -189,9 +168,9 @@ namespace DbManager
             itemModel.SMin = curr.SMin;
             itemModel.Thickness = curr.Thickness;
             itemModel.Trasmitted = curr.Trasmitted;
-            // Missing variations read as 0.
-            itemModel.PromoVariation = curr.PromoVariation ?? 0;
-            itemModel.PriceVariation = curr.PriceVariation ?? 0;
+            // Missing variations read as false.
+            itemModel.PromoVariation = curr.PromoVariation ?? false;
+            itemModel.PriceVariation = curr.PriceVariation ?? false;
             itemModel.UM = curr.UM.ToEnum<UMs>();
             itemModel.Volume = curr.Volume;
             itemModel.SellType = curr.SellType.ToEnum<SellType>();

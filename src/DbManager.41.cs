@@ -1,6 +1,5 @@
 using Common.Model;
 using Common.Model.Filter;
-using DbCashManager.Manager;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
 using System;
@@ -10,17 +9,11 @@ using Common.Model.Statistics;
 using System.Data;
 using StandardHelper;
 using System.Linq;
-using StandardHelper.Extension;
-using Common.Model.AccountingModel;
 using Common.Helper.Extention;
-using DbManager.Static;
 using Common.Enum;
-using IExtentionClass = StandardHelper.IExtentionClass;
 using Entity = System.Data.Entity;
 using Z.EntityFramework.Plus;
 using System.Data.Entity.SqlServer;
-using Compare = Common.Enum.Compare;
-using ServerStatisticOptions = Common.Model.Filter.ServerStatisticOptions;
 
 namespace DbManager
 {

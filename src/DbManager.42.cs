@@ -2,9 +2,7 @@ using Common;
 using Common.Enum;
 using Common.Helper;
 using Common.Model;
-using Common.Model.Barcode;
 using Common.Model.Filter;
-using DbCashManager;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
 using StandardHelper;
@@ -18,7 +16,6 @@ using Z.EntityFramework.Plus;
 using static Common.Helper.Extention.EnumExtender;
 using static Common.Helper.Extention.IntExtender;
 using static Common.Helper.Extention.StringExtender;
-using static DbManager.Utility.Extentions;
 
 namespace DbManager
 {
@@ -83,7 +80,7 @@ namespace DbManager
             // The count uses the same predicate as the page query, so the window matches the
             // filtered set. For example, Item1 = 50 and Item2 = 100 skips 50 rows and takes 50.
             var virtualization = getStartAndStopVirtualization(
-                between: () => db.SuppliersReference.AsNoTracking().Count(whereSr),
+                countRows: () => db.SuppliersReference.AsNoTracking().Count(whereSr),
                 filter: filter);
 
             var list = new List<ItemReferenceModel>();
@@ -274,9 +271,10 @@ namespace DbManager
                         Variant2 = itemStockVariant.Variant2
                     });
                 }
-                // Edit rules and the updated-time check are bypassed for these system documents. A
-                // null result throws and stops the warehouses not yet processed.
-                if (addOrUpdateDocuments(db, doc, avoidDocEditRules: true, checkUpdatedTime: false) == null)
+                // addOrUpdateDocuments runs no edit rules, and its updated-time check always passes
+                // for a new document. A null result throws and stops the warehouses not yet
+                // processed.
+                if (addOrUpdateDocuments(db, doc, true) == null)
                 {
                     throw new Exception("Error on creation auto balance stock");
                 }

@@ -5,7 +5,6 @@ using Common.Enum;
 using System.Linq;
 using Common.Helper;
 using Common.Helper.Extention;
-using Common.Helper.Collections;
 using System.IO;
 using Common.GlobalProperties;
 using System.Linq.Expressions;
@@ -13,13 +12,8 @@ using System.Data.Entity.Infrastructure;
 using Z.EntityFramework.Plus;
 
 using Common.Model;
-using DbManager.DbConnection;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
-using DbManager.Utility;
-using Common.Interfaces;
-using DbManager.DBCash;
-using Z.EntityFramework.Extensions;
 
 namespace DbManager
 {

@@ -390,7 +390,7 @@ namespace DbManager
         private RestaurantHallModel[] getRestaurantHalls(DatabaseEntities db, RestaurantHallsFilter filter)
         {
             var exp = getRestaurantHallsFilter(db, filter);
-            var query = db.RestaurantHalls.AsNoTracking();
+            IQueryable<RestaurantHalls> query = db.RestaurantHalls.AsNoTracking();
 
             // Tables are loaded only on request. Without WithTables, RestaurantTables is left
             // unloaded on the no-tracking entities.

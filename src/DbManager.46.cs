@@ -6,40 +6,21 @@ using System.Linq.Expressions;
 using Common.Model;
 using Common.Model.Filter;
 using DbManager.DbOperatons;
-using DbCashManager;
 using DbManager.Interfaces;
-using Common.Model.Views;
-using DbManager.CashManager;
 using System.Collections.Concurrent;
 using System.Data.Entity.Infrastructure;
 using Common;
-using Z.EntityFramework.Extensions;
-using Common.Helper.Diagnostics;
 using System.Data.Entity;
 using Common.Helper.Extention;
-using Common.Rules;
 using System.Reflection.Emit;
 using System.Security.Cryptography;
 using Common.Enum;
 using StandardHelper;
 using Common.Helper;
-using Common.Compilations;
 using static Common.Helper.DBUtility;
-using static Common.Model.EntityContextDefine;
-using Common.Model.ViewModels;
-using static Common.Helper.CommonsEx;
 using static Common.Helper.Extention.DateTimeExtend;
-using static Common.Enum.ArchiveEnums;
-using static Common.Helper.CurrencyEx;
-using static Common.Model.ResultsExecution;
-using DbManager.DbOperatons.Utility;
-using DbManager.DbOperatons.Inheritors;
-using Global = Common.Helper.Global;
-using DbManager.Synchronization;
 using System.ComponentModel;
 
-using static DbManager.DbOperatons.Handles.Utility;
-using static DbManager.DbOperatons.Handles.OrderStateHelper;
 
 namespace DbManager
 {
@@ -207,7 +188,7 @@ namespace DbManager
 
             // Entity Framework 6 only accepts Skip on an ordered query, so this OrderBy must stay
             // ahead of the paging below.
-            var query = db.RestaurantTables.AsNoTracking()
+            IQueryable<RestaurantTables> query = db.RestaurantTables.AsNoTracking()
                 .Include(i => i.RestaurantHalls)
                 .Where(expr)
                 .OrderBy(o => o.TableName);

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity;
 using System.Linq;
-using Z.EntityFramework.Extensions;
 using Entities = DbManager.DbOperatons.DatabaseEntities;
 
 namespace DbManager

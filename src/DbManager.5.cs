@@ -3,8 +3,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Data.Entity;
 using System.Collections.Generic;
-using Utility;
-using Common.Interfaces;
 using Common.Model.Filter;
 using Common.Model;
 using Common.Helper;

@@ -1,10 +1,8 @@
 #nullable disable
 using Common.Helper;
 using Common.Helper.Extention;
-using Common.Helper.Interfaces;
 using Common.Model;
 using Common.Model.Filter;
-using DbCashManager;
 using DbManager;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
@@ -20,7 +18,6 @@ using System.Data.SqlTypes;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
-using Z.EntityFramework.Extensions;
 namespace DbManager
 {
   /// <summary>
@@ -104,7 +101,7 @@ namespace DbManager
       }
       // Rows are loaded before mapping because toRestaurantFormatModel and ToDateTime cannot be
       // turned into SQL.
-      return ((IEnumerable<RestaurantFormats>) ((IEnumerable<RestaurantFormats>) source.ToArray<RestaurantFormats>()).Select<RestaurantFormats, RestaurantFormatModel>((Func<RestaurantFormats, RestaurantFormatModel>) (f => toRestaurantFormatModel(f, dictionary)))).ToArray<RestaurantFormatModel>();
+      return ((IEnumerable<RestaurantFormatModel>) ((IEnumerable<RestaurantFormats>) source.ToArray<RestaurantFormats>()).Select<RestaurantFormats, RestaurantFormatModel>((Func<RestaurantFormats, RestaurantFormatModel>) (f => toRestaurantFormatModel(f, dictionary)))).ToArray<RestaurantFormatModel>();
     }
 
     /// <summary>

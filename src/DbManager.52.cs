@@ -4,25 +4,13 @@ using System.Linq;
 using DbManager.DbOperatons;
 using System.Data.Entity;
 using Common.Helper;
-using Common.Helper.Device;
 using Common.Enum;
 using Common.Model.Filter;
-using Helper;
 using Common.Model;
-using Common.Helper.Logger;
 using Common.Helper.Extention;
-using static Common.Enum.CommonEnums;
 using System.Linq.Expressions;
-using Common.Helper.DeepCopy;
-using DbManager.DbOperatons.DbStateModels;
 using DbManager.Interfaces;
-using DbManager.DbOperatons.DbStateModels.Manager;
-using DbManager.DbOperatons.DbStateModels.Extensions;
-using DbManager.DbOperatons.DbStateModels.InterfacesDbState;
-using DbManager.DbOperatons.DbStateModels.SupportClass;
 using static Common.Helper.Extention.LongExtend;
-using Common.Helper.Translations.Helpers;
-using StatisticClauses = Common.Helper.Extention.StatisticClauses;
 
 namespace DbManager
 {

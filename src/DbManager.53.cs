@@ -6,13 +6,11 @@ using System.Linq;
 using System.Linq.Expressions;
 using Common.Helper.Extention;
 using Common.Model.Filter;
-using Z.EntityFramework.Extensions;
 using Z.EntityFramework.Plus;
 using DbManager.DbOperatons;
 using MySqlConnector;
 using IsolationLevel = System.Transactions.IsolationLevel;
 using DbManager.Interfaces;
-using DbManager.Repository;
 
 namespace DbManager
 {

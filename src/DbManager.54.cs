@@ -1,19 +1,14 @@
 using Common.Enum;
-using Common.GlobalConstants;
-using Common.GlobalConstants.Errors;
 using Common.GlobalProperties;
 using Common.Helper.Extention;
-using Common.Helper.Json;
 using Common.Model;
 using Common.Model.Filter;
-using DbCashManager.Services;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using Z.EntityFramework.Extensions;
 using Z.EntityFramework.Plus;
 
 namespace DbManager {

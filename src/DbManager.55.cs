@@ -1,7 +1,6 @@
 using Common.Enum;
 using Common.GlobalProperties;
 using Common.Model;
-using DbCashManager;
 using DbManager.Interfaces;
 using System;
 using System.Collections.Generic;
@@ -11,28 +10,18 @@ using Common;
 using DbManager.DbOperatons;
 using Common.Helper.Extention;
 using System.Data.Entity;
-using EY = Z.EntityFramework.Extensions;
-using StandardHelper.Extensions;
 using Z.EntityFramework.Plus;
 using System.Data.Entity.Migrations;
 using System.Data.SqlClient;
 using MySqlConnector;
-using Common.Exceptions;
-using Common.Custom;
 using Common.Helper;
 using System.Data.Entity.Infrastructure;
-using DbManager.Models;
-using DbManager.Models.Item;
 using System.Data.Entity.Core.Objects;
-using Common.Entity;
-using DbManager.DbOperatons.Dto;
 using System.Linq.Expressions;
 using System.Data.Entity.SqlServer;
 using System.Runtime.InteropServices.ComTypes;
-using Common.Helper.LogProvider;
-using Common.Debugger;
 using StandardHelper;
-using StandardHelper.Structs;
+using SellPromoType = Common.Enum.SellPromoType;
 
 namespace DbManager
 {

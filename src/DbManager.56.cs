@@ -1,8 +1,6 @@
-using Common.Events;
 using Common.Helper;
 using Common.Helper.Extention;
 using Common.Model;
-using DbCashManager;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -17,11 +15,8 @@ using System.Data.SqlClient;
 using Common.Enum;
 using System.Web;
 using DbManager.DbOperatons;
-using Z.EntityFramework.Extensions;
 using static System.Linq.Expressions.Expression;
 using DbManager.Interfaces;
-using Common.Extention;
-using Common.PrintProxy;
 
 namespace DbManager
 {

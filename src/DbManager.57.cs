@@ -3,17 +3,13 @@ namespace DbManager
     using System.Linq;
 
     using Common.Helper.Extention;
-    using Common.Interfaces;
     using Common.Model;
 
     using global::DbManager.DbOperatons;
     using global::DbManager.Interfaces;
 
     using StandardHelper;
-    using StandardHelper.DateAndTime.Extension;
-    using StandardHelper.Extension;
 
-    using Z.EntityFramework.Extensions;
 
     using DbContext = global::DbManager.DbOperatons.DatabaseEntities;
 

@@ -10,14 +10,11 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
-using Z.EntityFramework.Extensions;
 
 namespace DbManager
 {
     public partial class DbManager
     {
-        private const int ArticoliCivettaIa = 10;
-        private const int ScontoCivettaIa = 20;
 
         private long? getDefaultWarehouse(DbOperatons.DatabaseEntities db)
         {

@@ -16,7 +16,6 @@ using Function = Common.FunctionsHelper.FunctionHelper;
 using Common.Helper.Extention;
 using Common.Helper;
 using Filter = Common.Model.Filter;
-using Common.Interface;
 
 namespace DbManager
 {

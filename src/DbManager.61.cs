@@ -11,7 +11,6 @@ using DbManager.DbOperatons;
 using DbManager.Interfaces;
 using StandardHelper.Enum;
 using StandardHelper.Helper;
-using Z.EntityFramework.Extensions;
 using System.Data.Entity;
 using Common.Enum;
 

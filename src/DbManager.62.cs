@@ -3,11 +3,9 @@ using Common.GlobalProperties;
 using Common.Helper.Extention;
 using Common.Model;
 using Common.Model.Filter;
-using Common.Model.Views;
 using Common.Model.View;
 using StandardHelper;
 using StandardHelper.Enum;
-using Common.Model.Model;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
 using MySqlConnector;
@@ -19,19 +17,12 @@ using System.Data.Entity.Core.Metadata.Edm;
 using System.Linq;
 using System.Security.Policy;
 using Common.Helper;
-using Z.EntityFramework.Extensions;
-using DbManager.Model;
 using System.Reflection.Emit;
 using System.Linq.Expressions;
 using Common;
-using Common.Model.Model.FiscalCloud;
 using System.Data.Common;
 using Z.EntityFramework.Plus;
-using Common.Model.Models;
-using Common.Model.Filter.Model;
-using DbManager.Model.View;
 using static System.Data.Entity.Infrastructure.Design.Executor;
-using DbManager.Interfaces.Input;
 
 namespace DbManager
 {

@@ -1,21 +1,10 @@
 using Common.Enum;
-using Common.Extensions;
 using Common.Helper;
 using Common.Helper.Extention;
-using Common.Model.Converter;
-using Common.Service.ServiceModel.Sync;
-using DbCashManager;
-using DbManager.Converter;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
-using DbManager.Resources;
-using DbManager.Services;
 using MySqlConnector;
 using StandardHelper.Models.Internal;
-using StandardHelper.Models.Projection;
-using StandardHelper.Models.Projection.Fiscal;
-using StandardHelper.Models.Projection.Fiscal.Jetpos;
-using StandardHelper.Services;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -25,7 +14,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
 using Common.Model.Filter;
-using DbManager.Helper;
 using Common.Model;
 
 namespace DbManager
@@ -347,7 +335,7 @@ namespace DbManager
                     // The second key packs the first eight ASCII bytes of the method name into a
                     // long, so any two names that share their first eight characters produce the
                     // same key.
-                    db.AddEvent(BitConverter.ToInt64(Encoding.ASCII.GetBytes(nameof(Bag)), 0), BitConverter.ToInt64(Encoding.ASCII.GetBytes(nameof(IDbItemList.AddOrUpdateBag)), 0), dateTimeUTC.Ticks);
+                    db.AddEvent(BitConverter.ToInt64(Encoding.ASCII.GetBytes(nameof(Bag)), 0), BitConverter.ToInt64(Encoding.ASCII.GetBytes("AddOrUpdateBag"), 0), dateTimeUTC.Ticks);
                     return true;
                 }, System.Data.IsolationLevel.ReadCommitted);
             }

@@ -13,13 +13,10 @@ using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Linq;
-using Common.Delegate;
-using StdHelper;
 using Common.Model.Statistics;
 using Common.Service.ServiceModel.Documents;
 using System.Data.SqlClient;
 using MySqlConnector;
-using DbCashManager.Delegate;
 using System.Data.Entity.Core.Objects;
 using Z.EntityFramework.Plus;
 

@@ -1,36 +1,19 @@
 using System;
 using System.Data;
-using System.Runtime.Remoting.Channels;
 using Common;
-using Common.Database;
 using Common.Enum;
 using Common.Helper;
 using Common.Model;
-using Common.Model.AvvisoCampania;
-using Common.ModelClosures;
 using Common.Service.ServiceModel;
 using Common.Service.ServiceModel.ItemLists;
 using Common.Service.ServiceModel.ItemLists.Request;
-using DbCashManager.BrandsHelper;
 using DbManager.Interfaces;
 using DbManager.DbOperatons;
-using DbManager.UpgradeEngine;
-using Common.Model.Chiusure.CashBarrier;
 using Common.Model.Filter;
-using DbCashManager.LevelSelect;
 using DbManager;
 using StandardHelper;
-using Common.Business;
-using Common.Logs;
-using Common.Model.Avvisi;
-using Common.Model.Chiusure.CashierBook;
-using DbCashManager.Rest.Mapper;
 using System.Linq;
 using System.Linq.Expressions;
-using DbManager.Operations;
-using Common.Model.AdvancedStatistics;
-using Common.Model.Lettura;
-using Common.Model.Filter.ItemFilter;
 using System.Data.Entity;
 
 namespace DbManager
@@ -69,18 +52,18 @@ namespace DbManager
                 // The list and all its lines are written inside one ReadCommitted transaction.
                 return executeTransaction(db, trans =>
                 {
-                    var itemList = new CashDbModel.ItemList()
+                    var itemList = new ItemList()
                     {
-                        Code = code,
-                        Name = "",
-                        CreationTime = TimeProvider.Now,
+                        ItemListCode = code,
+                        Description = "",
+                        CreationDate = DateTime.Now.Ticks,
                         DocumentNo = documentNo ?? "",
-                        UpdateTime = TimeProvider.Now,
+                        UpdateDate = DateTime.Now.Ticks,
                         ExportedTime = null,
                         OperatorID = -1,
-                        DefaultPriceGroupID = priceGroup,
+                        PriceGroupID = priceGroup,
                         SpecificPriceGroupID = specificPriceGroup,
-                        LastUpdateUserName = user ?? "",
+                        UpdateBy = user ?? "",
                     };
 
                     db.ItemList.Add(itemList);
@@ -99,13 +82,13 @@ namespace DbManager
                                 .Where(v => itemId == v.ID)
                                 .Select(v =>
                                     v.PriceTable
-                                        .Where(k => specificPriceGroup == null || k.PriceGroup.ID == specificPriceGroup)
-                                        .Where(k => k.PriceGroup.ID == priceGroup)
-                                        .Select(k => k.Value)
+                                        .Where(k => specificPriceGroup == null || k.PriceGroups.ID == specificPriceGroup)
+                                        .Where(k => k.PriceGroups.ID == priceGroup)
+                                        .Select(k => k.Price)
                                         .FirstOrDefault())
                                 .FirstOrDefault();
 
-                            itemList.ItemListValue.Add(new ItemListValue()
+                            itemList.ItemListValue.Add(new ItemListLine()
                             {
                                 ItemID = itemId,
                                 PriceDefaultGroup = itemPrice

@@ -1,17 +1,14 @@
 using Common.Helper;
 using Common.Helper.Extention;
-using Common.Helper.StandardRecords;
 using DbManager.DbOperatons;
-using DbManager.Enum;
 using DbManager.Posware;
-using DbManager.Utility;
-using DbManager.Utility.Models;
-using Models.CommonRest.Export;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using Z.EntityFramework.Plus;
+using Common.Enum;
+using SellPromoType = DbManager.DbOperatons.SellPromoType;
 
 namespace DbManager
 {

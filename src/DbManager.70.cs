@@ -5,53 +5,11 @@ using System.Data.SqlClient;
 using System.Globalization;
 using System.Linq;
 using Common;
-using Common.CashManager;
-using Common.Cloud.ServiceModel;
-using Common.ElectronicInvoice.ServiceModel;
-using Common.Receipts.ServiceModel;
-using Common.Restaurant.ServiceModel;
-using Common.Restaurant.ServiceModel.KioskOrder;
-using Common.Restaurant.ServiceModel.Bills;
-using Common.Restaurant.ServiceModel.Tables;
-using Common.SlavesManager;
-using DbCashManager;
-using DbCashManager.Operazioni;
-using DbManager.Categories;
 using DbManager.Interfaces;
 using System.Data;
 using System.Web;
-using DbManager.ElectronicReceipts;
-using Z.EntityFramework.Extensions;
-using DbManager.ElectronicInvoice;
 using StandardHelper;
 using Common.Service.ServiceModel; 
-using DbManager.Imports;
-using DbManager.Imports.Nomenclatura;
-using Common.Lettrice.ServiceModel;
-using Common.Lettrice.ServiceModel.AccountingAccounts;
-using Common.Lettrice.ServiceModel.Balances;
-using Common.Lettrice.ServiceModel.CashBarrier;
-using Common.Lettrice.ServiceModel.CashCategory;
-using Common.Lettrice.ServiceModel.Customers;
-using Common.Lettrice.ServiceModel.DocumentNumeration;
-using Common.Lettrice.ServiceModel.Documents;
-using Common.Restaurant.ServiceModel.Interactions.Inputs;
-using Common.Lettrice.ServiceModel.Items;
-using Common.Lettrice.ServiceModel.ItemsCategories;
-using Common.Lettrice.ServiceModel.Ingredients;
-using Common.Lettrice.ServiceModel.Orders;
-using Common.Lettrice.ServiceModel.Payments;
-using Common.Lettrice.ServiceModel.PaymentTypes;
-using Common.Lettrice.ServiceModel.Suppliers;
-using Common.Lettrice.ServiceModel.ServerConfig;
-using Common.Lettrice.ServiceModel.AdvancedStatistics;
-using Common.Lettrice.ServiceModel.Departments;
-using Common.Lettrice.ServiceModel.Warehouses;
-using Common.Lettrice.ServiceModel.PaymentMethods;
-using Common.Lettrice.ServiceModel.VatPercentages;
-using DbManager.Model;
-using StandardHelper.CustomExceptions;
-using StandardHelper.Logging;
 using Z.EntityFramework.Plus;
 using Common.Service.ServiceModel.LettureIa;
 /// <summary>
@@ -391,7 +349,7 @@ namespace DbManager
         }
 
         /// <summary>Valore scelto tra quelli ammessi: sempre prevalente su una parola non prevista, segnalata nel risultato</summary>
-        private static string sceltaIa(string valore, string predefinito, string nome, TabellaIa t, string[] ammessi)
+        private static string sceltaIa(string valore, string predefinito, string nome, TabellaIa t, params string[] ammessi)
         {
             // Blank input takes the default. Other input is trimmed and lower-cased before
             // matching.

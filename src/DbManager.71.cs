@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DbManager;
 using Common.Model;
-using Common.Model.General;
 using Common.Service.ServiceModel;
 using Common.Service.ServiceModel.LettureIa;
 using Common.Enum;

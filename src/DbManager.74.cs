@@ -1,5 +1,4 @@
 using Common.Service.ServiceModel.LettureIa;
-using DbCashManager;
 using DbManager.Interfaces;
 using System;
 using System.Collections.Generic;
@@ -9,6 +8,7 @@ using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Data.SqlClient;
 using System.Linq;
+using Common.Enum;
 
 namespace DbManager
 {

@@ -3,24 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using Common.Services;
-using Common.Interfaces;
-using DbManager.Entries;
 using DbManager.Interfaces;
-using Common.Comparer;
 using System.Data.SqlClient;
 using Common;
 using Common.Service.ServiceModel;
-using DbManager.Dto;
 using StandardHelper;
-using ItemView = DbManager.Dto.ItemView;
-using DbManager.Person;
 using System.Data.Common;
 using MySqlConnector;
-using Common.Enumizator;
-using DbCashManager.Data;
-using Common.Service.ServiceModel.PrimaNota;
-using Common.Service.ServiceModel.MyPos;
+using Common.Enum;
 
 namespace DbManager
 {
@@ -79,7 +69,7 @@ namespace DbManager
             // The query is skipped when the thresholds leave no day between the two bounds, for
             // example with negative settings; the lot lists below then stay empty.
             if (finestraSana >= finestraScaduti) {
-                const string sql = "SET NOCOUNT ON; " +
+                string sql = "SET NOCOUNT ON; " +
                                     "SELECT L.Expiration, RTRIM(I.ItemCode), I.Description, " +
                                     "CASE WHEN EXISTS (SELECT 1 FROM dbo.SellPromoLastCall LC WITH(NOLOCK) JOIN dbo.SellPromo P WITH(NOLOCK) ON P.ID = LC.ID_SellPromo " +
                                     "WHERE LC.ID_Item = L.ItemId AND P.SellPromoType = " + (int)SellPromoType.Promotionally + " AND P.ToDateTime >= @oggi) THEN 1 ELSE 0 END, L.ID " +
@@ -168,7 +158,7 @@ namespace DbManager
             int giornoOggi = giornoIa(oggi);
             int entro = i.Promo.Value;
             List<PromoAvvisi> promo = new List<PromoAvvisi>();
-            const string sql = "SET NOCOUNT ON; SELECT P.ID, P.FromDateTime, P.ToDateTime, P.Confirmed, P.Description FROM dbo.SellPromo P WITH(NOLOCK) " +
+            string sql = "SET NOCOUNT ON; SELECT P.ID, P.FromDateTime, P.ToDateTime, P.Confirmed, P.Description FROM dbo.SellPromo P WITH(NOLOCK) " +
                                 "WHERE P.SellPromoType = " + (int)SellPromoType.Promotionally + " AND P.ToDateTime >= @oggi AND P.FromDateTime < @a ORDER BY P.FromDateTime, P.ID";
             // Math.Max(entro, 1) keeps tomorrow inside the query even when entro is 0, since both
             // checks below look one day ahead.

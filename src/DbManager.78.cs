@@ -1,11 +1,8 @@
 using Common;
-using Common.CustomException;
-using Common.CustomException.RetryException;
 using Common.Enum;
 using Common.Helper;
 using Common.Model;
 using Common.Model.Filter;
-using DbManager.Common;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
 using System;
@@ -22,11 +19,8 @@ using CashBarrier = DbManager.DbOperatons.CashBarrier;
 using Items = DbManager.DbOperatons.Items;
 using Warehouse = DbManager.DbOperatons.Warehouses;
 using Z.EntityFramework.Plus;
-using Common.Enum.Report;
 using System.IO;
-using DbManager.Repository;
 using Warehouses = DbManager.DbOperatons.Warehouses;
-using DbManager.Source;
 
 namespace DbManager
 {
@@ -122,7 +116,7 @@ namespace DbManager
                 if (!isDocumentMerge)
                 {
                     long lastDocId = 0;
-                    lastDocId = addDocument(db, new DocumentsModel()
+                    lastDocId = addOrUpdateDocuments(db, new DocumentsModel()
                     {
                         DocumentCode = deviceCode + "." + barrier.BarrierCode,
                         DocumentNumber = barrier.Session,
@@ -132,9 +126,9 @@ namespace DbManager
                         RegistrationTime = t.Registration.TimeOfDay,
                         CashBarrierId = barrier.ID,
                         DocumentType = barrier.IsRt == 1 ? DocTypes.OPENSELL : DocTypes.MGCOPENSELL,
-                        Warehouse = barrier.Warehouse,
+                        _warehouseId = barrier.Warehouse,
                         Subject = (barrier.CustomerId != null && barrier.CustomerId > 0) ? (long)barrier.CustomerId : 0
-                    }).ID;
+                    }, false).ID;
                     undoStack.Nuovo.Add(EntityType.DOCUMENT, idHolder, lastDocId);
                 }
                 addOrUpdateDocumentLines(db, t, barrier);
@@ -146,13 +140,13 @@ namespace DbManager
                     {
                         addPaymentLeadgerEntry(db, new PaymentLeadgerEntry()
                         {
-                            UpdBy = last.UpdBy,
+                            UpdBy = last.UpdateBy,
                             CreatedBy = last.CreatedBy,
                             UpdateDate = DateTime.Now,
                             CreationDate = DateTime.Now,
                             DocId = last.ID,
-                            DocumentNumber = last.DocumentNumber,
-                            DocRef = last.DocumentCode,
+                            DocumentNumber = last.Code,
+                            DocRef = last.Code,
                             DueDate = last.Date,
                             DocDate = last.Date,
                             Quote = "",
@@ -186,7 +180,7 @@ namespace DbManager
 		{
 			using (DatabaseEntities db = new DatabaseEntities())
 			{
-				ItemModel toCompare = getItem(db, itemModel.ID);
+				ItemModel toCompare = getItem(db, itemModel.ID, new ItemsFilter(false, false, false));
 
 				return itemModel.UpdateDate == toCompare.UpdateDate;
 			}
@@ -200,10 +194,10 @@ namespace DbManager
 				var expr = PredicateBuilderHelper.ToExpression(filter);
 
 				var result = db.Documents.Where(expr)
-					.GroupBy(s => new {s.DocumentType })
+					.GroupBy(s => new {s.Type })
 					.Select(s => new
 					{
-						DocumentType = s.Key.DocumentType,
+						DocumentType = s.Key.Type,
 						Count = s.Count()
 					}).ToArray();
 
@@ -222,7 +216,7 @@ namespace DbManager
 		{
             Func<ImportsBuffer, bool> predState = (i) => { return importStateInt.Contains(i.ImportState); };
             Func<ImportsBuffer, bool> predUserId = (i) => { return i.FromUser == userId; };
-			Func<ImportsBuffer, bool> predFilter = (i) => { return ((filter.ImportType == null || filter.ImportType == i.ImportType ) && (filter.DateStart == null || Convert.ToDateTime(i.DateRegistration).Date >= filter.DateStart) && (filter.DateEnd == null || Convert.ToDateTime(i.DateRegistration).Date <= filter.DateEnd) && (filter.BarrierCode == null || filter.BarrierCode == i.BarrierCode)); };
+			Func<ImportsBuffer, bool> predFilter = (i) => { return ((filter.ImportType == null || (long)filter.ImportType == i.ImportType ) && (filter.DateStart == null || Convert.ToDateTime(i.DateRegistration).Date >= filter.DateStart) && (filter.DateEnd == null || Convert.ToDateTime(i.DateRegistration).Date <= filter.DateEnd) && (filter.BarrierCode == null || filter.BarrierCode == i.BarrierCode)); };
 
 			using (DatabaseEntities db = new DatabaseEntities())
 			{
@@ -421,7 +415,7 @@ namespace DbManager
                     DateTime today = DateTime.Now;
 
                     today = today.AddDays(-days);
-					Expression<Func<TrCodeModel, bool>> expr = w => (w.Device == deviceCode || w.Device == null) && w.Registration <= today;
+					Expression<Func<TrCode, bool>> expr = w => (w.Device == deviceCode || w.Device == null) && w.Registration <= today;
 					
 					var ids = db.TrCode.Where(expr).ToArray();
 
@@ -472,7 +466,7 @@ namespace DbManager
                     DateTime today = DateTime.Now;
 
                     today = today.AddDays(-days);
-                    Expression<Func<ItemLeadgerEntry, bool>> expr = w => w.CreationDate <= today && w.Reason < 0;
+                    Expression<Func<ItemLeadgerEntry, bool>> expr = w => w.EntryDate <= today.Ticks && w.EntryType < 0;
                     
 
                     var items = db.ItemLeadgerEntry.Where(expr).ToArray();
@@ -548,15 +542,15 @@ namespace DbManager
             {
                 var expr = PredicateHelper.True<ItemStocks>();
 
-                expr = expr.And(w => Math.Floor(Math.Abs(w.Quantity.Value)) != 0);
+                expr = expr.And(w => Math.Floor(Math.Abs(w.Quantity)) != 0);
                 expr = expr.And(t => t.WarehouseId == warehouseID);
-                expr = expr.And(w => !Equals(w.Item.ItemCode, "0.0") && !Equals(w.Item.ItemCode, ""));
+                expr = expr.And(w => !Equals(w.Items.ItemCode, "0.0") && !Equals(w.Items.ItemCode, ""));
 
-                expr = filter.Promo == 0 ? expr.And(w => w.Item.Promo == false) : expr;
-                expr = filter.Promo == 1 ? expr.And(w => w.Item.Promo == true) : expr;
+                expr = filter.Promo == 0 ? expr.And(w => w.Items.Promo == false) : expr;
+                expr = filter.Promo == 1 ? expr.And(w => w.Items.Promo == true) : expr;
 
-                itemsStock = db.ItemStocks.Include(aa => aa.Item).Include(i => i.ItemStocksWarehouseDevicePrice).Include(i => i.ItemVariant).Include(i => i.Item.TrCodes).AsNoTracking().Where(expr)
-                .OrderBy(or => or.Item.ItemCode).ToArray();
+                itemsStock = db.ItemStocks.Include(aa => aa.Items).Include(i => i.ItemVariant).Include(i => i.Items.TrCodes).AsNoTracking().Where(expr)
+                .OrderBy(or => or.Items.ItemCode).ToArray();
             }
             long[] itemIds = itemsStock.Select(w => w.ItemId).ToArray();
 
@@ -568,14 +562,14 @@ namespace DbManager
                 db_expr = !itemIds.Any() ? db_expr : db_expr.And(w => !itemIds.Contains(w.ID));
 
 
-                db_expr = filter.Supplier != null ? db_expr.And(w => db.Suppliers.FirstOrDefault(a => a.ID == filter.Supplier.ID).Items.Contains(w)) : db_expr;
-                db_expr = filter.Department != null ? db_expr.And(w => w.DepartmentId == filter.Department.ID) : db_expr;
-                db_expr = filter.ItemCategory != null ? db_expr.And(w => w.CategoriesID == filter.ItemCategory.ID) : db_expr;
+                db_expr = filter.Supplier != null ? db_expr.And(w => w.SuppliersReference.Any(a => a.Supplier == filter.Supplier.ID)) : db_expr;
+                db_expr = filter.Department != null ? db_expr.And(w => w.Department == filter.Department.ID) : db_expr;
+                db_expr = filter.ItemCategory != null ? db_expr.And(w => w.Category == filter.ItemCategory.ID) : db_expr;
 
                 var items = db.Items.Include(i => i.TrCodes).AsNoTracking().Where(db_expr).OrderBy(or => or.ItemCode).ToArray();
 
                 var itemsList = items.ToList();
-                itemsList.AddRange(itemsStock.Where(w => w.ItemsQuantityType == Common.Enum.ItemsQuantityType.LOADED && w.Item != null).Select(s => s.Item));
+                itemsList.AddRange(itemsStock.Where(w => w.Items.ItemsQuantityType == Common.Enum.ItemsQuantityType.LOADED && w.Items != null).Select(s => s.Items));
 
                 var itemsDict = itemsList.ToDictionary(it => it.ID);
                 for (var i = 0; i < itemIds.Length; i++)
@@ -584,8 +578,8 @@ namespace DbManager
                     if (it != null)
                     {
                         var itemStockVariant = itemsStock[i];
-                        var itemStockVariantItem = itemStockVariant.Item;
-                        itemStockVariant.Item = itemStockVariantItem;
+                        var itemStockVariantItem = itemStockVariant.Items;
+                        itemStockVariant.Items = itemStockVariantItem;
                     }
                 }
             }
@@ -599,15 +593,15 @@ namespace DbManager
 
                 if (itemKeyStock.ContainsKey(itemsStockVariant.ItemId))
                 {
-                    if (itemsStockVariant.ItemVariantId != null)
+                    if (itemsStockVariant.Variant1 != null)
                     {
-                        if (itemKeyStock[itemsStockVariant.ItemId].ContainsKey((long)itemsStockVariant.ItemVariantId))
+                        if (itemKeyStock[itemsStockVariant.ItemId].ContainsKey((long)itemsStockVariant.Variant1))
                         {
-                            itemKeyStock[itemsStockVariant.ItemId][(long)itemsStockVariant.ItemVariantId] += toD(itemsStockVariant.Quantity);
+                            itemKeyStock[itemsStockVariant.ItemId][(long)itemsStockVariant.Variant1] += toD(itemsStockVariant.Quantity);
                         }
                         else
                         {
-                            itemKeyStock[itemsStockVariant.ItemId][(long)itemsStockVariant.ItemVariantId] = toD(itemsStockVariant.Quantity);
+                            itemKeyStock[itemsStockVariant.ItemId][(long)itemsStockVariant.Variant1] = toD(itemsStockVariant.Quantity);
                         }
                     }
                     else
@@ -621,13 +615,13 @@ namespace DbManager
                 }
                 else
                 {
-                    if (itemsStockVariant.ItemVariantId != null)
+                    if (itemsStockVariant.Variant1 != null)
                     {
                         if(!itemKeyStock.ContainsKey(itemsStockVariant.ItemId))
                         {
                             itemKeyStock[itemsStockVariant.ItemId] = new Dictionary<long, double>();
                         }
-                        itemKeyStock[itemsStockVariant.ItemId][(long)itemsStockVariant.ItemVariantId] = toD(itemsStockVariant.Quantity);
+                        itemKeyStock[itemsStockVariant.ItemId][(long)itemsStockVariant.Variant1] = toD(itemsStockVariant.Quantity);
                     }
                     else
                     {
@@ -727,7 +721,7 @@ namespace DbManager
 
                 var reduced = (from Item in db.Items
                                where itemIds.Contains(Item.ID) && Item.ItemsQuantityType == Common.Enum.ItemsQuantityType.LOADED
-                               select new ItemStockSmall() { Description = Item.Description, ItemCode = Item.ItemCode, Id = Item.ID, Quantity = Item.Quantity, VatVal = Item.Vat.VatValue.Value } ).Distinct().ToDictionary(x => x.Id, x => x);
+                               select new ItemStockSmall() { Description = Item.Description, ItemCode = Item.ItemCode, Id = Item.ID, Quantity = Item.ItemStocks.Sum(s => (decimal?)s.Quantity), VatVal = (decimal)Item.VAT1.VatValue } ).Distinct().ToDictionary(x => x.Id, x => x);
                 double totalQtdSold = 0, totalPrice = 0;
                 foreach (var curr in res)
                 {
@@ -1211,13 +1205,13 @@ OPTION(MAXRECURSION 2000);
                     var expr = PredicateHelper.True<ItemStocks>();
 
                     if (filter != null)
-                        expr = filter.Promo == 0 ? expr.And(w => w.Item.Promo == false) : expr;
+                        expr = filter.Promo == 0 ? expr.And(w => w.Items.Promo == false) : expr;
                     if (filter != null)
-                        expr = filter.Promo == 1 ? expr.And(w => w.Item.Promo == true) : expr;
+                        expr = filter.Promo == 1 ? expr.And(w => w.Items.Promo == true) : expr;
 
                     expr = expr.And(t => t.WarehouseId == warehouse.ID);
 
-                    var query = warehouse.ItemStock.Where(expr.Compile()).GroupBy(s => new { s.Item.Description, s.Item.ItemCode, s.Item.ID, s.Quantity, s.Item.Vat.VatValue })
+                    var query = warehouse.ItemStock.Where(expr.Compile()).GroupBy(s => new { s.Items.Description, s.Items.ItemCode, s.Items.ID, s.Quantity, s.Items.VAT1.VatValue })
                         .Select(s => new
                         {
                             s.Key.ID,
@@ -1232,7 +1226,7 @@ OPTION(MAXRECURSION 2000);
                         ItemID = s.ID,
                         ItemCode = s.ItemCode,
                         Description = s.Description,
-                        Stock = Math.Round(s.Quantity.GetValueOrDefault(), 2),
+                        Stock = Math.Round(s.Quantity, 2),
                         Warehouse = warehouse.Warehouse,
                         WarehouseID = warehouse.ID,
                         VatVal = Math.Round((double)s.VatValue, 2),

@@ -1,14 +1,8 @@
 using Common;
 using Common.Enum;
-using Common.Enum.Models;
 using Common.Helper;
 using Common.Helper.Extention;
-using Common.Models.Prints;
-using DbManager.DataCashier;
-using DbManager.DataLogs;
 using DbManager.DbOperatons;
-using DbManager.Models.DbCashBarrierManager;
-using DbManager.Models.DbManager;
 using DbManager.Posware;
 using System;
 using System.Collections.Generic;
@@ -16,8 +10,8 @@ using System.Data.Entity;
 using System.IO;
 using System.Linq;
 using Z.EntityFramework.Plus;
+using SellPromoType = Common.Enum.SellPromoType;
 
-using static Common.Enum.FilterRecord;
 
 namespace DbManager
 {

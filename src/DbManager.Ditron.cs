@@ -4,32 +4,15 @@ using System.Text;
 
 using Common.Enum;
 using Common.Helper.Extention;
-using Common.Helper.Printing.Mapping.Model;
 using Common.Model;
-using Common.Model.Connectors;
-using Common.Model.Documents;
 using Common.Model.Filter;
-using Common.Service.FilterModel;
-using Common.Service.ServiceModel.Articles;
 using Common.Service.ServiceModel.Documents;
-using Common.Service.ServiceModel.Orders;
-using Common.Service.ServiceModel.Warehouses;
 
 using DbManager.DbOperatons;
-using DbManager.Helper;
 
-using EntityFramework.Extensions;
 
-using StdHelper;
 using Common.Helper.Extention;
-using Common.Model.Mobile;
-using Common.Model.Warehouses;
-using Common.Reporting.Model;
 using System.Data.Entity;
-using Common.Reporting.Model.Invoices;
-using DbManager.Helper.Commands;
-using Common.Service.ServiceModel.Login;
-using DbManager.Helper.Audit;
 
 namespace DbManager
 {

@@ -1,6 +1,4 @@
 using Common.Helper.Extention;
-using Common.Helper.WtfExceptions;
-using Common.Model.Returns;
 using DbManager.DbOperatons;
 using System;
 using System.Collections.Generic;
@@ -10,6 +8,7 @@ using System.Data.Entity.Core.EntityClient;
 using System.Data.SqlClient;
 using System.Linq;
 using Z.EntityFramework.Plus;
+using Common.Enum;
 
 namespace DbManager
 {

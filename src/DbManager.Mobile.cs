@@ -8,7 +8,6 @@ using StandardHelper.Models.Services.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Z.EntityFramework.Extensions;
 
 namespace DbManager
 {

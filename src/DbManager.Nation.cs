@@ -2,7 +2,6 @@ namespace DbManager
 {
     using Common.Model;
     using Common.Model.Filter;
-    using Common.Service.ServiceModel.Nation;
     using global::DbManager.DbOperatons;
     using global::DbManager.Interfaces;
     using System;

@@ -4,14 +4,11 @@ using System.Linq;
 using System;
 using Common.Helper.Extention;
 using System.Data.Entity;
-using Z.EntityFramework.Extensions;
 using Common.Enum;
-using Common.Tables;
 using Common.Model.Filter;
 using Common.Model;
 using Common.Helper;
 using System.Collections.Generic;
-using Common.Configuration;
 
 namespace DbManager
 {

@@ -1,7 +1,6 @@
 namespace DbManager
 {
     using Common.Model;
-    using Common.Service.ServiceModel.PriceGroups;
     using global::DbManager.Interfaces;
     using System.Data;
     using DbOperatons;

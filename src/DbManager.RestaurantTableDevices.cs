@@ -3,7 +3,6 @@ using Common.Helper.Extention;
 using Common.Model;
 using Common.Model.Filter;
 using DbManager.DbOperatons;
-using StandardHelper.Helper.Extention;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -77,7 +76,7 @@ namespace DbManager
 
             // Skip in Entity Framework needs an ordered query. Ordering by DeviceCode also keeps
             // pages in the same sequence between calls.
-            var query = db.RestaurantTableDevices.AsNoTracking().Where(expr).OrderBy(o => o.DeviceCode);
+            IQueryable<RestaurantTableDevices> query = db.RestaurantTableDevices.AsNoTracking().Where(expr).OrderBy(o => o.DeviceCode);
 
             if (!filter.All)
             {

@@ -55,7 +55,7 @@ namespace DbManager
             var expr = getRestaurantTotemDevicesFilter(db, filter);
 
             // Skip needs an ordered query. DeviceCode keeps the page order stable.
-            var query = db.RestaurantTotemDevices.AsNoTracking().Where(expr).OrderBy(o => o.DeviceCode);
+            IQueryable<RestaurantTotemDevices> query = db.RestaurantTotemDevices.AsNoTracking().Where(expr).OrderBy(o => o.DeviceCode);
 
             if (!filter.All)
             {

@@ -7,6 +7,7 @@ using Common.Model.Filter;
 using DbManager.DbOperatons;
 using System;
 using System.Linq.Expressions;
+using System.Data.Entity;
 
 namespace DbManager
 {

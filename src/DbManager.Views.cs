@@ -2,7 +2,6 @@ namespace DbManager
 {
     using Common.Model.Filter;
     using Common.Model.View;
-    using Common.Service.ServiceModel.Vat;
     using global::DbManager.Interfaces;
     using Common.Helper;
     using DbOperatons;

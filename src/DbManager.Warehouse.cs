@@ -1,6 +1,5 @@
 using Common.Model;
 using Common.Model.Filter;
-using Common.Service.ServiceModel.Warehouse;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
 using System;

@@ -1,20 +1,10 @@
-using Common.ApplicationData;
 using Common.Helper;
 using Common.Helper.Extention;
 using Common.Model;
-using Common.Model.Exceptions;
 using Common.Model.Filter;
-using Common.Model.ModelCaptionField;
-using Common.Service.ServiceModel.CustomerDetail;
 using Common.Service.ServiceModel.Documents;
-using Common.Service.ServiceModel.Restaurant;
-using DbCashManager;
 using DbManager.DbOperatons;
-using DbManager.DbOperatons.Extentions;
-using DbManager.Helpers;
 using DbManager.Interfaces;
-using DbManager.Properties;
-using MySql.Data.MySqlClient;
 using StandardHelper;
 using System;
 using System.Collections.Generic;
@@ -23,26 +13,8 @@ using System.Data.Entity;
 using System.Linq;
 using System.Web;
 using Common.Enum;
-using Common.Enum.ViewType;
-using DbManager.OData;
-using DbManager.OData.Extentions;
-using Common.Model.Abstract;
-using Common.Helper.ApplicationDataConfiguration;
-using Common.Service.ServiceModel.Base;
-using Common.Service.ServiceModel.DocumentMobile;
-using DbManager.JoinOptions;
-using System.Linq.Dynamic;
-using StandardHelper.Extentions;
-using Common.Service.ServiceModel.Customers;
 using System.Linq.Expressions;
-using Common.Model.ModelMapping.MappingMethods;
 using System.Data.Entity.SqlServer;
-using Common.Service.ServiceModel.Supplier;
-using Common.Services.ServiceModel.Capo;
-using static DbManager.OData.LogicalQueryOperator;
-using Common.Model.Advanced;
-using DbManager.DbOperatons.Emails;
-using DbManager.JoinOptions.ItemList;
 
 namespace DbManager
 {

@@ -10,7 +10,6 @@ using Common.Helper.Extention;
 using Common.Model;
 using Common.Model.Filter;
 using DbManager.DbOperatons;
-using Z.EntityFramework.Extensions;
 
 
 namespace DbManager

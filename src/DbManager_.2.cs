@@ -1,23 +1,16 @@
 #region Imports.
 
-using DbManager.DataBaseLibrary;
 using DbManager.DbOperatons;
 using DbManager.Interfaces;
-using DbManager.ModelsExtension;
-using DbManager.Properties;
 using Common;
 using Common.Helper;
 using Common.Model;
 using Common.Model.Filter;
 using Common.Service.ServiceModel.AccountingLeadgerEntry;
 using Common.Service.ServiceModel.Items;
-using Common.Service.ServiceModel.Coupons;
-using StandardHelper.Model;
-using StandardHelper.Models.Json;
 using StandardHelper.Models.Services;
 using StandardHelper.Models.Services.Interfaces;
 using StandardHelper.Models.Services.Response;
-using StandardHelper.Model.Services.Response;
 using System;
 using System.Data;
 using System.Data.Entity;
@@ -26,14 +19,8 @@ using System.Data.Odbc;
 using System.Data.SqlClient;
 using System.Linq;
 using Z.EntityFramework.Plus;
-using StandardHelper.Services.Enums;
-using Common.Model.Enums;
 using Common.Service.ServiceModel.Events;
-using Common.Model.Interfaces;
-using Common.Service.ServiceModel.Groups;
-using Common.Model.CacheModel;
 using StandardHelper.Helper;
-using DbManager.DbOperatons.CreateDb;
 
 
 
@@ -483,7 +470,7 @@ namespace DbManager
         {
             using (var db = new DatabaseEntities(true, 180))
             {
-                return getGroup(db, id);
+                return getGroup(db, id, true);
             }
         }
 
@@ -532,7 +519,7 @@ namespace DbManager
         {
             using (var db = new DatabaseEntities(true, 180))
             {
-                return getItemVariant(db, id);
+                return getItemVariant(db, id, true);
             }
 
         }

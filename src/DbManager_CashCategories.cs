@@ -7,7 +7,6 @@ using Common.GlobalProperties;
 using Z.EntityFramework.Plus;
 using Common.Model;
 using System.IO;
-using Z.EntityFramework.Extensions;
 using DbManager.DbOperatons;
 using Common.Helper;
 using Common.Helper.Extention;

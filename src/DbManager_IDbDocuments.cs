@@ -9,7 +9,6 @@ using Common.Helper;
 using Common.Helper.Extention;
 using Common.Model;
 using Common.Model.Filter;
-using Common.Service.ServiceHelper;
 using DbManager.DbOperatons;
 using NetHelper = Common.Helper.NetHelper;
 
@@ -158,7 +157,7 @@ namespace DbManager
                                     // whichever one the server returns first.
                                     if (firstDocId > 0)
                                     {
-                                        var doc = getDocument(db2, firstDocId);
+                                        var doc = getDocument(db2, firstDocId, filter.WithLine);
                                         if (doc != null)
                                         {
                                             lock (lockObj)
@@ -307,7 +306,7 @@ namespace DbManager
         {
             using (var db = new DatabaseEntities(true))
             {
-                return loadDocLine(db, docId, suppId, docNo, date);
+                return loadDocLine(db, docId, suppId, docNo, date, true);
             }
         }
 

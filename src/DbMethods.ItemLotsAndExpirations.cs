@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
-using Z.EntityFramework.Extensions;
 
 namespace DbManager
 {

@@ -7,8 +7,6 @@ using Common.Helper;
 using Common.Helper.Extention;
 using Common.Model;
 using Common.Model.Filter;
-using Common.Model.ReportModel;
-using DbManager.Helper;
 using Z.EntityFramework.Plus;
 
 namespace DbManager
@@ -65,7 +63,7 @@ namespace DbManager
 
                 // This runs as its own query right away, so the ID list is fixed before the
                 // document predicate is built.
-                supplierId.AddRange(db.Suppliers.AsNoTracking().Where(w => w.Rebilling && w.RebillingFor == filter.SupplierId.Value).Select(s => s.ID).Distinct().ToArray());
+                supplierId.AddRange(db.Suppliers.AsNoTracking().Where(w => w.Rebilling && w.RebillingFor == filter.SupplierId.Value).Select(s => (long?)s.ID).Distinct().ToArray());
 
                 expr = expr.AndAlso(l => supplierId.Contains(l.SupplierId), filter.IsOrLogic);
             }

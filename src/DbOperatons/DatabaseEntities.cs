@@ -39,7 +39,7 @@ namespace DbManager.DbOperatons
                 builder.CommandTimeout = commandTimeout.Value;
             }
 #pragma warning disable CS0162 // È stato rilevato codice non raggiungibile
-            return !withTracing ? new SqlConnection(builder.ConnectionString) : new Common.SqlConnectionWithTracing(builder.ConnectionString) { settings = builder };
+            return !withTracing ? dbConfig.CreateConnection(builder) : new Common.SqlConnectionWithTracing(builder.ConnectionString) { settings = builder };
 #pragma warning restore CS0162 // È stato rilevato codice non raggiungibile
         }
     }

@@ -1,0 +1,228 @@
+namespace Common.Enum
+{
+    /// <summary>
+    /// Kind of document, stored as int in Documents.Type.
+    /// </summary>
+    public enum DocumentType
+    {
+        CashSell = 0,
+        DocCustInvoice = 1,
+        DocCustPackingSlip = 2,
+        DocSuppInvoice = 3,
+        DocSuppPackingSlip = 4,
+        DocInventory = 5,
+        DocWarehouseAdj = 6,
+        StockBalance = 7,
+        Ticket = 8,
+        Table = 9,
+        RestaurantSell = 10,
+        RestaurantOrder = 11,
+        SellCashBarrier = 12,
+        Delibery = 13,
+        CustomerDeliveryNote = 14,
+        CustomerInvoice = 15,
+        SupplierInvoice = 16,
+        SupplierDeliveryNote = 17,
+        WarehouseAdjustment = 18,
+        PackingSlip = 19,
+        Invoice = 20,
+        Receipt = 21,
+        ReceiptInvoice = 22,
+        DepositClosure = 23,
+        TillClosure = 24,
+        CreditNote = 25,
+        DebitNote = 26,
+        DeliveryNote = 27,
+        PurchaseOrder = 28,
+        DocumentoDiReso = 29,
+        DocumentoVendita = 30,
+        DocumentoVenditaNonFiscale = 31,
+        DocumentoDiAcquisto = 32,
+        OrdineFornitura = 33,
+        DdtAccompagnamentoAcquisto = 34,
+        DdtAccompagnamento = 35,
+        SchedaTecnicaJallavik = 36,
+        DocumentoInterno = 37
+    }
+
+    /// <summary>
+    /// Kind of document line, stored as int in DocumentLines.LineType.
+    /// </summary>
+    public enum DocumentLineType
+    {
+        DocumentLine = 0,
+        ItemLine = 1,
+        Item = 2,
+        Items = Item,
+        Article = 3,
+        Articolo = 4,
+        Line = 5,
+        Sell = 6,
+        InventoryItem = 7,
+        Invoice = 8,
+        CreditInvoice = 9,
+        FlagNoSoldItem = 10,
+        CreditSoldItem = 11,
+        CreditSoggettoArticoli = 12,
+        CreditIncondizionato = 13,
+        Incondizionato = 14,
+        Ticket = 15,
+        TICKET = Ticket,
+        ReceiptPayment = 16,
+        RESO = 17,
+        CALCOLO_ARROTONDAMENTO = 18,
+        Rounding = 19,
+        DISCOUNT_COUPON = 20,
+        OutDdT = 21,
+        InDdT = 22,
+        SalesBill = 23,
+        SalesCreditNote = 24,
+        CreditNote = 25,
+        TicketCredit = 26,
+        Receipt = 27,
+        OrderWeb = 28,
+        Cost = 29,
+        CostStorno = 30,
+        CarriedItems = 31,
+        DeliveredItems = 32,
+        Pallet_loading = 33,
+        Pallet_unloading = 34,
+        CardDocumentLine = 35,
+        AutomaticDiscount = 36,
+        ImportoTracciabilita = 37,
+        CASHINOUT = 38,
+        Discount = 39,
+        DiscountPerc = 40,
+        CCNumber = 41,
+        Promo = 42,
+        NoShowInSell = 43,
+        PointOfSale = 44,
+        TICKET_TOTAL_IVA_DISCOUNT_ROW = 45,
+        SUPPLIER_DELIVERY_CHARGE_ROW = 46,
+        SUPPLIER_OVERCHARGE_ROW = 47,
+        Buy = 48,
+        AdjustmentFree = 49,
+        MultiAdjustmentFree = 50,
+        FreeAndChargedAdjustment = 51
+    }
+
+    /// <summary>
+    /// Kind of document line as used by the average-quantity query.
+    /// </summary>
+    public enum DocLineType
+    {
+        ItemLine = 1
+    }
+
+    /// <summary>
+    /// Kind of row of a restaurant ticket document.
+    /// </summary>
+    public enum DocumentRowType
+    {
+        TicketHeader = 0,
+        Sell = 1,
+        AdditionalDiscount = 2
+    }
+
+    /// <summary>
+    /// Operation requested by an imported record.
+    /// </summary>
+    public enum DocumentStatus
+    {
+        ToDelete = 0
+    }
+
+    /// <summary>
+    /// Document kinds used by the mobile statistics.
+    /// </summary>
+    public enum DocumentTypes
+    {
+        Ingresso = 0
+    }
+
+    /// <summary>
+    /// Kind of numeration counter, stored as int in Numerations.NumerationType.
+    /// </summary>
+    public enum NumerationType
+    {
+        ItemCode = 0,
+        Article = ItemCode,
+        OrderCode = 1,
+        Order = OrderCode,
+        PromoCode = 2,
+        SellPromo = PromoCode,
+        ItemListCode = 3,
+        ItemList = ItemListCode,
+        ShoppingList = ItemListCode,
+        Inventory = 4,
+        INVENTORY_DOCUMENT = Inventory,
+        CI = 5,
+        CPS = 6,
+        Shopping = 7,
+        Sell = 8,
+        PagamentoCliente = 9,
+        RS = 10,
+        GroupCode = 11,
+        GroupArticolo = GroupCode,
+        ItemVariantCode = 12,
+        VarianteArticolo = ItemVariantCode,
+        ComandaTavolo = 13,
+        RestaurantDoc = ComandaTavolo,
+        RestaurantIngredientsCode = 14,
+        Ingrediente = RestaurantIngredientsCode,
+        DocStock = 15,
+        DocumentiVenditaNumeration = 16,
+        DocumentiVenditaFiscali = 17,
+        DocumentiVenditaFiscaliSeriale = 18,
+        DocumentiAcquistoNumeration = 19,
+        DocumentiOrdineFornituraNumeration = 20,
+        DdtAccompagnamentoAcquistoNumeration = 21,
+        DdtAccompagnamentoVenditaNumeration = 22,
+        DdtAccompagnamentoJallavikSchedaTecnica = 23,
+        PaymentCode = 24,
+        PaymentInAccount = PaymentCode,
+        PaymentToSupplierCode = 25,
+        PaymentFromAccount = PaymentToSupplierCode
+    }
+
+    /// <summary>
+    /// Side of a payment cycle: the customer (active) side or the supplier (passive) side.
+    /// </summary>
+    public enum CycleType
+    {
+        Active = 0,
+        Customer = 0,
+        Out = 0,
+        Passive = 1,
+        In = 1
+    }
+
+    /// <summary>
+    /// Message codes returned when a document cannot be saved.
+    /// </summary>
+    public enum ResponseCodes
+    {
+        DocumentAlreadyExist = 1,
+        DateLessThanSelect = 2,
+        CannotChangeWarehouseDN = 3
+    }
+
+    /// <summary>
+    /// Currency of a price.
+    /// </summary>
+    public enum Currencies
+    {
+        EUR = 0,
+        Eur = 0
+    }
+
+    /// <summary>
+    /// Priority of a message.
+    /// </summary>
+    public enum Priority
+    {
+        Normal = 0,
+        Medium = 1,
+        High = 2
+    }
+}

@@ -1,0 +1,7 @@
+namespace Common.Model
+{
+    public class BarcodeImportModel : BarcodeModel
+    {
+        public bool _IsImport { get; set; }
+    }
+}

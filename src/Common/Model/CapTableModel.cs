@@ -1,0 +1,17 @@
+namespace Common.Model
+{
+    public class CapTableModel
+    {
+        public long ID { get; set; }
+
+        public string Nation { get; set; }
+
+        public string CAP { get; set; }
+
+        public string City { get; set; }
+
+        public string Region { get; set; }
+
+        public string Province { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Common.Model.Filter
+{
+    public class ItemVariantFilter : GenericFilter
+    {
+        public string Code { get; set; }
+
+        public string Description { get; set; }
+    }
+}

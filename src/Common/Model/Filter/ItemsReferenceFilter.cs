@@ -1,0 +1,12 @@
+namespace Common.Model.Filter
+{
+    public class ItemsReferenceFilter : ItemsFilter
+    {
+        public long? SupplierId { get; set; }
+
+        public ItemsReferenceFilter()
+            : base(false, false, false)
+        {
+        }
+    }
+}

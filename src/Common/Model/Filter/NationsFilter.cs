@@ -1,0 +1,7 @@
+namespace Common.Model.Filter
+{
+    public class NationsFilter : GenericFilter
+    {
+        public string Nation { get; set; }
+    }
+}

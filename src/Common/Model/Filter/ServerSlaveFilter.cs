@@ -1,0 +1,7 @@
+namespace Common.Model.Filter
+{
+    public class ServerSlaveFilter : GenericFilter
+    {
+        public string Name { get; set; }
+    }
+}

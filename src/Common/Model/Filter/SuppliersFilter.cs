@@ -1,0 +1,9 @@
+namespace Common.Model.Filter
+{
+    public class SuppliersFilter : GenericFilter
+    {
+        public string Society { get; set; }
+
+        public string ImportAlias { get; set; }
+    }
+}

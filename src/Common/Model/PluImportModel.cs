@@ -1,0 +1,7 @@
+namespace Common.Model
+{
+    public class PluImportModel : PluModel
+    {
+        public int BalanceGroup { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Common.Model
+{
+    public class PriceImportModel : PriceTableModel
+    {
+        public string ItemCode { get; set; }
+    }
+}

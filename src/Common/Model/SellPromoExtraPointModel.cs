@@ -1,0 +1,7 @@
+namespace Common.Model
+{
+    public class SellPromoExtraPointModel : SellPromoChild
+    {
+        public double ExtraPoint { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using Common.Enum;
+
+namespace Common.Model.Statistics
+{
+    public class StatisticsDepartmentsExtended : StatisticsModel
+    {
+        public string Department { get; set; }
+
+        public long ItemID { get; set; }
+
+        public string ItemCode { get; set; }
+
+        public string Description { get; set; }
+
+        public double Quantity { get; set; }
+
+        public long CounterQ { get; set; }
+
+        public UMs UM { get; set; }
+
+        public double AvgPrice { get; set; }
+    }
+}

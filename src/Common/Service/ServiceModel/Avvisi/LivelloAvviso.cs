@@ -1,0 +1,14 @@
+namespace Common.Service.ServiceModel.Avvisi
+{
+    /// <summary>
+    /// Severity of an alert, from the lowest to the highest.
+    /// </summary>
+    public enum LivelloAvviso
+    {
+        Informativo,
+        Attenzione,
+        Importante,
+        Rischio,
+        Critico
+    }
+}

@@ -1,0 +1,11 @@
+namespace Common.Service.ServiceModel.Documents
+{
+    public class GetSummarySuppInvoiceResponse
+    {
+        public double Total { get; set; }
+
+        public double TotalNoVat { get; set; }
+
+        public int TotalRow { get; set; }
+    }
+}

@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace DbManager.DbOperatons
+{
+    [Table("Customers")]
+    public partial class Customers
+    {
+        public Customers()
+        {
+            CustomersServerMap = new HashSet<CustomersServerMap>();
+            OtherLocations = new HashSet<OtherLocations>();
+        }
+
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public long ID { get; set; }
+        public string Address { get; set; }
+        public string AddressNo { get; set; }
+        public string Bank { get; set; }
+        public long? BirthDate { get; set; }
+        public string Cell { get; set; }
+        public string City { get; set; }
+        public string CodeToShow { get; set; }
+        public int? CodeType { get; set; }
+        public string Country { get; set; }
+        public string CreatedBy { get; set; }
+        public long CreationDate { get; set; }
+        public string Customer { get; set; }
+        public long CustomerAccount { get; set; }
+        public long? DefaultPayment { get; set; }
+        public string Email { get; set; }
+        public string ExternalID { get; set; }
+        public string Fax { get; set; }
+        public string FiscalCode { get; set; }
+        public int? Genders { get; set; }
+        public string IBAN { get; set; }
+        public int? JuridicalEntity { get; set; }
+        public string Pec { get; set; }
+        public double Points { get; set; }
+        public string PostalCode { get; set; }
+        public bool? PriceAtCost { get; set; }
+        public long? PriceGroup { get; set; }
+        public string Province { get; set; }
+        public string SdiCode { get; set; }
+        public long ServerID { get; set; }
+        public string Tel { get; set; }
+        public string UpdateBy { get; set; }
+        public long UpdateDate { get; set; }
+        public string VatNumber { get; set; }
+        public string WebSite { get; set; }
+
+        [ForeignKey("CustomerAccount")]
+        public virtual AccountingAccounts AccountingAccounts { get; set; }
+        [ForeignKey("PriceGroup")]
+        public virtual PriceGroups PriceGroups { get; set; }
+        [InverseProperty("Customers")]
+        public virtual ICollection<CustomersServerMap> CustomersServerMap { get; set; }
+        [InverseProperty("Customers")]
+        public virtual ICollection<OtherLocations> OtherLocations { get; set; }
+    }
+}

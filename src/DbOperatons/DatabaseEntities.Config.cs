@@ -1,0 +1,99 @@
+using System;
+using System.Data.Common;
+using System.Data.Entity;
+using System.Data.Entity.ModelConfiguration.Conventions;
+
+namespace DbManager.DbOperatons
+{
+    public partial class DatabaseEntities
+    {
+        static DatabaseSettings configured;
+
+        readonly bool readOnly;
+
+        /// <summary>
+        /// A context for reads only (readOnly: true refuses SaveChanges) or for writes.
+        /// </summary>
+        public DatabaseEntities(int commandTimeout, bool readOnly) : this(false, commandTimeout)
+        {
+            this.readOnly = readOnly;
+        }
+
+        /// <summary>
+        /// The cash network's connection: the configured provider's own connection, untraced, so
+        /// code that talks to it by hand gets the provider's connection type.
+        /// </summary>
+        public DatabaseEntities(int? tRaw, bool useCashNetworkConnection) : this(!useCashNetworkConnection, tRaw)
+        {
+        }
+
+        /// <summary>
+        /// A context on another server's database (a branch's or the head office's), with the
+        /// configured provider. No user means integrated security.
+        /// </summary>
+        public DatabaseEntities(bool withTracing, int? commandTimeout, string server, string database, string user = null, string password = null)
+            : base(GetConnection(withTracing, commandTimeout, server, database, user, password), true)
+        {
+        }
+
+        /// <summary>
+        /// Sets where the library's database is. Until then IsSet is false and no context opens.
+        /// </summary>
+        public static void Configure(DatabaseSettings settings)
+        {
+            if (settings == null)
+            {
+                throw new ArgumentNullException("settings");
+            }
+            configured = settings;
+        }
+
+        public static bool IsSet
+        {
+            get { return configured != null; }
+        }
+
+        public static string ServerName
+        {
+            get { return DbConfig().ServerName; }
+        }
+
+        static DatabaseSettings DbConfig()
+        {
+            if (configured == null)
+            {
+                throw new InvalidOperationException("The database settings are not set: call DatabaseEntities.Configure first.");
+            }
+            return configured;
+        }
+
+        static DbConnection GetConnection(bool withTracing, int? commandTimeout, string server, string database, string user, string password)
+        {
+            var dbConfig = DbConfig().ForServer(server, database, user, password);
+            var builder = dbConfig.settings();
+            if (commandTimeout.HasValue)
+            {
+                builder.CommandTimeout = commandTimeout.Value;
+            }
+            return !withTracing ? dbConfig.CreateConnection(builder) : new Common.SqlConnectionWithTracing(builder.ConnectionString) { settings = builder };
+        }
+
+        public override int SaveChanges()
+        {
+            if (readOnly)
+            {
+                throw new InvalidOperationException("This context was opened read-only.");
+            }
+            return base.SaveChanges();
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Conventions.Remove<PluralizingTableNameConvention>();
+            if (configured != null && configured.ModelChanges != null)
+            {
+                configured.ModelChanges(modelBuilder);
+            }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace DbManager.DbOperatons
+{
+    public partial class RestaurantTableDevices
+    {
+        [Key]
+        public long ID { get; set; }
+        public string DeviceCode { get; set; }
+        public string HardwareId { get; set; }
+        public string Description { get; set; }
+        public bool Enabled { get; set; }
+        public long TableId { get; set; }
+        public bool ShowPrices { get; set; }
+        public string Pin { get; set; }
+        public string CreatedBy { get; set; }
+        public long CreationDate { get; set; }
+        public string UpdateBy { get; set; }
+        public long UpdateDate { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace DbManager.DbOperatons
+{
+    public partial class SellPromoDiscount
+    {
+        [Key]
+        public long ID { get; set; }
+        public long ID_SellPromo { get; set; }
+        public long ID_Item { get; set; }
+        public long? ID_Reference { get; set; }
+        public double PriceDiscount { get; set; }
+        public double? MaxQuantity { get; set; }
+        public bool? OnlyFidelity { get; set; }
+        public string CreatedBy { get; set; }
+        public long CreationDate { get; set; }
+        public string UpdateBy { get; set; }
+        public long UpdateDate { get; set; }
+
+        [ForeignKey("ID_SellPromo")]
+        [InverseProperty("SellPromoDiscount")]
+        public virtual SellPromo SellPromo { get; set; }
+
+        [ForeignKey("ID_Item")]
+        [InverseProperty("SellPromoDiscount")]
+        public virtual Items Items { get; set; }
+
+        [ForeignKey("ID_Reference")]
+        public virtual SuppliersReference SuppliersReference { get; set; }
+    }
+}

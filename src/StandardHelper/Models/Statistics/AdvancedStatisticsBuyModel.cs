@@ -1,0 +1,6 @@
+namespace StandardHelper.Models.Statistics
+{
+    public class AdvancedStatisticsBuyModel : AdvancedStatisticsModel
+    {
+    }
+}
