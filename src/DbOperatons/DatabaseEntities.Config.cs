@@ -9,14 +9,12 @@ namespace DbManager.DbOperatons
     {
         static DatabaseSettings configured;
 
-        readonly bool readOnly;
-
         /// <summary>
-        /// A context for reads only (readOnly: true refuses SaveChanges) or for writes.
+        /// The callers' name for the first argument of the written constructor: reads pass true,
+        /// as the positional calls do.
         /// </summary>
-        public DatabaseEntities(int commandTimeout, bool readOnly) : this(false, commandTimeout)
+        public DatabaseEntities(int commandTimeout, bool readOnly) : this(readOnly, commandTimeout)
         {
-            this.readOnly = readOnly;
         }
 
         /// <summary>
@@ -76,15 +74,6 @@ namespace DbManager.DbOperatons
                 builder.CommandTimeout = commandTimeout.Value;
             }
             return !withTracing ? dbConfig.CreateConnection(builder) : new Common.SqlConnectionWithTracing(builder.ConnectionString) { settings = builder };
-        }
-
-        public override int SaveChanges()
-        {
-            if (readOnly)
-            {
-                throw new InvalidOperationException("This context was opened read-only.");
-            }
-            return base.SaveChanges();
         }
 
         protected override void OnModelCreating(DbModelBuilder modelBuilder)

@@ -5,6 +5,7 @@ namespace DbManager.Interfaces
 {
     public interface IDbEvents : IDbInterface
     {
+        EventModel AddOrUpdateEvent(EventModel eventModel);
         bool DeleteEvents( long[] eventIDs);
         EventModel[] GetEvents(EventsFilter filter);
         EventModel GetEvent(long id);
