@@ -948,13 +948,13 @@ namespace DbManager
 
                     if (!excludeZeroAndNegativeSales)
                     {
-                        if (curr.OnBarrierTotal != null && currTranscn.ContainsKey(curr.OnBarrierTotal))
-                            curr.OnBarrierTotalTranscodeItemCode = currTranscn[curr.OnBarrierTotal].Code;
+                        if (curr.OnBarrierTotal != null && reduced.ContainsKey((long)curr.OnBarrierTotal) && currTranscn.ContainsKey(reduced[(long)curr.OnBarrierTotal].ItemCode))
+                            curr.OnBarrierTotalTranscodeItemCode = currTranscn[reduced[(long)curr.OnBarrierTotal].ItemCode].Code;
 
-                        if (curr.OnBarrierTotal != null && reduced.ContainsKey(curr.OnBarrierTotal))
+                        if (curr.OnBarrierTotal != null && reduced.ContainsKey((long)curr.OnBarrierTotal))
                         {
-                            curr.OnBarrierTotalRemaining = reduced[curr.OnBarrierTotal].Quantity != null ? (double)reduced[curr.OnBarrierTotal].Quantity : 0;
-                            curr.VatValueForOntTotalRemaining = reduced[curr.OnBarrierTotal].VatVal;
+                            curr.OnBarrierTotalRemaining = reduced[(long)curr.OnBarrierTotal].Quantity != null ? (double)reduced[(long)curr.OnBarrierTotal].Quantity : 0;
+                            curr.VatValueForOntTotalRemaining = reduced[(long)curr.OnBarrierTotal].VatVal;
                         } else
                         {
                             curr.OnBarrierTotalRemaining = curr.ItemRemaning;

@@ -353,5 +353,110 @@ namespace DbManager
                 addOrUpdateEvent(db, model);
             }
         }
+
+        /// <summary>
+        /// Adds one line to the open sell document of the cash barrier, or updates that document's
+        /// line with the model's ID; the document's other lines stay as they are. The open sell
+        /// document is the newest unconfirmed document of the barrier's sell type (OPENSELL on a
+        /// fiscal register, MGCOPENSELL otherwise) whose code ends with "." and the barrier code,
+        /// as addLineToDocument codes it. The line is written at once, on the barrier, with the
+        /// ticket fields that getDocumentLines reads back.
+        /// </summary>
+        private void addOrUpdateDocumentLines(DatabaseEntities db, DocumentLinesModel documentLineModel, DbOperatons.CashBarrier barrier)
+        {
+            int sellType = (int)(barrier.IsRt == 1 ? DocTypes.OPENSELL : DocTypes.MGCOPENSELL);
+            string codeEnd = "." + barrier.BarrierCode;
+            var document = db.Documents.AsNoTracking()
+                .Where(w => w.Type == sellType && !w.Confirmed && w.Code.EndsWith(codeEnd))
+                .OrderByDescending(o => o.ID)
+                .FirstOrDefault();
+            if (document == null)
+            {
+                throw new global::Common.DBException("No open sell document found for barrier id = " + barrier.ID);
+            }
+
+            DocumentLines docLine = null;
+            if (documentLineModel.ID != 0)
+            {
+                docLine = db.DocumentLines.AsNoTracking()
+                    .Include(i => i.DocumentLineIngredients)
+                    .FirstOrDefault(w => w.ID == documentLineModel.ID && w.DocumentId == document.ID);
+            }
+            bool isNew = docLine == null;
+            if (isNew)
+            {
+                docLine = new DocumentLines
+                {
+                    DocumentId = document.ID,
+                    CreatedBy = document.UpdateBy,
+                    CreationDate = document.UpdateDate
+                };
+            }
+
+            addOrUpdateDocumentLinesCommon(db, document, docLine, documentLineModel);
+            docLine.CashId = barrier.ID;
+            docLine.DocLineTicketId = documentLineModel.DocLineTicketId;
+            docLine.CustomerID = documentLineModel.CustomerID;
+            docLine.FidelityCard = documentLineModel.FidelityCard;
+            docLine.Coupons2 = documentLineModel.Coupons;
+            docLine.DateTimeTicket = documentLineModel.TicketDateTime?.Ticks;
+            docLine.TicketsNumber = documentLineModel.TicketsNumber;
+            docLine.TicketSingleValue = documentLineModel.TicketSingleValue;
+            docLine.PaymentCash = documentLineModel.PaymentCash;
+            docLine.PaymentPos = documentLineModel.PaymentPos;
+            docLine.PaymentTicket = documentLineModel.PaymentTicket;
+            docLine.PaymentBankCheck = documentLineModel.PaymentCoupon;
+            docLine.PaymentFidelity = documentLineModel.PaymentFidelity;
+            docLine.Credits = documentLineModel.Credits;
+            docLine.CashIn = documentLineModel.CashIn;
+            docLine.CashOut = documentLineModel.CashOut;
+            docLine.Quotations = documentLineModel.Quotation;
+            docLine.Closed = documentLineModel.Closed;
+            docLine.Confirmed = documentLineModel.Confirmed;
+
+            if (isNew)
+            {
+                db.DocumentLines.SingleInsert(docLine);
+            }
+            else
+            {
+                db.DocumentLines.SingleUpdate(docLine);
+            }
+            addOrUpdateDocumentLineIngredients(db, docLine, documentLineModel.Ingredients);
+        }
+
+        /// <summary>
+        /// The largest number of prices (price table rows, one per price group) that any item
+        /// matching the filter has; 0 when no item matches.
+        /// </summary>
+        private int getItemsMaxPriceCount(DatabaseEntities db, global::Common.Model.Filter.ItemsFilter filter)
+        {
+            var itemsFilter = getItemsFilter(db, filter);
+            return db.Items.AsNoTracking()
+                .Where(itemsFilter)
+                .Select(s => (int?)s.PriceTable.Count())
+                .Max() ?? 0;
+        }
+
+        /// <summary>
+        /// The number of covers served: the covers of the restaurant table documents, from the day
+        /// of DateStart on (every day without it), only document DocId when it is set.
+        /// </summary>
+        private int getCoversFrequency(DatabaseEntities db, global::Common.Model.Filter.DocumentLinesFilter filter)
+        {
+            int tableType = (int)DocumentType.Table;
+            var query = db.Documents.AsNoTracking().Where(w => w.Type == tableType && w.Covers > 0);
+            if (filter.DateStart.HasValue)
+            {
+                long dateStart = filter.DateStart.Value.Date.Ticks;
+                query = query.Where(w => w.Date >= dateStart);
+            }
+            if (filter.DocId != 0)
+            {
+                long docId = filter.DocId;
+                query = query.Where(w => w.ID == docId);
+            }
+            return query.Sum(s => s.Covers) ?? 0;
+        }
     }
 }
