@@ -37,7 +37,7 @@ namespace DbManager
             if (filter.Context.HasValue)
             {
                 // Context is stored as an int, so the enum is converted before comparing.
-                whereExp = whereExp.AndAlso(l => l.Context == filter.Context.Value.ToInt(), filter.IsOrLogic);
+                whereExp = whereExp.AndAlso(l => l.Context == (int)filter.Context.Value, filter.IsOrLogic);
             }
 
             if (filter.Enabled.HasValue)

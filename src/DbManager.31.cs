@@ -204,8 +204,8 @@ namespace DbManager
             List<PaymentsLeadgerEntryModel> list = new List<Common.Model.PaymentsLeadgerEntryModel>();
             // The mapping below reads Documents and Payments without null checks, so both are
             // loaded here. Skip needs the ordering, which puts the newest entries first. The
-            // lambda form of Skip and Take sends the page bounds as parameters.
-            var items = db.PaymentsLeadgerEntry.IncludeOptimized(i => i.Documents).IncludeOptimized(i => i.Payments).IncludeOptimized(i => i.Customers).IncludeOptimized(i => i.Suppliers).Where(expr).OrderByDescending(o => o.EntryDate).Skip(() => start).Take(() => stop - start).ToArray();
+            // lambda form of Skip sends the start as a parameter; Take gets the page size as a value.
+            var items = db.PaymentsLeadgerEntry.IncludeOptimized(i => i.Documents).IncludeOptimized(i => i.Payments).IncludeOptimized(i => i.Customers).IncludeOptimized(i => i.Suppliers).Where(expr).OrderByDescending(o => o.EntryDate).Skip(() => start).Take(stop - start).ToArray();
             foreach (var item in items)
             {
                 list.Add(getPaymentsLeadgerEntry(db, item));

@@ -177,7 +177,7 @@ namespace DbManager
                 expr = expr.AndAlso(l => l.Enabled == filter.Enabled, filter.IsOrLogic);
 
             if (filter.Status != null)
-                expr = expr.AndAlso(l => l.Status == filter.Status.Value.ToInt(), filter.IsOrLogic);
+                expr = expr.AndAlso(l => l.Status == (int)filter.Status.Value, filter.IsOrLogic);
 
             return expr;
         }

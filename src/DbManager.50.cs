@@ -258,7 +258,7 @@ namespace DbManager
     private void removeEmptyFormatGroups(DatabaseEntities db)
     {
       // A group counts as empty when no format row points at it.
-      long[] empty = ((IQueryable<RestaurantFormatGroups>) ((DbQuery<RestaurantFormatGroups>) db.RestaurantFormatGroups).AsNoTracking()).Where<RestaurantFormatGroups>((Expression<Func<RestaurantFormatGroups, bool>>) (g => !((IQueryable<RestaurantFormats>) db.RestaurantFormats).Any<RestaurantFormats>((Expression<Func<RestaurantFormats, bool>>) (f => f.GroupId == (long?) g.ID)))).Select<RestaurantFormatGroups, long>((Expression<Func<RestaurantFormatGroups, long>>) (g => g.ID)).ToArray<long>();
+      long[] empty = ((IQueryable<RestaurantFormatGroups>) ((DbQuery<RestaurantFormatGroups>) db.RestaurantFormatGroups).AsNoTracking()).Where<RestaurantFormatGroups>((Expression<Func<RestaurantFormatGroups, bool>>) (g => !((IQueryable<RestaurantFormats>) db.RestaurantFormats).Any<RestaurantFormats>(f => f.GroupId == (long?) g.ID))).Select<RestaurantFormatGroups, long>((Expression<Func<RestaurantFormatGroups, long>>) (g => g.ID)).ToArray<long>();
       if (empty.Length == 0)
         return;
       // Categories and items that use an empty group have FormatGroupId set to null before the

@@ -131,7 +131,7 @@ namespace DbManager
             // Stock is summed over all stock rows. Quantity stays null when the stock collection
             // itself is null.
             r.Quantity = i.Items?.ItemStocks?.Sum(s => s.Quantity);
-            r.AvgCost = i.Items?.ItemsCost?.Average(a => a.AvgCost) ?? 0d;
+            r.AvgCost = i.Items?.ItemsCost?.Average(a => (double?)a.AvgCost) ?? 0d;
 
             return r;
         }
@@ -225,8 +225,8 @@ namespace DbManager
             };
 
             // The average cost covers all cost rows of the item, and 0 is used when there is no
-            // cost collection.
-            r.AvgCost = i.Items?.ItemsCost?.Average(a => a.AvgCost) ?? 0d;
+            // cost row.
+            r.AvgCost = i.Items?.ItemsCost?.Average(a => (double?)a.AvgCost) ?? 0d;
             r.Quantity = i.Items?.ItemStocks?.Sum(s => s.Quantity);
 
             return r;
@@ -318,9 +318,9 @@ namespace DbManager
                                           };
 
             r.Quantity = i.Items?.ItemStocks?.Sum(s => s.Quantity);
-            // The average is taken over every cost row of the item. When the cost collection is
-            // null the value falls back to 0.
-            r.AvgCost = i.Items?.ItemsCost?.Average(a => a.AvgCost) ?? 0d;
+            // The average is taken over every cost row of the item. When the item has no cost
+            // row the value falls back to 0.
+            r.AvgCost = i.Items?.ItemsCost?.Average(a => (double?)a.AvgCost) ?? 0d;
             // LastCost comes from the first cost row only, while AvgCost is averaged over all cost
             // rows.
             r.LastCost = i.Items.ItemsCost?.FirstOrDefault()?.LastCost ?? 0d;

@@ -334,8 +334,8 @@ namespace DbManager
                     }
                     // The second key packs the first eight ASCII bytes of the method name into a
                     // long, so any two names that share their first eight characters produce the
-                    // same key.
-                    db.AddEvent(BitConverter.ToInt64(Encoding.ASCII.GetBytes(nameof(Bag)), 0), BitConverter.ToInt64(Encoding.ASCII.GetBytes("AddOrUpdateBag"), 0), dateTimeUTC.Ticks);
+                    // same key. The entity name is padded with zero bytes to the eight a long needs.
+                    db.AddEvent(BitConverter.ToInt64(Encoding.ASCII.GetBytes(nameof(Bag).PadRight(8, '\0')), 0), BitConverter.ToInt64(Encoding.ASCII.GetBytes("AddOrUpdateBag"), 0), dateTimeUTC.Ticks);
                     return true;
                 }, System.Data.IsolationLevel.ReadCommitted);
             }

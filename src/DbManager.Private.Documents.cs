@@ -284,46 +284,65 @@ namespace DbManager
         /// <summary>
         /// Hands the sales file in directory to Ergon by starting directory/BATCH/Invio_Ticket.bat,
         /// unless the client sends it itself. The document is marked sent once it is handed over,
-        /// and an event records the outcome.
+        /// and an event records the outcome; both happen in the background, after the call returns.
         /// </summary>
         private void sendFileErgon(DocumentsModel documentsConfirmed, string directory, bool sendFromClient)
         {
-            using (var db = new DatabaseEntities(false, 180))
+            // Runs in the background, like sendFileVeltatec: a confirmation calls this inside its
+            // own transaction, which would otherwise hold back the updates below until it ends.
+            System.Threading.Tasks.Task.Run(() =>
             {
-                EventModel model;
-                var eventParams = new string[] { documentsConfirmed.Date.ToString("d"), documentsConfirmed.DocumentCode };
-                try
+                using (var db = new DatabaseEntities(false, 180))
                 {
-                    var sent = sendFromClient;
-                    if (!sent)
+                    EventModel model;
+                    var eventParams = new string[] { documentsConfirmed.Date.ToString("d"), documentsConfirmed.DocumentCode };
+                    try
                     {
-                        var pathToBatch = Path.Combine(directory, "BATCH", "Invio_Ticket.bat");
-                        if (File.Exists(pathToBatch))
+                        var sent = sendFromClient;
+                        if (!sent)
                         {
-                            sent = SchedulerWindowsHelper.ScheduleAndStart("InvioVendutoErgon", pathToBatch);
+                            var pathToBatch = Path.Combine(directory, "BATCH", "Invio_Ticket.bat");
+                            if (File.Exists(pathToBatch))
+                            {
+                                sent = SchedulerWindowsHelper.ScheduleAndStart("InvioVendutoErgon", pathToBatch);
+                            }
+                            else
+                            {
+                                Logger.Error($"File '{pathToBatch}' for send sell not found");
+                            }
+                        }
+
+                        if (sent)
+                        {
+                            db.Documents.Where(w => w.ID == documentsConfirmed.ID).UpdateFromQuery(u => new Documents { Sended = true });
+                            model = new EventModel
+                            {
+                                HeaderKey = "SendFileErgonHeader",
+                                HeaderParams = eventParams,
+                                BodyKey = "SendFileErgondBody",
+                                BodyParams = eventParams,
+                                Priority = Priority.High,
+                                Checked = false,
+                                Timestamp = DateTime.Now
+                            };
                         }
                         else
                         {
-                            Logger.Error($"File '{pathToBatch}' for send sell not found");
+                            model = new EventModel
+                            {
+                                HeaderKey = "SendErrorFileErgonHeader",
+                                HeaderParams = eventParams,
+                                BodyKey = "SendErrorFileErgonBody",
+                                BodyParams = eventParams,
+                                Priority = Priority.High,
+                                Checked = false,
+                                Timestamp = DateTime.Now
+                            };
                         }
                     }
-
-                    if (sent)
+                    catch (Exception ex)
                     {
-                        db.Documents.Where(w => w.ID == documentsConfirmed.ID).UpdateFromQuery(u => new Documents { Sended = true });
-                        model = new EventModel
-                        {
-                            HeaderKey = "SendFileErgonHeader",
-                            HeaderParams = eventParams,
-                            BodyKey = "SendFileErgondBody",
-                            BodyParams = eventParams,
-                            Priority = Priority.High,
-                            Checked = false,
-                            Timestamp = DateTime.Now
-                        };
-                    }
-                    else
-                    {
+                        Logger.Error(ex);
                         model = new EventModel
                         {
                             HeaderKey = "SendErrorFileErgonHeader",
@@ -335,23 +354,9 @@ namespace DbManager
                             Timestamp = DateTime.Now
                         };
                     }
+                    addOrUpdateEvent(db, model);
                 }
-                catch (Exception ex)
-                {
-                    Logger.Error(ex);
-                    model = new EventModel
-                    {
-                        HeaderKey = "SendErrorFileErgonHeader",
-                        HeaderParams = eventParams,
-                        BodyKey = "SendErrorFileErgonBody",
-                        BodyParams = eventParams,
-                        Priority = Priority.High,
-                        Checked = false,
-                        Timestamp = DateTime.Now
-                    };
-                }
-                addOrUpdateEvent(db, model);
-            }
+            });
         }
 
         /// <summary>

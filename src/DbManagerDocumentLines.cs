@@ -139,6 +139,7 @@ namespace DbManager
 				.IncludeOptimized(i => i.CashBarrier)
 				.IncludeOptimized(i => i.Customers)
 				.Where(predicate)
+				.OrderBy(o => o.ID)
 				.Skip(skipNumber)
 				.Take(len)
 				.ToArray();

@@ -154,12 +154,14 @@ namespace DbManager
                 where = where.AndAlso(l => l.Type == (int)filter.DocumentType);
 
             // Dates are stored as ticks, and both bounds are inclusive. A ToDate at 00:00 excludes
-            // any later time on that day.
+            // any later time on that day. The ticks are taken outside the lambdas, because LINQ to
+            // Entities cannot translate Ticks of a nullable date's Value.
+            long fromTicks = filter.FromDate.GetValueOrDefault().Ticks, toTicks = filter.ToDate.GetValueOrDefault().Ticks;
             if (filter.FromDate.HasValue)
-                where = where.AndAlso(l => l.Date >= filter.FromDate.Value.Ticks);
+                where = where.AndAlso(l => l.Date >= fromTicks);
 
             if (filter.ToDate.HasValue)
-                where = where.AndAlso(l => l.Date <= filter.ToDate.Value.Ticks);
+                where = where.AndAlso(l => l.Date <= toTicks);
 
             if (filter.MeatType.HasValue)
                 where = where.AndAlso(l => l.MeatType == (int)filter.MeatType);

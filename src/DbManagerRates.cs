@@ -129,9 +129,9 @@ namespace DbManager
       var array = db.Rates.AsNoTracking<Rates>().Where<Rates>(expression).GroupBy(g => g.Closed).Select(s => new
       {
         Closed = s.Key,
-        RateRemains = s.Sum<Rates>((Func<Rates, double>) (ss => ss.RateRemains)),
+        RateRemains = s.Sum<Rates>((ss => ss.RateRemains)),
         TotalRates = s.Count<Rates>(),
-        Total = s.Sum<Rates>((Func<Rates, double>) (ss => ss.RateValue))
+        Total = s.Sum<Rates>((ss => ss.RateValue))
       }).ToArray();
       GetSummaryRatesResponse summaryRates = new GetSummaryRatesResponse();
       // Total and TotalRates add up both groups. The RateRemains of the closed group goes to

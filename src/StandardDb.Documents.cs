@@ -146,7 +146,7 @@ namespace DbManager
                 var docsDb = listDoc.Where(expr)
                     .OrderByDescending(o => new { o.Date, o.Code })
                     .Skip(() => start)
-                    .Take(() => stop - start)
+                    .Take(stop - start)
                     .ToArray(); //Materializing
 
                 foreach (var doc in docsDb)

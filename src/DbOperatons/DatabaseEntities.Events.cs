@@ -8,16 +8,15 @@ namespace DbManager.DbOperatons
     public partial class DatabaseEntities
     {
         /// <summary>
-        /// Records at once (inside the current transaction, if any) that an entity was changed: entityKey and
+        /// Records (inside the current transaction, if any) that an entity was changed: entityKey and
         /// operationKey are up to eight ASCII characters packed into a long, stored back as text in HeaderKey and
-        /// BodyKey; timestampTicks goes to Timestamp. The event starts unchecked with priority 0. Other pending
-        /// changes of the context are not saved.
+        /// BodyKey; timestampTicks goes to Timestamp. The event starts unchecked with priority 0. It is saved
+        /// together with the other pending changes of the context, which callers rely on to store them.
         /// </summary>
         public void AddEvent(long entityKey, long operationKey, long timestampTicks)
         {
-            this.Database.ExecuteSqlCommand(
-                "INSERT INTO Events (HeaderKey, BodyKey, Priority, Checked, Timestamp) VALUES ({0}, {1}, {2}, {3}, {4})",
-                UnpackKey(entityKey), UnpackKey(operationKey), 0, false, timestampTicks);
+            this.Events.Add(new Events { HeaderKey = UnpackKey(entityKey), BodyKey = UnpackKey(operationKey), Priority = 0, Checked = false, Timestamp = timestampTicks });
+            this.SaveChanges();
         }
 
         /// <summary>

@@ -26,6 +26,23 @@ namespace EfExtensions
     {
         const int Chunk = 500;
 
+        /// <summary>
+        /// Loads the tree's paths; a filter that reads the root entity is loaded root by root,
+        /// with that root's values.
+        /// </summary>
+        public static void Load(DbContext context, Type parentType, List<object> parents, IncludeTree tree)
+        {
+            if (!tree.UsesRoot)
+            {
+                Load(context, parentType, parents, tree.Roots);
+                return;
+            }
+            foreach (var parent in parents)
+            {
+                Load(context, parentType, new List<object> { parent }, tree.BindRoot(parent).Roots);
+            }
+        }
+
         public static void Load(DbContext context, Type parentType, List<object> parents, List<IncludeNode> nodes)
         {
             if (parents.Count == 0 || nodes.Count == 0)

@@ -71,7 +71,7 @@ namespace EfExtensions
         public IEnumerator<T> GetEnumerator()
         {
             var list = inner.ToList();
-            IncludeLoader.Load(EntityModel.ContextOf(inner), typeof(T), list.Cast<object>().ToList(), tree.Roots);
+            IncludeLoader.Load(EntityModel.ContextOf(inner), typeof(T), list.Cast<object>().ToList(), tree);
             return list.GetEnumerator();
         }
 
@@ -124,7 +124,7 @@ namespace EfExtensions
             var result = inner.Execute<TResult>(expression);
             if (result != null && rootType.IsInstanceOfType(result))
             {
-                IncludeLoader.Load(EntityModel.ContextOf(source), rootType, new List<object> { result }, tree.Roots);
+                IncludeLoader.Load(EntityModel.ContextOf(source), rootType, new List<object> { result }, tree);
             }
             return result;
         }
@@ -134,7 +134,7 @@ namespace EfExtensions
             var result = inner.Execute(expression);
             if (result != null && rootType.IsInstanceOfType(result))
             {
-                IncludeLoader.Load(EntityModel.ContextOf(source), rootType, new List<object> { result }, tree.Roots);
+                IncludeLoader.Load(EntityModel.ContextOf(source), rootType, new List<object> { result }, tree);
             }
             return result;
         }

@@ -14,6 +14,12 @@ namespace EfExtensions
         public List<MethodCallExpression> Filter = new List<MethodCallExpression>();
         public List<IncludeNode> Children = new List<IncludeNode>();
 
+        /// <summary>
+        /// The parameter of the include path when the filter reads the root entity through it
+        /// (x => x.Lines.Select(l => l.Item.Stocks.Where(s => s.WarehouseId == x.Warehouse))), else null.
+        /// </summary>
+        public ParameterExpression Root;
+
         public bool IsCollection
         {
             get { return ChildType != Navigation.PropertyType; }
@@ -45,6 +51,14 @@ namespace EfExtensions
             Expression current = Expression.Property(parent, Navigation);
             foreach (var call in Filter)
             {
+                if (!IsCollection)
+                {
+                    // A Where on a reference keeps the related row only when it matches.
+                    var predicate = (LambdaExpression)call.Arguments[1];
+                    var test = new ParameterReplacer(predicate.Parameters[0], current).Visit(predicate.Body);
+                    current = Expression.Condition(test, current, Expression.Constant(null, current.Type));
+                    continue;
+                }
                 var method = call.Method;
                 var arguments = new List<Expression> { current };
                 arguments.AddRange(call.Arguments.Skip(1));
@@ -58,8 +72,26 @@ namespace EfExtensions
             var copy = new IncludeNode();
             copy.Navigation = Navigation;
             copy.Filter = new List<MethodCallExpression>(Filter);
+            copy.Root = Root;
             copy.Children = Children.Select(c => c.Clone()).ToList();
             return copy;
+        }
+    }
+
+    internal sealed class ParameterReplacer : ExpressionVisitor
+    {
+        readonly ParameterExpression parameter;
+        readonly Expression replacement;
+
+        public ParameterReplacer(ParameterExpression parameter, Expression replacement)
+        {
+            this.parameter = parameter;
+            this.replacement = replacement;
+        }
+
+        protected override Expression VisitParameter(ParameterExpression node)
+        {
+            return node == parameter ? replacement : base.VisitParameter(node);
         }
     }
 
@@ -89,8 +121,62 @@ namespace EfExtensions
                 if (step.Filter.Count > 0)
                 {
                     node.Filter = step.Filter;
+                    node.Root = step.Filter.Any(f => Uses(f, path.Parameters[0])) ? path.Parameters[0] : null;
                 }
                 level = node.Children;
+            }
+        }
+
+        public bool UsesRoot
+        {
+            get { return Nodes(Roots).Any(n => n.Root != null); }
+        }
+
+        /// <summary>
+        /// A copy whose filters read the given root entity's values in place of the path parameter.
+        /// </summary>
+        public IncludeTree BindRoot(object root)
+        {
+            var copy = Clone();
+            foreach (var node in Nodes(copy.Roots).Where(n => n.Root != null))
+            {
+                var value = Expression.Constant(root, node.Root.Type);
+                node.Filter = node.Filter.Select(f => (MethodCallExpression)new ParameterReplacer(node.Root, value).Visit(f)).ToList();
+                node.Root = null;
+            }
+            return copy;
+        }
+
+        static IEnumerable<IncludeNode> Nodes(List<IncludeNode> level)
+        {
+            return level.SelectMany(n => new[] { n }.Concat(Nodes(n.Children)));
+        }
+
+        static bool Uses(Expression expression, ParameterExpression parameter)
+        {
+            var found = false;
+            new ParameterFinder(parameter, () => found = true).Visit(expression);
+            return found;
+        }
+
+        sealed class ParameterFinder : ExpressionVisitor
+        {
+            readonly ParameterExpression parameter;
+            readonly Action found;
+
+            public ParameterFinder(ParameterExpression parameter, Action found)
+            {
+                this.parameter = parameter;
+                this.found = found;
+            }
+
+            protected override Expression VisitParameter(ParameterExpression node)
+            {
+                if (node == parameter)
+                {
+                    found();
+                }
+                return node;
             }
         }
 

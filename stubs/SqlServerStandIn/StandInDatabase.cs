@@ -136,6 +136,7 @@ namespace SqlServerStandIn
                     e.AddDependencyResolver(new SingletonDependencyResolver<DbProviderServices>(services, ProviderInvariantName), true);
                     e.AddDependencyResolver(new SingletonDependencyResolver<IProviderInvariantName>(new InvariantName(ProviderInvariantName), SQLiteFactory.Instance), true);
                 };
+                System.Data.Entity.Infrastructure.Interception.DbInterception.Add(new ApplyToJoin());
                 registered = true;
             }
         }

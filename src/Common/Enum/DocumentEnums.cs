@@ -14,7 +14,8 @@ namespace Common.Enum
         DocWarehouseAdj = 6,
         StockBalance = 7,
         Ticket = 8,
-        Table = 9,
+        /// <summary>Order of a restaurant table: stored as type 8, the type the code looks for open table orders by.</summary>
+        Table = Ticket,
         RestaurantSell = 10,
         RestaurantOrder = 11,
         SellCashBarrier = 12,

@@ -1,13 +1,14 @@
 namespace Common.Enum
 {
     /// <summary>
-    /// Kind of imported record, stored as int in ImportsBuffer.ImportType.
+    /// Kind of imported record, stored as int in ImportsBuffer.ImportType. Items rows are read back
+    /// as Anagrafiche (the same value); 20 to 23 are the mobile rows.
     /// </summary>
     public enum ImportType
     {
-        Anagrafiche = 0,
+        Anagrafiche = 1,
         Items = 1,
-        Item = 1,
+        Item = 20,
         Categories = 2,
         Barcode = 3,
         Rifatt = 4,
@@ -20,9 +21,9 @@ namespace Common.Enum
         PriceList = 10,
         App = 11,
         DeleteOldImport = 12,
-        Mobile = 13,
-        MobileCompleteUpload = 14,
-        DeleteMobile = 15
+        Mobile = 21,
+        MobileCompleteUpload = 22,
+        DeleteMobile = 23
     }
 
     /// <summary>
