@@ -8,7 +8,7 @@
 --
 -- Dates are stored as .NET ticks (100 ns since 0001-01-01) in bigint columns. Line and document
 -- types are the numbers of Common.Enum.DocumentLineType and DocumentType, as the library stores
--- them: DocumentType 12 = SellCashBarrier, 14 = CustomerDeliveryNote, 15 = CustomerInvoice;
+-- them: DocumentType 12 = SellCashBarrier, 2 = CustomerDeliveryNote, 1 = CustomerInvoice;
 -- DocumentLineType 2 = Item.
 
 SET ANSI_NULLS ON;
@@ -199,7 +199,7 @@ LEFT JOIN dbo.VAT V ON V.ID = I.VAT
 LEFT JOIN dbo.ItemVariant IV ON IV.ID = DL.Variant1
 LEFT JOIN dbo.CashBarrier CB ON CB.ID = DL.CashId
 CROSS APPLY (SELECT dbo.ToDateTime(ISNULL(DL.DateTimeTicket, D.Date)) AS Quando) X
-WHERE D.Type IN (12, 14, 15) AND DL.LineType = 2;
+WHERE D.Type IN (12, 2, 1) AND DL.LineType = 2;
 GO
 
 -- Item ledger entries with their document, line, warehouse and stock (entity vwMovimento, the
