@@ -147,7 +147,6 @@ namespace DbManager
             if (documentsModel.ID == 0)
             {
                 documents = new Documents() { CreationDate = DateTime.Now.Ticks, CreatedBy = documentsModel.UpdateBy };
-                documents = db.Documents.Add(documents);
             }
             else
             {

@@ -280,7 +280,7 @@ namespace DbManager
     {
       // Per-context cache held in a ConditionalWeakTable, so an entry lives only as long as its
       // DatabaseEntities. An item with no cached entry gets an empty array, never null.
-      return !DbManager._formatPricesByItem.GetValue(db, (ConditionalWeakTable<DatabaseEntities, Dictionary<long, RestaurantItemFormatPriceModel[]>>.CreateValueCallback) (d => new Dictionary<long, RestaurantItemFormatPriceModel[]>())).TryGetValue(itemId, out RestaurantItemFormatPriceModel[] restaurantItemFormatPriceModelArray) ? new RestaurantItemFormatPriceModel[0] : restaurantItemFormatPriceModelArray;
+      return !DbManager._formatPricesByItem.GetValue(db, (ConditionalWeakTable<DatabaseEntities, Dictionary<long, RestaurantItemFormatPriceModel[]>>.CreateValueCallback) buildFormatPricesByItem).TryGetValue(itemId, out RestaurantItemFormatPriceModel[] restaurantItemFormatPriceModelArray) ? new RestaurantItemFormatPriceModel[0] : restaurantItemFormatPriceModelArray;
     }
   }
 }

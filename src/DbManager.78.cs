@@ -536,7 +536,7 @@ namespace DbManager
             Func<double?, double> toD = (d) => d > 0 ? (double)d.Value : 0;
 
             var warehouseID = filter.Warehouse.ID;
-            ItemStocks[] itemsStock = null;
+            ItemStocks[] itemsStock = { };
 
             if (filter.Promo != 2)
             {
@@ -721,7 +721,7 @@ namespace DbManager
 
                 var reduced = (from Item in db.Items
                                where itemIds.Contains(Item.ID) && Item.ItemsQuantityType == Common.Enum.ItemsQuantityType.LOADED
-                               select new ItemStockSmall() { Description = Item.Description, ItemCode = Item.ItemCode, Id = Item.ID, Quantity = Item.ItemStocks.Sum(s => (decimal?)s.Quantity), VatVal = (decimal)Item.VAT1.VatValue } ).Distinct().ToDictionary(x => x.Id, x => x);
+                               select new ItemStockSmall() { Description = Item.Description, ItemCode = Item.ItemCode, Id = Item.ID, Quantity = Item.ItemStocks.Sum(s => (double?)s.Quantity), VatVal = (double)Item.VAT1.VatValue } ).Distinct().ToDictionary(x => x.Id, x => x);
                 double totalQtdSold = 0, totalPrice = 0;
                 foreach (var curr in res)
                 {

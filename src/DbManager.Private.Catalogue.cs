@@ -300,6 +300,18 @@ namespace DbManager
                 .ToDictionary(k => k.ID, v => new MenuFormatNode { Parent = v.MainCategory, FormatGroupId = v.FormatGroupId });
         }
 
+        /// <summary>
+        /// Format prices of every item, read once per context for getItemFormatPrices.
+        /// </summary>
+        private Dictionary<long, Common.Model.RestaurantItemFormatPriceModel[]> buildFormatPricesByItem(DatabaseEntities db)
+        {
+            return db.RestaurantItemFormatPrices.AsNoTracking()
+                .Select(s => new { s.ItemId, s.FormatId, s.Price })
+                .ToArray()
+                .GroupBy(g => g.ItemId)
+                .ToDictionary(k => k.Key, v => v.Select(s => new Common.Model.RestaurantItemFormatPriceModel { FormatId = s.FormatId, Price = s.Price }).ToArray());
+        }
+
         #endregion
     }
 }

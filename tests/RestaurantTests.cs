@@ -135,11 +135,10 @@ namespace DbManager.Tests
                 new RestaurantItemFormatPriceModel { FormatId = small.ID, Price = 6 },
                 new RestaurantItemFormatPriceModel { FormatId = large.ID, Price = 8.456 },
             });
-            using (var db = new DatabaseEntities(false))
-                Assert.Equal(new[] { 6, 8.46 }, db.RestaurantItemFormatPrices.OrderBy(p => p.Price).Select(p => p.Price).ToArray());
+            Library.Instance(out IDbItems items);
+            Assert.Equal(new[] { (small.ID, 6), (large.ID, 8.46) }, items.GetItem(item.ID, new ItemsFilter(false, false, false)).FormatPrices.OrderBy(p => p.Price).Select(p => (p.FormatId, p.Price)).ToArray());
 
             Assert.True(restaurant.DeleteRestaurantFormats(new[] { small, large }));
-            Library.Instance(out IDbItems items);
             Assert.Null(items.GetItem(item.ID, new ItemsFilter(false, false, false)).FormatGroupId);
             using (var db = new DatabaseEntities(false))
                 Assert.False(db.RestaurantItemFormatPrices.Any() || db.RestaurantFormatGroups.Any());

@@ -1,6 +1,7 @@
 // Stands in for Microsoft SQL Server: a SQLite database file (System.Data.SQLite with its EF6
-// provider) holding every table of the library's EF model and the views the library reads, set
-// as the library's database. Databases of other servers are further files in the same folder.
+// provider) holding every table of the library's EF model and the views the library reads (the
+// library's Views.sql), set as the library's database. Databases of other servers are further
+// files in the same folder.
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -76,7 +77,8 @@ namespace SqlServerStandIn
         /// <summary>
         /// The connection string of a database file. MapIsolationLevels lets the library ask for
         /// READ UNCOMMITTED and the other levels SQL Server has; the write-ahead log lets other
-        /// connections read while one writes, as SQL Server's readers do.
+        /// connections read while one writes, as SQL Server's readers do. Dates are Julian day
+        /// numbers, so that a date plus a number of days is a date, as with SQL Server's datetime.
         /// </summary>
         public static string ConnectionString(string path)
         {
@@ -85,6 +87,7 @@ namespace SqlServerStandIn
             builder.Flags = SQLiteConnectionFlags.Default | SQLiteConnectionFlags.MapIsolationLevels;
             builder.DefaultTimeout = 30;
             builder.JournalMode = SQLiteJournalModeEnum.Wal;
+            builder.DateTimeFormat = SQLiteDateFormats.JulianDay;
             return builder.ConnectionString;
         }
 
@@ -137,17 +140,20 @@ namespace SqlServerStandIn
                     e.AddDependencyResolver(new SingletonDependencyResolver<IProviderInvariantName>(new InvariantName(ProviderInvariantName), SQLiteFactory.Instance), true);
                 };
                 System.Data.Entity.Infrastructure.Interception.DbInterception.Add(new ApplyToJoin());
+                SQLiteFunction.RegisterFunction(typeof(DateTimeFromParts));
                 registered = true;
             }
         }
 
         /// <summary>
         /// CREATE TABLE for every entity set of the store model (SQLite's EF provider writes no
-        /// DDL), then the views of Views.sql in place of the tables of the same name.
+        /// DDL), then the statements of Views.sql, whose views stand in place of the tables of the
+        /// same name.
         /// </summary>
         static void CreateSchema(string path)
         {
-            var views = Views();
+            var views = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            var viewStatements = ViewStatements(views);
             var statements = new List<string>();
             using (var context = new DatabaseEntities(new SQLiteConnection(ConnectionString(path))))
             {
@@ -156,14 +162,14 @@ namespace SqlServerStandIn
                 foreach (var set in container.BaseEntitySets.OfType<EntitySet>())
                 {
                     var table = set.Table ?? set.Name;
-                    if (views.ContainsKey(table))
+                    if (views.Contains(table))
                     {
                         continue;
                     }
                     statements.Add(CreateTable(table, set.ElementType));
                 }
             }
-            statements.AddRange(views.Values);
+            statements.AddRange(viewStatements);
             using (var connection = new SQLiteConnection(ConnectionString(path)))
             {
                 connection.Open();
@@ -240,12 +246,12 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// The views of Views.sql (a resource of this assembly), by name: each statement
-        /// "CREATE VIEW name AS ..." ends with a line holding only "GO".
+        /// The statements of the library's Views.sql (a resource of this assembly), each ending
+        /// with a line holding only "GO"; adds the names of the views it creates to the set.
         /// </summary>
-        static Dictionary<string, string> Views()
+        static List<string> ViewStatements(HashSet<string> views)
         {
-            var views = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            var statements = new List<string>();
             string text;
             using (var stream = typeof(StandInDatabase).Assembly.GetManifestResourceStream("SqlServerStandIn.Views.sql"))
             using (var reader = new StreamReader(stream))
@@ -254,13 +260,37 @@ namespace SqlServerStandIn
             }
             foreach (var part in Regex.Split(text, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
             {
-                var match = Regex.Match(part, @"CREATE\s+VIEW\s+(\w+)", RegexOptions.IgnoreCase);
+                var statement = Regex.Replace(part, @"^\s*--.*$", "", RegexOptions.Multiline).Trim();
+                if (statement.Length == 0)
+                {
+                    continue;
+                }
+                var match = Regex.Match(statement, @"^CREATE\s+VIEW\s+(\w+)", RegexOptions.IgnoreCase);
                 if (match.Success)
                 {
-                    views[match.Groups[1].Value] = part.Substring(match.Index).Trim();
+                    views.Add(match.Groups[1].Value);
                 }
+                statements.Add(statement);
             }
-            return views;
+            return statements;
+        }
+
+        /// <summary>
+        /// SQL Server's DATETIMEFROMPARTS(year, month, day, hour, minute, seconds, milliseconds),
+        /// which SQLite lacks: NULL when an argument is NULL.
+        /// </summary>
+        [SQLiteFunction(Name = "DATETIMEFROMPARTS", Arguments = 7, FuncType = FunctionType.Scalar)]
+        sealed class DateTimeFromParts : SQLiteFunction
+        {
+            public override object Invoke(object[] args)
+            {
+                if (args.Any(a => a == null || a is DBNull))
+                {
+                    return DBNull.Value;
+                }
+                var parts = args.Select(a => Convert.ToInt32(a)).ToArray();
+                return new DateTime(parts[0], parts[1], parts[2], parts[3], parts[4], parts[5], parts[6]);
+            }
         }
 
         sealed class InvariantName : IProviderInvariantName

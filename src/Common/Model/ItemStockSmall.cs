@@ -8,8 +8,8 @@ namespace Common.Model
 
         public string ItemCode { get; set; }
 
-        public decimal? Quantity { get; set; }
+        public double? Quantity { get; set; }
 
-        public decimal VatVal { get; set; }
+        public double VatVal { get; set; }
     }
 }

@@ -68,8 +68,8 @@ namespace Common.Model
 
         public string VatNat { get; set; }
 
-        public decimal VatValue { get; set; }
+        public double VatValue { get; set; }
 
-        public decimal VatValueForOntTotalRemaining { get; set; }
+        public double VatValueForOntTotalRemaining { get; set; }
     }
 }

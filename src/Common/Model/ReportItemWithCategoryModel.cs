@@ -48,6 +48,6 @@ namespace Common.Model
 
         public string VatNat { get; set; }
 
-        public decimal VatValue { get; set; }
+        public double VatValue { get; set; }
     }
 }
