@@ -15,11 +15,6 @@ namespace Common.Helper
             return Math.Round(value, decimals, MidpointRounding.AwayFromZero);
         }
 
-        public static decimal RoundHalfAwayFromZero(decimal value, int decimals)
-        {
-            return Math.Round(value, decimals, MidpointRounding.AwayFromZero);
-        }
-
         /// <summary>
         /// Cuts the value to the given decimals without rounding (2.349 to 2 decimals gives 2.34).
         /// </summary>
@@ -29,10 +24,5 @@ namespace Common.Helper
             return Math.Truncate(value * factor) / factor;
         }
     
-        public static decimal RoundTruncate(decimal value, int decimals)
-        {
-            decimal factor = (decimal)Math.Pow(10, decimals);
-            return Math.Truncate(value * factor) / factor;
-        }
     }
 }

@@ -18,11 +18,6 @@ namespace Common.Helper.Extention
             return value.HasValue ? (T)System.Enum.ToObject(typeof(T), value.Value) : default(T);
         }
 
-        public static T? ToEnumOrNull<T>(this int value) where T : struct, System.Enum
-        {
-            return (T)System.Enum.ToObject(typeof(T), value);
-        }
-
         public static T? ToEnumOrNull<T>(this int? value) where T : struct, System.Enum
         {
             return value.HasValue ? (T)System.Enum.ToObject(typeof(T), value.Value) : (T?)null;
@@ -33,59 +28,5 @@ namespace Common.Helper.Extention
             return (T)System.Enum.ToObject(typeof(T), value);
         }
 
-        public static T ToEnum<T>(this long? value) where T : struct, System.Enum
-        {
-            return value.HasValue ? (T)System.Enum.ToObject(typeof(T), value.Value) : default(T);
-        }
-
-        public static T? ToEnumOrNull<T>(this long value) where T : struct, System.Enum
-        {
-            return (T)System.Enum.ToObject(typeof(T), value);
-        }
-
-        public static T? ToEnumOrNull<T>(this long? value) where T : struct, System.Enum
-        {
-            return value.HasValue ? (T)System.Enum.ToObject(typeof(T), value.Value) : (T?)null;
-        }
-
-        public static T ToEnum<T>(this short value) where T : struct, System.Enum
-        {
-            return (T)System.Enum.ToObject(typeof(T), value);
-        }
-
-        public static T ToEnum<T>(this short? value) where T : struct, System.Enum
-        {
-            return value.HasValue ? (T)System.Enum.ToObject(typeof(T), value.Value) : default(T);
-        }
-
-        public static T? ToEnumOrNull<T>(this short value) where T : struct, System.Enum
-        {
-            return (T)System.Enum.ToObject(typeof(T), value);
-        }
-
-        public static T? ToEnumOrNull<T>(this short? value) where T : struct, System.Enum
-        {
-            return value.HasValue ? (T)System.Enum.ToObject(typeof(T), value.Value) : (T?)null;
-        }
-
-        public static T ToEnum<T>(this byte value) where T : struct, System.Enum
-        {
-            return (T)System.Enum.ToObject(typeof(T), value);
-        }
-
-        public static T ToEnum<T>(this byte? value) where T : struct, System.Enum
-        {
-            return value.HasValue ? (T)System.Enum.ToObject(typeof(T), value.Value) : default(T);
-        }
-
-        public static T? ToEnumOrNull<T>(this byte value) where T : struct, System.Enum
-        {
-            return (T)System.Enum.ToObject(typeof(T), value);
-        }
-
-        public static T? ToEnumOrNull<T>(this byte? value) where T : struct, System.Enum
-        {
-            return value.HasValue ? (T)System.Enum.ToObject(typeof(T), value.Value) : (T?)null;
-        }
     }
 }

@@ -12,14 +12,6 @@ namespace Common.Helper.Extention
             return new DateTime(ticks);
         }
 
-        /// <summary>
-        /// Null gives DateTime.MinValue.
-        /// </summary>
-        public static DateTime ToDateTime(this long? ticks)
-        {
-            return new DateTime(ticks.GetValueOrDefault());
-        }
-
         public static DateTime? ToDatetimeOrNull(this long ticks)
         {
             return new DateTime(ticks);
@@ -35,12 +27,5 @@ namespace Common.Helper.Extention
             return new TimeSpan(ticks);
         }
 
-        /// <summary>
-        /// Null gives TimeSpan.Zero.
-        /// </summary>
-        public static TimeSpan ToTimeSpan(this long? ticks)
-        {
-            return new TimeSpan(ticks.GetValueOrDefault());
-        }
     }
 }

@@ -14,21 +14,6 @@ namespace Common.Helper.Extention
             return Convert.ToInt32(value);
         }
 
-        public static int ToInt(this double? value)
-        {
-            return Convert.ToInt32(value.GetValueOrDefault());
-        }
-
-        public static int ToInt(this decimal value)
-        {
-            return Convert.ToInt32(value);
-        }
-
-        public static int ToInt(this decimal? value)
-        {
-            return Convert.ToInt32(value.GetValueOrDefault());
-        }
-
         public static int ToInt(this int? value)
         {
             return value.GetValueOrDefault();
