@@ -352,7 +352,7 @@ namespace DbManager.Tests
         {
             var b = Basics();
             global::DbManager.DbManager.Instance(out IDbItems items, out IDbServerSlave slaves, out IDbPriceGroups groups);
-            var shop = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Shop", Ip = "10.0.0.2", Enabled = true, ServerType = ServerType.Slave });
+            var shop = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Shop", Ip = "127.0.0.12", Enabled = true, ServerType = ServerType.Slave });
             var saved = GlobalServerProperty.Instance().ServerType;
             try
             {

@@ -276,7 +276,7 @@ namespace DbManager.Tests
         public void Server_slaves_job_and_assignment_to_warehouses_once()
         {
             Db.Instance(out IDbServerSlave slaves, out IDbWarehouse warehouses);
-            var shop = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Shop 1", Ip = "10.0.0.1", Port = 8080, ServerType = ServerType.Slave, DbName = " shop1 ", DbAddress = " " });
+            var shop = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Shop 1", Ip = "127.0.0.11", Port = 8080, ServerType = ServerType.Slave, DbName = " shop1 ", DbAddress = " " });
             var spare = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Spare" });
             var warehouse = warehouses.AddOrUpdateWarehouse(new WarehouseModel { Warehouse = "Main", UpdateDate = Now, ServerMaps = NoMaps });
 

@@ -148,7 +148,7 @@ namespace DbManager.Tests
         public void Printers_are_stored_listed_filtered_counted_updated_and_deleted()
         {
             Library.Instance(out IDbRestaurant restaurant);
-            var kitchen = restaurant.AddOrUpdateRestaurantPrinter(new RestaurantPrinterModel { Printer = "Kitchen", Context = (PrinterContext)1, Address = "10.0.0.5", Port = 9100, Enabled = true, ServerMaps = NoMaps });
+            var kitchen = restaurant.AddOrUpdateRestaurantPrinter(new RestaurantPrinterModel { Printer = "Kitchen", Context = (PrinterContext)1, Address = "127.0.0.15", Port = 9100, Enabled = true, ServerMaps = NoMaps });
             restaurant.AddOrUpdateRestaurantPrinter(new RestaurantPrinterModel { Printer = "Bar", Context = (PrinterContext)2, ServerMaps = NoMaps });
 
             Assert.Equal(new[] { "Kitchen" }, restaurant.GetRestaurantPrinters(new RestaurantPrintersFilter { Enabled = true, All = true }).Select(p => p.Printer).ToArray());
@@ -156,7 +156,7 @@ namespace DbManager.Tests
             kitchen.Port = 9101;
             kitchen.ServerMaps = NoMaps;
             Assert.Equal(9101, restaurant.AddOrUpdateRestaurantPrinter(kitchen).Port);
-            Assert.Equal("10.0.0.5", restaurant.GetRestaurantPrinter(kitchen.ID).Address);
+            Assert.Equal("127.0.0.15", restaurant.GetRestaurantPrinter(kitchen.ID).Address);
             Assert.True(restaurant.DeleteRestaurantPrinters(new[] { kitchen }));
             Assert.Null(restaurant.GetRestaurantPrinter(kitchen.ID));
         }
