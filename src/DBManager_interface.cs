@@ -95,7 +95,7 @@ namespace DbManager
 
                                     foreach (var ticketModel in importDocumentModel.Ticket)
                                     {
-                                        addOrUpdateTicketsType(db, ticketModel);
+                                        addOrUpdateDocuments(db, ticketModel, true);
                                     }
                                     break;
                                 //Gestione Listini

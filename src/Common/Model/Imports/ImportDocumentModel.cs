@@ -37,7 +37,7 @@ namespace Common.Model.Imports
 
         public long SupplierId { get; set; }
 
-        public List<TicketsTypeModel> Ticket { get; set; }
+        public List<DocumentsModel> Ticket { get; set; }
 
         public UMs UM { get; set; }
 
@@ -46,7 +46,7 @@ namespace Common.Model.Imports
         public ImportDocumentModel()
         {
             Documents = new List<DocumentsModel>();
-            Ticket = new List<TicketsTypeModel>();
+            Ticket = new List<DocumentsModel>();
         }
 
         public ImportDocumentModel(string documentNumber, ImportType importType)
