@@ -3,7 +3,6 @@ using System.Data.Entity;
 using System.Linq;
 using Common.Model.Filter;
 using Common.Helper.Extention;
-using static DbManager.DbOperatons.GenerateCode;
 
 namespace DbManager
 {

@@ -13,7 +13,6 @@ namespace DbManager.DbOperatons
         public long? SupplierID { get; set; }
         public long? DepartmentID { get; set; }
         public long? IngredientID { get; set; }
-        public long UpdateDate { get; set; }
 
         [ForeignKey("GroupsID")]
         [InverseProperty("GroupLines")]

@@ -9,7 +9,6 @@ namespace DbManager.DbOperatons
         public long ID { get; set; }
         public long ID_SellPromo { get; set; }
         public long ID_Item { get; set; }
-        public string Code { get; set; }
         public double PriceDiscount { get; set; }
         public int Pieces { get; set; }
         public bool? OnlyFidelity { get; set; }

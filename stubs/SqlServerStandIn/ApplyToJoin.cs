@@ -1,3 +1,4 @@
+// Part of the stand-in for Microsoft SQL Server: rewrites the APPLY queries that SQLite cannot run.
 using System.Collections.Generic;
 using System.Data.Entity.Core.Common.CommandTrees;
 using System.Data.Entity.Core.Common.CommandTrees.ExpressionBuilder;
