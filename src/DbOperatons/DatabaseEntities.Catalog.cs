@@ -42,16 +42,8 @@ namespace DbManager.DbOperatons
                 .OrderBy(o => o.ID)
                 .ToArray()
                 .ToLookup(k => k.ItemId);
-            Dictionary<long, double> prices = this.PriceTable.AsNoTracking()
-                .Where(w => itemIds.Contains(w.ItemID) && w.PriceGroupID == priceGroupId)
-                .ToArray()
-                .GroupBy(g => g.ItemID)
-                .ToDictionary(k => k.Key, v => v.First().Price);
-            Dictionary<long, double> stocks = this.ItemStocks.AsNoTracking()
-                .Where(w => itemIds.Contains(w.ItemId) && w.WarehouseId == warehouseId)
-                .ToArray()
-                .GroupBy(g => g.ItemId)
-                .ToDictionary(k => k.Key, v => v.Sum(s => s.Quantity));
+            Dictionary<long, double> prices = PricesOf(itemIds, priceGroupId).ToDictionary(k => k.Key, v => v.Value.Price);
+            Dictionary<long, double> stocks = StocksOf(itemIds, warehouseId);
             var lastBuys = this.ItemLeadgerEntry.AsNoTracking()
                 .Where(w => itemIds.Contains(w.ItemId) && w.WarehouseId == warehouseId && w.SupplierId != null && w.Quantity > 0)
                 .Select(s => new { s.ItemId, s.EntryDate, s.Quantity, s.ID })

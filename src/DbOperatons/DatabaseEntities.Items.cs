@@ -39,16 +39,8 @@ namespace DbManager.DbOperatons
             List<long> departmentIds = items.Where(w => w.Department.HasValue).Select(s => s.Department.Value).Distinct().ToList();
             List<long> vatIds = items.Select(s => s.VAT).Distinct().ToList();
 
-            Dictionary<long, PriceTable> prices = this.PriceTable.AsNoTracking()
-                .Where(w => itemIds.Contains(w.ItemID) && w.PriceGroupID == priceGroupId)
-                .ToArray()
-                .GroupBy(g => g.ItemID)
-                .ToDictionary(k => k.Key, v => v.First());
-            Dictionary<long, double> stocks = this.ItemStocks.AsNoTracking()
-                .Where(w => itemIds.Contains(w.ItemId) && w.WarehouseId == warehouseId)
-                .ToArray()
-                .GroupBy(g => g.ItemId)
-                .ToDictionary(k => k.Key, v => v.Sum(s => s.Quantity));
+            Dictionary<long, PriceTable> prices = PricesOf(itemIds, priceGroupId);
+            Dictionary<long, double> stocks = StocksOf(itemIds, warehouseId);
             Dictionary<long, ItemsCost> costs = this.ItemsCost.AsNoTracking()
                 .Where(w => itemIds.Contains(w.ItemId) && w.WarehouseId == warehouseId)
                 .ToArray()
@@ -304,6 +296,30 @@ namespace DbManager.DbOperatons
                 .ToArray()
                 .GroupBy(g => g.ID_Item)
                 .ToDictionary(k => k.Key, v => v.Min(m => m.PriceDiscount));
+        }
+
+        /// <summary>
+        /// The first price row of each item in the price group.
+        /// </summary>
+        private Dictionary<long, PriceTable> PricesOf(List<long> itemIds, long? priceGroupId)
+        {
+            return this.PriceTable.AsNoTracking()
+                .Where(w => itemIds.Contains(w.ItemID) && w.PriceGroupID == priceGroupId)
+                .ToArray()
+                .GroupBy(g => g.ItemID)
+                .ToDictionary(k => k.Key, v => v.First());
+        }
+
+        /// <summary>
+        /// The stock of each item in the warehouse, summed over its stock rows.
+        /// </summary>
+        private Dictionary<long, double> StocksOf(List<long> itemIds, long? warehouseId)
+        {
+            return this.ItemStocks.AsNoTracking()
+                .Where(w => itemIds.Contains(w.ItemId) && w.WarehouseId == warehouseId)
+                .ToArray()
+                .GroupBy(g => g.ItemId)
+                .ToDictionary(k => k.Key, v => v.Sum(s => s.Quantity));
         }
     }
 }

@@ -31,16 +31,8 @@ namespace DbManager.DbOperatons
             List<long> departmentIds = rows.Where(w => w.Item.Department.HasValue).Select(s => s.Item.Department.Value).Distinct().ToList();
             List<long> vatIds = rows.Select(s => s.Item.VAT).Distinct().ToList();
 
-            Dictionary<long, PriceTable> prices = this.PriceTable.AsNoTracking()
-                .Where(w => itemIds.Contains(w.ItemID) && w.PriceGroupID == priceGroupId)
-                .ToArray()
-                .GroupBy(g => g.ItemID)
-                .ToDictionary(k => k.Key, v => v.First());
-            Dictionary<long, double> stocks = this.ItemStocks.AsNoTracking()
-                .Where(w => itemIds.Contains(w.ItemId) && w.WarehouseId == warehouseId)
-                .ToArray()
-                .GroupBy(g => g.ItemId)
-                .ToDictionary(k => k.Key, v => v.Sum(s => s.Quantity));
+            Dictionary<long, PriceTable> prices = PricesOf(itemIds, priceGroupId);
+            Dictionary<long, double> stocks = StocksOf(itemIds, warehouseId);
             Dictionary<long, string> suppliers = this.Suppliers.AsNoTracking()
                 .Where(w => supplierIds.Contains(w.ID))
                 .ToDictionary(k => k.ID, v => v.Society);
