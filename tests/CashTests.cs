@@ -35,25 +35,17 @@ namespace DbManager.Tests
             ConfigHelper.Settings["Folders:Current"] = Path.Combine(Folder, "cur");
         }
 
-        /// <summary>
-        /// Server settings through the library; it has no call for the default warehouse, sell price
-        /// group and sell file settings, so those go straight into the row.
-        /// </summary>
+        /// <summary>Server settings, through the library.</summary>
         private void Config(CeDiType ceDiType, string sellFileDirectory)
         {
-            Get<IDbServerConfig>().AddOrUpdateServerConfig(new ServerConfigModel { ServerType = ServerType.Single, DefaultPriceGroup = priceGroupId, CeDiType = ceDiType });
-            using (var db = new DatabaseEntities(false))
+            Get<IDbServerConfig>().AddOrUpdateServerConfig(new ServerConfigModel
             {
-                var row = db.ServerConfig.Single();
-                row.DefaultWarehouse = warehouseId;
-                row.SellPriceGroup = priceGroupId;
-                row.SellToFile = sellFileDirectory != null;
-                row.SellFileDirectory = sellFileDirectory;
-                db.SaveChanges();
-            }
+                ServerType = ServerType.Single, DefaultPriceGroup = priceGroupId, CeDiType = ceDiType, DefaultWarehouse = warehouseId,
+                SellPriceGroup = priceGroupId, SellToFile = sellFileDirectory != null, SellFileDirectory = sellFileDirectory,
+            });
         }
 
-        private ItemModel Item(string code, double price, BarcodeModel[] barcodes, PluModel[] plus, StandardHelper.Enum.SellType sellType = StandardHelper.Enum.SellType.Pz)
+        private ItemModel Item(string code, double price, BarcodeModel[] barcodes, PluModel[] plus, StandardHelper.Enum.SellType sellType = StandardHelper.Enum.SellType.Pz, bool promo = false)
         {
             var items = Get<IDbItems>();
             Assert.True(items.AddOrUpdateItem(new ItemModel

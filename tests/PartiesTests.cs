@@ -71,12 +71,12 @@ namespace DbManager.Tests
             Db.Instance(out IDbServerConfig config);
             Assert.Null(config.GetServerConfig());
             config.AddOrUpdateServerConfig(new ServerConfigModel { CeDiType = CeDiType.CustomDitron, DefaultPriceGroup = 99 });
-            config.AddOrUpdateServerConfig(new ServerConfigModel { CeDiType = CeDiType.FattoriaSolution, CeDiImportPlu = true, DefaultPriceGroup = 5 });
+            config.AddOrUpdateServerConfig(new ServerConfigModel { CeDiType = CeDiType.FattoriaSolution, CeDiImportPlu = true, DefaultPriceGroup = 5, DefaultWarehouse = 7, SellFileDirectory = "out" });
 
             var read = config.GetServerConfig();
-            Assert.Equal((CeDiType.FattoriaSolution, true), (read.CeDiType, read.CeDiImportPlu));
+            Assert.Equal((CeDiType.FattoriaSolution, true, "out"), (read.CeDiType, read.CeDiImportPlu, read.SellFileDirectory));
             Assert.Equal(5, config.GetDefaultPriceGroup());
-            Assert.Null(config.GetDefaultWarehouse());
+            Assert.Equal(7, config.GetDefaultWarehouse());
             Assert.Empty(config.GetMainAccount());
         }
 
