@@ -43,6 +43,7 @@ namespace DbManager
             // so an update keeps the stored one.
             coupon.Code = currModel.Code;
             coupon.Value = currModel.Value;
+            coupon.MinTotal = currModel.MinTotal;
             coupon.ValidFrom = currModel.ValidityFrom.ToLongOrNull();
             coupon.ValidTo = currModel.ValidityTo.ToLongOrNull();
             coupon.UpdateDate = currModel.UpdateDate.Ticks;

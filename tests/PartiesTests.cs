@@ -206,13 +206,13 @@ namespace DbManager.Tests
         {
             Db.Instance(out IDbCoupons coupons);
             var spent = coupons.AddOrUpdateCoupon(new CouponModel { Code = "SPENT10", Value = 10, Consumed = true, ValueConsumed = 10, TicketConsumed = "T9", UpdateDate = Now }, true);
-            var open = coupons.AddOrUpdateCoupon(new CouponModel { Code = "OPEN5", Value = 5, ValidityFrom = Now, ValidityTo = Now.AddDays(30), UpdateDate = Now }, true);
+            var open = coupons.AddOrUpdateCoupon(new CouponModel { Code = "OPEN5", Value = 5, MinTotal = 50, ValidityFrom = Now, ValidityTo = Now.AddDays(30), UpdateDate = Now }, true);
 
             var read = coupons.GetCoupon(spent.ID);
             Assert.Equal((10d, true, "T9"), (read.ValueConsumed, read.Consumed, read.TicketConsumed));
             Assert.Equal(new[] { "OPEN5" }, coupons.GetCoupons(new CouponsFilter { Code = "open5" }).Select(c => c.Code));
             Assert.Equal(1, coupons.GetCount(new CouponsFilter { Consumed = true }));
-            Assert.Equal(open.ID, coupons.GetCouponForCash("Open5").ID);
+            Assert.Equal((open.ID, 50d), (coupons.GetCouponForCash("Open5").ID, coupons.GetCoupon(open.ID).MinTotal));
             Assert.Null(coupons.GetCouponForCash("NONE"));
 
             Assert.True(coupons.DeleteCoupon(spent));
