@@ -125,25 +125,25 @@ namespace DbManager
             if (filter.CreationDateFrom.HasValue)
             {
                 var currStart = filter.CreationDateFrom.ToLongOrNull();
-                expr = expr.AndAlso(l => l.CreationDate <= currStart, false);
+                expr = expr.AndAlso(l => l.CreationDate >= currStart, false);
             }
 
             if (filter.CreationDateTo.HasValue)
             {
                 var currEnd = filter.CreationDateTo.ToLongOrNull();
-                expr = expr.AndAlso(l => l.CreationDate >= currEnd, false);
+                expr = expr.AndAlso(l => l.CreationDate <= currEnd, false);
             }
 
             if (filter.UpdateDateFrom.HasValue)
             {
                 var currStart = filter.UpdateDateFrom.ToLongOrNull();
-                expr = expr.AndAlso(l => l.UpdateDate <= currStart, false);
+                expr = expr.AndAlso(l => l.UpdateDate >= currStart, false);
             }
 
             if (filter.UpdateDateTo.HasValue)
             {
                 var currEnd = filter.UpdateDateTo.ToLongOrNull();
-                expr = expr.AndAlso(l => l.UpdateDate >= currEnd, false);
+                expr = expr.AndAlso(l => l.UpdateDate <= currEnd, false);
             }
 
             // Closed and Expired are checked only when the filter sets them. Otherwise cards in

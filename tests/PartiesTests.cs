@@ -225,12 +225,14 @@ namespace DbManager.Tests
         {
             Db.Instance(out IDbGiftCards cards);
             var open = cards.AddOrUpdateGiftCard(new GiftCardsModel { CardCode = "GC1", Amount = 50, Info = "Christmas gift", ValidityFrom = Now, ValidityTo = Now.AddYears(1), UpdateDate = Now }, true);
-            var closed = cards.AddOrUpdateGiftCard(new GiftCardsModel { CardCode = "GC2", Amount = 20, Spent = 20, Closed = true, Info = "Birthday", UpdateDate = Now }, true);
+            var closed = cards.AddOrUpdateGiftCard(new GiftCardsModel { CardCode = "GC2", Amount = 20, Spent = 20, Closed = true, Info = "Birthday", UpdateDate = Now.AddDays(20) }, true);
 
             var read = cards.GetGiftCard(open.ID);
             Assert.Equal(("GC1", 50d, (DateTime?)Now), (read.CardCode, read.Amount, read.ValidityFrom));
             Assert.Equal(new[] { "GC2" }, cards.GetGiftCards(new GiftCardsFilter { Info = "BIRTH" }).Select(c => c.CardCode));
             Assert.Equal(new[] { "GC1" }, cards.GetGiftCards(new GiftCardsFilter { ValidityFrom = Now.AddDays(1) }).Select(c => c.CardCode));
+            Assert.Equal(new[] { "GC2" }, cards.GetGiftCards(new GiftCardsFilter { CreationDateFrom = Now.AddDays(10), UpdateDateTo = Now.AddDays(30) }).Select(c => c.CardCode));
+            Assert.Equal(new[] { "GC1" }, cards.GetGiftCards(new GiftCardsFilter { UpdateDateFrom = Now, CreationDateTo = Now.AddDays(10) }).Select(c => c.CardCode));
             Assert.Equal(1, cards.GetCount(new GiftCardsFilter { Closed = true }));
             Assert.Equal(open.ID, cards.GetGiftCardForCash("gc1").ID);
             Assert.Null(cards.GetGiftCardForCash("GC2"));
