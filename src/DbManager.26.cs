@@ -141,6 +141,8 @@ namespace DbManager
             foreach (Groups curr in current.ToArray())
             {
                 model.Add(getGroups(db, curr));
+                if (filter.WithLine)
+                    model.Last().GroupLinesModel = getGroupLines(db, curr.GroupLines.ToArray());
             }
             return model.ToArray();
         }

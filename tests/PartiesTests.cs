@@ -194,7 +194,8 @@ namespace DbManager.Tests
 
             var line = Assert.Single(groups.GetGroup(group.ID).GroupLinesModel);
             Assert.Equal((fresh.ID, "Fresh"), (line.ElementID, line.ElementDescription));
-            Assert.Equal(new[] { "Food" }, groups.GetGroups(new GroupsFilter { GroupsType = GroupsType.Departments, GroupCode = "f1", GroupName = "OO" }).Select(g => g.GroupName));
+            var listed = Assert.Single(groups.GetGroups(new GroupsFilter { GroupsType = GroupsType.Departments, GroupCode = "f1", GroupName = "OO", WithLine = true }));
+            Assert.Equal(("Food", fresh.ID), (listed.GroupName, Assert.Single(listed.GroupLinesModel).ElementID));
             Assert.Equal(0, groups.GetCount(new GroupsFilter { GroupsType = GroupsType.Items }));
 
             Assert.True(groups.DeleteGroups(new[] { group.ID }));
