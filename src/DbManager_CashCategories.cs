@@ -217,7 +217,7 @@ namespace DbManager
 
             if (filter.Enabled.HasValue)
             {
-                exp = exp.AndAlso(l => l.Enabled == true, filter.IsOrLogic);
+                exp = exp.AndAlso(l => l.Enabled == filter.Enabled.Value, filter.IsOrLogic);
             }
             if (filter.WarehouseID.HasValue)
             {

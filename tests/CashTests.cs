@@ -140,6 +140,7 @@ namespace DbManager.Tests
 
             var found = registers.GetCashBarrierModels(new CashBarrierFilter { CashName = "till 1", All = true });
             Assert.Equal(("Till 1", "Main"), (found.Single().CashName, found[0].Warehouse.Warehouse));
+            Assert.Equal("Till 2", registers.GetCashBarrierModels(new CashBarrierFilter { Enabled = false, All = true }).Single().CashName);
             Assert.Equal(2, registers.GetCount(new CashBarrierFilter { WarehouseID = warehouseId }));
             Assert.Empty(registers.GetCashBarrierModels(new CashBarrierFilter { ID = 999, All = true }));
             Assert.True(registers.DeleteCashBarrier(found[0]));
