@@ -75,6 +75,7 @@ namespace DbManager
                 foreach (Items item in d)
                 {
                     int currentItemPromoCode = 0;
+                    priceTmp = null;
                     if (item.Promo)
                     {
                         if (currentItemPromoCode == 0 && item != null && item.SellPromoDiscount.Any())

@@ -50,7 +50,7 @@ namespace DbManager.Tests
             var items = Get<IDbItems>();
             Assert.True(items.AddOrUpdateItem(new ItemModel
             {
-                ItemCode = code, Description = "Ham", ShortDescription = "Ham", VatId = vatId, DepartmentId = departmentId, CategoryId = categoryId, SellType = sellType,
+                ItemCode = code, Description = "Ham", ShortDescription = "Ham", VatId = vatId, DepartmentId = departmentId, CategoryId = categoryId, SellType = sellType, Promo = promo,
                 UpdateBy = "t", UpdateDate = Now, Barcodes = barcodes, PluModels = plus, ServerMaps = NoMaps,
                 PriceTable = new[] { new PriceTableModel { PriceGroupID = priceGroupId, Price = price, UpdateBy = "t", UpdateDate = Now } },
                 SupplierReferences = new SupplierReferenceModel[0], BillOfMaterials = new BillOfMaterialModel[0], RestaurantIngredients = new RestaurantItemIngredientModel[0],
@@ -223,6 +223,25 @@ namespace DbManager.Tests
             Assert.True(Build(false, 0, out updateBalances));
             Assert.False(updateBalances);
             Assert.Equal("", Output("Manbil.txt") + Output("ArticoliDitron.txt"));
+        }
+
+        [StandInFact]
+        public void BuildVariations_gives_each_ditron_article_its_own_promo_price()
+        {
+            Catalogue();
+            StoreRegister("Ditron", 3, warehouseId);
+            var onPromo = Item("100", 12.5, Barcode("8001234567890"), new PluModel[0], promo: true);
+            Item("200", 3, Barcode("8000000000002"), new PluModel[0]);
+            Get<IDbSellPromo>().AddOrUpdateSellPromo(new SellPromoModel((PromoType)Common.Enum.SellPromoType.SellPromoPriceDiscount)
+            {
+                SellPromoCode = "P1", Active = true, FromDatetime = Now, ToDatetime = Now.AddDays(7), ServerMaps = NoMaps,
+                SellPromoDiscountModel = new[] { new SellPromoDiscountModel { ItemId = onPromo.ID, PriceDiscount = 9.9 } }, SellPromoTakeBuyModel = new SellPromoTakeBuyModel[0],
+                SellPromoTriggerModel = new SellPromoTriggerModel[0], SellPromoExtraPointModel = new SellPromoExtraPointModel[0], SellPromoLastCallModel = new SellPromoLastCallModel[0],
+            }, true);
+
+            Assert.True(Build(false, 0, out _));
+            var articles = Output("ArticoliDitron.txt").Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(new[] { "* Ham!000000990", "Ham!000000300" }, articles.Select(a => string.Join("!", a.Split('!'), 3, 2)).ToArray());
         }
 
         private static object MariaDb(string sql, long id)
