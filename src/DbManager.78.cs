@@ -46,7 +46,7 @@ namespace DbManager
                         Timestamp = DateTime.Now
                     };
 
-                    string pathToBatch = Path.Combine(directory, "\\BATCH\\Invio_Ticket.bat");
+                    string pathToBatch = Path.Combine(directory, "BATCH", "Invio_Ticket.bat");
                     if (File.Exists(pathToBatch))
                     {
                         if(sendFromClient || SchedulerWindowsHelper.ScheduleAndStart("InvioVendutoVeltatec", pathToBatch)) {

@@ -150,8 +150,13 @@ namespace DbManager.Tests
             var manager = Manager(out var documents);
             var sale = documents.AddOrUpdateDocument(new DocumentsModel(DocumentType.CashSell) { Date = Now.Date, DocumentCode = "SELL-1", Warehouse = new WarehouseModel { ID = warehouseId }, UpdateBy = "t", UpdateDate = Now, DocLinesModel = new System.Collections.Generic.List<DocumentLinesModel>(), MeatControls = new System.Collections.Generic.List<MeatControlModel>() }, false);
 
-            manager.sendFileVeltatec(new DevicesConfigModel { ErgoPath = Path.Combine(Folder, "veltatec") }, sale, true);
+            var folder = Path.Combine(Folder, "veltatec");
+            Directory.CreateDirectory(Path.Combine(folder, "BATCH"));
+            File.WriteAllText(Path.Combine(folder, "BATCH", "Invio_Ticket.bat"), "echo sent > ../sent\n");
+            manager.sendFileVeltatec(new DevicesConfigModel { ErgoPath = folder }, sale, false);
             Assert.True(documents.GetDocument(sale.ID, false).Sended);
+            for (int i = 0; i < 100 && !File.Exists(Path.Combine(folder, "sent")); i++) System.Threading.Thread.Sleep(100);
+            Assert.True(File.Exists(Path.Combine(folder, "sent")));
             manager.sendFileVeltatec(new DevicesConfigModel(), sale, false);
             using (var db = new DatabaseEntities(true))
             {
