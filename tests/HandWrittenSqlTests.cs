@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Common.Enum;
 using Common.Model;
 using DbManager.Interfaces;
@@ -83,6 +84,14 @@ namespace DbManager.Tests
             Assert.Contains("D.WarehouseId in (4)", movements);
             Assert.DoesNotContain("D.CustomerId in", movements);
             Assert.Contains("order by", movements);
+
+            // Each line type a statistic selects is one it gives a sign, and the reverse.
+            Func<string, string, string[]> numbers = (text, pattern) => Regex.Matches(text, pattern).Select(m => m.Groups[1].Value).OrderBy(n => n).ToArray();
+            foreach (var sql in new[] { buy, sell, movements })
+            {
+                Assert.Equal(numbers(Regex.Match(sql, @"LineType in \(([\d,]+)\)").Groups[1].Value, @"(\d+)"),
+                    numbers(Regex.Match(sql, @"CASE DL.LineType(.*?)END as QuantitySgn", RegexOptions.Singleline).Groups[1].Value, @"WHEN (\d+)"));
+            }
 
             Assert.Null(statistics.GetAdvancedStatistics(new AdvancedStatisticsFilter { Type = (AdvancedStatisticsType)9 }));
         }

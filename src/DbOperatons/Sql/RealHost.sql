@@ -10,7 +10,7 @@
 -- Dates are stored as .NET ticks (100 ns since 0001-01-01) in bigint columns. Line and document
 -- types are the numbers of Common.Enum.DocumentLineType and DocumentType, as the library stores
 -- them: DocumentType 12 = SellCashBarrier, 2 = CustomerDeliveryNote, 1 = CustomerInvoice;
--- DocumentLineType 2 = Item.
+-- DocumentLineType 52 = Item.
 
 SET ANSI_NULLS ON;
 SET QUOTED_IDENTIFIER ON;

@@ -7,7 +7,7 @@
 -- Dates are .NET ticks (100 ns since 0001-01-01) in bigint columns; a view's date column is
 -- DATETIMEFROMPARTS(1900, 1, 1, 0, 0, 0, 0) plus the days since then (599266080000000000 ticks,
 -- 693595 days). Types are the numbers the library stores: DocumentType 12 = SellCashBarrier,
--- 2 = CustomerDeliveryNote, 1 = CustomerInvoice; DocumentLineType 2 = Item.
+-- 2 = CustomerDeliveryNote, 1 = CustomerInvoice; DocumentLineType 52 = Item.
 
 DROP VIEW IF EXISTS ViewMeatControl
 GO
@@ -52,7 +52,7 @@ SELECT DL.ID AS ID,
 FROM DocumentLines DL
 INNER JOIN Documents D ON D.ID = DL.DocumentId
 INNER JOIN Items I ON I.ID = DL.ItemId
-WHERE D.Type = 12 AND DL.LineType = 2
+WHERE D.Type = 12 AND DL.LineType = 52
 GO
 
 DROP VIEW IF EXISTS vwItemWithCategory
@@ -103,7 +103,7 @@ LEFT JOIN Departments Dep ON Dep.ID = I.Department
 LEFT JOIN VAT V ON V.ID = I.VAT
 LEFT JOIN ItemVariant IV ON IV.ID = DL.Variant1
 LEFT JOIN CashBarrier CB ON CB.ID = DL.CashId
-WHERE D.Type IN (12, 2, 1) AND DL.LineType = 2
+WHERE D.Type IN (12, 2, 1) AND DL.LineType = 52
 GO
 
 DROP VIEW IF EXISTS vwMovimento
