@@ -43,6 +43,30 @@ namespace DbManager.Tests
             return texts;
         }
 
+        /// <summary>
+        /// Runs the call with the statistic's T-SQL answered by the given SQLite query instead, as
+        /// the real host would answer it.
+        /// </summary>
+        static T answered<T>(string answer, Func<T> call)
+        {
+            SQLiteConnectionEventHandler swap = (sender, e) =>
+            {
+                if (e.EventType == SQLiteConnectionEventType.NewDataReader && e.Command.CommandText.StartsWith("set datefirst"))
+                {
+                    e.Command.CommandText = answer;
+                }
+            };
+            SQLiteConnection.Changed += swap;
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                SQLiteConnection.Changed -= swap;
+            }
+        }
+
         [StandInFact]
         public void GetAdvancedStatistics_builds_each_types_query_from_the_filter_and_returns_null_for_an_unknown_type()
         {
@@ -92,6 +116,13 @@ namespace DbManager.Tests
                 Assert.Equal(numbers(Regex.Match(sql, @"LineType in \(([\d,]+)\)").Groups[1].Value, @"(\d+)"),
                     numbers(Regex.Match(sql, @"CASE DL.LineType(.*?)END as QuantitySgn", RegexOptions.Singleline).Groups[1].Value, @"WHEN (\d+)"));
             }
+
+            var week = answered("SELECT 2024 AS DateYear, 5 AS DateWeek, 7 AS DepartmentID, 'Bakery' AS Department, 12.5 AS Total, 4.0 AS TotalCost, 3.0 AS Quantity, 3.0 AS CounterQ", () => statistics.GetAdvancedStatistics(new AdvancedStatisticsFilter
+            {
+                Type = AdvancedStatisticsType.Buy, From = new DateTime(2024, 1, 1), To = new DateTime(2024, 2, 29), WarehouseIDs = new long[0], CustomerID = new long[0],
+                Grouping = AdvancedStatisticsGrouping.Department, TemporaryGrouping = AdvancedStatisticsTemporaryGrouping.Week
+            })).Single();
+            Assert.Equal((2024, 5, "Bakery", 7L, 12.5), (week.YearGrouped.Value, week.WeekGrouped.Value, week.EntityGrouped, week.EntityGroupedID, week.TotalGrouped));
 
             Assert.Null(statistics.GetAdvancedStatistics(new AdvancedStatisticsFilter { Type = (AdvancedStatisticsType)9 }));
         }

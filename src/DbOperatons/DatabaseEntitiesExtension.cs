@@ -29,11 +29,13 @@ namespace DbManager.DbOperatons
             public List<Field> Fields { get; private set; }
 
             /// <summary>
-            /// The field with this column name (case-insensitive), or null when the row has no such column.
+            /// The field with this column name (case-insensitive, spaces around the name ignored, as
+            /// the statistics pass padded names such as " Department "), or null when the row has no
+            /// such column.
             /// </summary>
             public Field GetFieldByName(string name)
             {
-                return this.Fields.FirstOrDefault(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
+                return this.Fields.FirstOrDefault(f => string.Equals(f.Name, name.Trim(), StringComparison.OrdinalIgnoreCase));
             }
         }
 
