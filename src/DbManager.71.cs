@@ -201,7 +201,7 @@ namespace DbManager
 
         OrderModel[] Interfaces.IDbLettureIa.OrdiniIa(ParametriAnalisiIa parametri, out string problema)
         {
-            using (var db = new DatabaseEntities(true, 180))
+            using (var db = new DatabaseEntities(useCashNetworkConnection: true, tRaw: 180))
             {
                 var t = new TabellaIa();
                 var cn = (SqlConnection)db.Database.Connection;
@@ -215,7 +215,7 @@ namespace DbManager
 
         SellPromoModel Interfaces.IDbLettureIa.PromozioneIa(ParametriAnalisiIa parametri, out string problema)
         {
-            using (var db = new DatabaseEntities(true, 180))
+            using (var db = new DatabaseEntities(useCashNetworkConnection: true, tRaw: 180))
             {
                 var t = new TabellaIa();
                 var cn = (SqlConnection)db.Database.Connection;

@@ -74,7 +74,7 @@ namespace DbManager
         TabellaIa IDbLettureIa.AnalisiIa(string strumento, ParametriAnalisiIa parametri)
         {
             // A null parameter set is replaced by an empty one.
-            using (DatabaseEntities db = new DatabaseEntities(true, 180))
+            using (DatabaseEntities db = new DatabaseEntities(useCashNetworkConnection: true, tRaw: 180))
                 return analisiIa((SqlConnection)db.Database.Connection, strumento, parametri ?? new ParametriAnalisiIa(), DateTime.Today);
         }
 

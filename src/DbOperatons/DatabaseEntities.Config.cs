@@ -19,10 +19,12 @@ namespace DbManager.DbOperatons
 
         /// <summary>
         /// The cash network's connection: the configured provider's own connection, untraced, so
-        /// code that talks to it by hand gets the provider's connection type.
+        /// code that talks to it by hand gets the provider's connection type. It is opened here, as
+        /// that code runs its commands on it without opening it.
         /// </summary>
         public DatabaseEntities(int? tRaw, bool useCashNetworkConnection) : this(!useCashNetworkConnection, tRaw)
         {
+            this.Database.Connection.Open();
         }
 
         /// <summary>
