@@ -61,6 +61,27 @@ IF COL_LENGTH('dbo.UserAlerts', 'ReadAt') IS NULL
     ALTER TABLE dbo.UserAlerts ADD ReadAt bigint NULL;
 GO
 
+-- Alert settings shared by the clients (IDbAvvisi.GetImpostazioniAvvisi / SalvaImpostazioniAvvisi,
+-- read by CalcolaAvvisi), in a ServerConfig table of the EF model: days ahead for critical and
+-- important lot expiries, days back for expired lots and late payments, days ahead for payments
+-- and promotions, hours before critical alerts repeat, and the AI credit threshold. NULL leaves a
+-- setting unset.
+IF COL_LENGTH('dbo.ServerConfig', 'AlertCriticalLotsDays') IS NULL
+    ALTER TABLE dbo.ServerConfig ADD AlertCriticalLotsDays int NULL;
+IF COL_LENGTH('dbo.ServerConfig', 'AlertImportantLotsDays') IS NULL
+    ALTER TABLE dbo.ServerConfig ADD AlertImportantLotsDays int NULL;
+IF COL_LENGTH('dbo.ServerConfig', 'AlertOverdueDays') IS NULL
+    ALTER TABLE dbo.ServerConfig ADD AlertOverdueDays int NULL;
+IF COL_LENGTH('dbo.ServerConfig', 'AlertPaymentsDays') IS NULL
+    ALTER TABLE dbo.ServerConfig ADD AlertPaymentsDays int NULL;
+IF COL_LENGTH('dbo.ServerConfig', 'AlertPromoDays') IS NULL
+    ALTER TABLE dbo.ServerConfig ADD AlertPromoDays int NULL;
+IF COL_LENGTH('dbo.ServerConfig', 'AlertRepeatCriticalHours') IS NULL
+    ALTER TABLE dbo.ServerConfig ADD AlertRepeatCriticalHours int NULL;
+IF COL_LENGTH('dbo.ServerConfig', 'AlertAiCreditBelow') IS NULL
+    ALTER TABLE dbo.ServerConfig ADD AlertAiCreditBelow float NULL;
+GO
+
 -- Document readings of the AI service (IDbLettureIa.AddLetturaIa / GetLettureIa), read back with
 -- SqlQuery<LetturaIaModel>: each column has the type of its model property (double = float,
 -- decimal = decimal, Guid = uniqueidentifier) and the length of its insert parameter.
