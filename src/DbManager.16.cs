@@ -323,6 +323,8 @@ namespace DbManager
             else
             {
                 db.SingleInsert(documents);
+                // The rates made below read the document's ID from the model.
+                documentsModel.ID = documents.ID;
             }
 
             // Lines are saved after the header so that a new document already has its ID.

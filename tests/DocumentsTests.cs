@@ -171,6 +171,7 @@ namespace DbManager.Tests
             var numbered = Document(DocumentType.SupplierDeliveryNote, 10, 2.5);
             numbered.NumerationID = 1;
             var first = documents.AddOrUpdateDocument(numbered, false);
+            numbered.ID = 0;
             numbered.DocumentCode = "second";
             var check = documents.ValidationDocument(numbered);
             Assert.False(check.Result);
@@ -250,6 +251,9 @@ namespace DbManager.Tests
                 var ids = Lib.CreateRates(db, credit, CycleType.In);
                 Assert.Equal(new[] { -3.33, -3.33, -3.34 }, ids.Select(id => Math.Round(rates.GetRate(id).RateValue, 2)));
             }
+            // Saved already confirmed in one call, a new invoice gets its rates as well.
+            var four = documents.AddOrUpdateDocument(Document(DocumentType.CustomerInvoice, 1, 40, PaymentType(4).ID, true), false);
+            Assert.Equal(4, rates.GetRates(new RatesFilter { All = true }).Count(r => r.DocumentId == four.ID));
         }
 
         [StandInFact]
