@@ -36,7 +36,7 @@ namespace DbManager
                 long dateToday = hours.Ticks;
                 // An array so that Contains turns into an SQL IN filter. Only this one document
                 // type is summed.
-                int[] documentTypeAccepted = new int[] { 7 };
+                int?[] documentTypeAccepted = new int?[] { 7 };
 
                 Warehouses[] warehouses = db.Warehouses
                     .AsNoTracking()

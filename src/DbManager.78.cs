@@ -197,7 +197,7 @@ namespace DbManager
 					.GroupBy(s => new {s.Type })
 					.Select(s => new
 					{
-						DocumentType = s.Key.Type,
+						DocumentType = s.Key.Type ?? 0,
 						Count = s.Count()
 					}).ToArray();
 

@@ -326,9 +326,16 @@ namespace DbManager.Tests
             Assert.Equal(-50, accounting.GetSummaryAccountingLegerEntry(new AccountingLeadgerEntryFilter()).Total);
 
             Lib.Instance(out IDbItemLeadgerEntry items, out IDbItemValueLeadgerEntry values, out IDbPointFidelityLeadgerEntry points);
-            // Stock ledgers are not written by the library (the database does that), so they stay empty here.
-            Assert.Equal(0, items.GetCount(new ItemLeadgerEntryFilter()) + items.GetItemLeadgerEntryModels(new ItemLeadgerEntryFilter { All = true }).Length + items.GetSummaryItemLegerEntry(new ItemLeadgerEntryFilter()).TotalItemLeadgerEntry);
-            Assert.Equal(0, values.GetCount(new ItemValueLeadgerEntryFilter()) + points.GetPointFidelityLeadgerEntryModels(new PointFidelityLeadgerEntryFilter { All = true }).Length);
+            // Stock and point ledgers are not written by the library (the database does that), so entries with no document go straight in.
+            using (var db = new DbOperatons.DatabaseEntities(false))
+            {
+                db.ItemLeadgerEntry.Add(new DbOperatons.ItemLeadgerEntry { ItemId = itemId, WarehouseId = warehouse.ID, EntryDate = Now.Ticks, Quantity = 2 });
+                db.ItemValueLeadgerEntry.Add(new DbOperatons.ItemValueLeadgerEntry { ItemId = itemId, WarehouseId = warehouse.ID, EntryDate = Now.Ticks, Quantity = 2, Value = 3 });
+                db.PointFidelityLeadgerEntry.Add(new DbOperatons.PointFidelityLeadgerEntry { CustomerId = customer.ID, WarehouseId = warehouse.ID, EntryDate = Now.Ticks, Quantity = 5 });
+                db.SaveChanges();
+            }
+            Assert.Equal(3, items.GetCount(new ItemLeadgerEntryFilter()) + items.GetItemLeadgerEntryModels(new ItemLeadgerEntryFilter { All = true }).Length + items.GetSummaryItemLegerEntry(new ItemLeadgerEntryFilter()).TotalItemLeadgerEntry);
+            Assert.Equal(3, values.GetCount(new ItemValueLeadgerEntryFilter()) + values.GetItemValueLeadgerEntryModels(new ItemValueLeadgerEntryFilter { All = true }).Length + points.GetPointFidelityLeadgerEntryModels(new PointFidelityLeadgerEntryFilter { All = true }).Length);
         }
 
         [StandInFact]

@@ -62,7 +62,7 @@ namespace DbManager.DbOperatons
         public int TotalRow { get; set; }
         public double? TotalTicketInvoice { get; set; }
         public double? TotalToPaid { get; set; }
-        public int Type { get; set; }
+        public int? Type { get; set; }
         public string UpdateBy { get; set; }
         public long UpdateDate { get; set; }
         public long? WarehouseDestinationID { get; set; }
