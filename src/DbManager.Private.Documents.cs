@@ -160,7 +160,11 @@ namespace DbManager
                 PaymentLineId = entry.DocLineId,
                 PaymentMethodsId = entry.PaymentMethod,
                 ValueLine = entry.IsReturn == 1 ? -entry.Value : entry.Value,
-                Closed = false
+                // The ledger listing reads the entry's payment code and date, so the movement gets
+                // a payment of its own. Posting reads a party and a payment line, which a till
+                // movement lacks, so the entry is written closed: it is listed and never posted.
+                Payments = new Payments { PaymentCode = entry.DocumentNumber, PaymentDate = entry.CreationDate.Ticks, PaymentsMethodsId = entry.PaymentMethod, Confirmed = true },
+                Closed = true
             });
         }
 

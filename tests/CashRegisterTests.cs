@@ -141,6 +141,9 @@ namespace DbManager.Tests
                 var entry = db.PaymentsLeadgerEntry.Single();
                 Assert.Equal((sellId, 20.0, 1L), (entry.DocumentId, entry.ValueLine, entry.PaymentMethodsId));
             }
+            global::DbManager.DbManager.Instance(out IDbPaymentLeadgerEntry ledger, out IDbPayment payments);
+            Assert.Equal("4.20", Assert.Single(ledger.GetPaymentLeadgerEntryModels(new PaymentsLeadgerEntryFilter { All = true })).DocumentCode);
+            Assert.True(payments.ProcessPaymentLedgerEntry().Result);
         }
 
         [StandInFact]
