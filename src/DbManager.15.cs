@@ -53,6 +53,8 @@ namespace DbManager
             }
 
             Documents curr = sql.FirstOrDefault(u => u.ID == id);
+            if (curr == null)
+                return null;
 
             return getDocument(db, curr, withLines);
         }

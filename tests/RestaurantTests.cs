@@ -22,7 +22,7 @@ namespace DbManager.Tests
         {
             Library.Instance(out IDbVat vats, out IDbItems items);
             var vat = vats.GetVats(new VatFilter { All = true }).FirstOrDefault()
-                ?? vats.AddOrUpdateVat(new VatModel { VatCode = "10", VatValue = 10, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+                ?? vats.AddOrUpdateVat(new VatModel { VatCode = "10", VatValue = 0.1, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
             Assert.True(items.AddOrUpdateItem(new ItemModel
             {
                 ItemCode = code, Description = "Dish " + code, VatId = vat.ID, MenuCategoryId = menuCategoryId, AllowHalf = allowHalf,
@@ -209,6 +209,7 @@ namespace DbManager.Tests
             restaurant.AddRestaurantOrderPayment(new RestaurantOrderPaymentModel { OrderId = order.ID, Amount = 15, PaymentCash = 20, CashChange = 5 });
             Assert.Equal(new[] { 10.0, 15.0 }, restaurant.GetRestaurantOrderPayments(new RestaurantOrderPaymentsFilter(order.ID)).Select(p => p.Amount).ToArray());
             Assert.Null(restaurant.CloseRestaurantOrder(order.ID, 999, 0, "t"));
+            Assert.Null(restaurant.CloseRestaurantOrder(order.ID + 99, cashId, 0, "t"));
 
             var closed = restaurant.CloseRestaurantOrder(order.ID, cashId, 1, "t");
             Assert.True(closed.Closed);
