@@ -21,7 +21,7 @@ namespace Example
             {
                 global::DbManager.DbManager.Instance(out IDbVat vats, out IDbDepartment departments, out IDbItemsCategories categories, out IDbItems items);
                 var now = DateTime.Now;
-                var vat = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 22, UpdateBy = "example", UpdateDate = now, ServerMaps = new ServerMapModel[0] });
+                var vat = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 0.22, UpdateBy = "example", UpdateDate = now, ServerMaps = new ServerMapModel[0] });
                 var department = departments.AddOrUpdateDepartment(new DepartmentModel { DepartmentID = 1, Department = "Grocery", UpdateDate = now, ServerMaps = new ServerMapModel[0] });
                 var category = categories.AddOrUpdateItemsCategory(new ItemsCategoryModel { Category = "Pasta", UpdateBy = "example", UpdateDate = now, ServerMaps = new ServerMapModel[0] }, false);
                 foreach (var (code, description) in new[] { ("1001", "Spaghetti 500 g"), ("1002", "Penne 500 g") })
@@ -46,7 +46,7 @@ namespace Example
                 }
                 foreach (var item in items.GetItems(new ItemsFilter(false, false, false) { All = true }))
                 {
-                    Console.WriteLine($"{item.ItemCode}  {item.Description}  VAT {item.VatValue}%  {item.Department} / {item.CategoryNames}");
+                    Console.WriteLine($"{item.ItemCode}  {item.Description}  VAT {item.VatValue * 100:0.##} %  {item.Department} / {item.CategoryNames}");
                 }
                 return 0;
             }

@@ -30,7 +30,7 @@ namespace DbManager.Tests
         private static (long vat, long department, long category, long priceGroup) Basics()
         {
             global::DbManager.DbManager.Instance(out IDbVat vats, out IDbDepartment departments, out IDbItemsCategories categories, out IDbPriceGroups groups);
-            var vat = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 22, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var vat = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 0.22, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
             var department = departments.AddOrUpdateDepartment(new DepartmentModel { DepartmentID = 1, Department = "Grocery", UpdateDate = Now, ServerMaps = NoMaps });
             var category = categories.AddOrUpdateItemsCategory(new ItemsCategoryModel { Category = "Pasta", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps }, false);
             var group = groups.AddOrUpdatePriceGroup(new PriceGroupsModel { PriceGroup = "Retail", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
@@ -144,10 +144,10 @@ namespace DbManager.Tests
         public void Vat_rates_are_stored_with_their_sub_account_updated_listed_and_deleted()
         {
             global::DbManager.DbManager.Instance(out IDbVat vats);
-            var normal = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 22.004, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
-            var reduced = vats.AddOrUpdateVat(new VatModel { VatCode = "10", VatValue = 10, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var normal = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 0.224, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var reduced = vats.AddOrUpdateVat(new VatModel { VatCode = "10", VatValue = 0.1, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
 
-            Assert.Equal(22.0, vats.GetVat(normal.ID).VatValue);
+            Assert.Equal(0.22, vats.GetVat(normal.ID).VatValue);
             Assert.NotEqual(normal.AccountingAccountId, reduced.AccountingAccountId);
             Assert.Equal(new[] { "10", "22" }, vats.GetVats(new VatFilter { All = true }).Select(v => v.VatCode).ToArray());
 
@@ -265,7 +265,7 @@ namespace DbManager.Tests
         {
             global::DbManager.DbManager.Instance(out IDbImportsBuffer buffer, out IDbServerConfig config);
             config.AddOrUpdateServerConfig(new ServerConfigModel { ServerType = ServerType.Master });
-            Func<string, ImportModel> row = r => new ImportItemModel { ImportType = ImportType.Items, ImportState = ImportState.Create, DateImport = Now, Reference = r, Description = "Item " + r, Price = 2, PxC = 1, VatValue = 22, UM = UMs.Pezzi };
+            Func<string, ImportModel> row = r => new ImportItemModel { ImportType = ImportType.Items, ImportState = ImportState.Create, DateImport = Now, Reference = r, Description = "Item " + r, Price = 2, PxC = 1, VatValue = 0.22, UM = UMs.Pezzi };
             Assert.True(buffer.UpdateImportedBuffer(new[] { row("A1"), row("A2"), row("A3") }));
 
             var filter = new ImportModelFilter { ImportType = ImportType.Items, All = true };

@@ -29,7 +29,7 @@ namespace DbManager.Tests
             Lib.Instance(out IDbItems items, out IDbPriceGroups priceGroups, out IDbWarehouse warehouses, out IDbSuppliers suppliers);
             Lib.Instance(out IDbCustomers customers, out IDbPaymentMethods methods);
             config.AddOrUpdateServerConfig(new ServerConfigModel { ServerType = ServerType.Single });
-            var vat = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 22, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var vat = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 0.22, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
             var department = departments.AddOrUpdateDepartment(new DepartmentModel { DepartmentID = 1, Department = "Grocery", UpdateDate = Now, ServerMaps = NoMaps });
             var category = categories.AddOrUpdateItemsCategory(new ItemsCategoryModel { Category = "Pasta", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps }, false);
             var priceGroup = priceGroups.AddOrUpdatePriceGroup(new PriceGroupsModel { PriceGroup = "Base", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
@@ -91,7 +91,7 @@ namespace DbManager.Tests
 
         DocumentLinesModel Line(double quantity, double price)
         {
-            return new DocumentLinesModel { ItemId = itemId, Description = "Spaghetti", DocLineType = DocumentLineType.ItemLine, Quantity = quantity, UnitPrice = price, VatValue = 22, TotalLineVat = quantity * price, TotalLineNoVat = quantity * price };
+            return new DocumentLinesModel { ItemId = itemId, Description = "Spaghetti", DocLineType = DocumentLineType.ItemLine, Quantity = quantity, UnitPrice = price, VatValue = 0.22, TotalLineVat = quantity * price, TotalLineNoVat = quantity * price };
         }
 
         /// <summary>A customer invoice of 100 on two rates, saved, confirmed (making its rates), with its first rate paid.</summary>

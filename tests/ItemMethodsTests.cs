@@ -29,7 +29,7 @@ namespace DbManager.Tests
         private void Basics()
         {
             Db.Instance(out IDbVat vats, out IDbDepartment departments, out IDbPriceGroups groups);
-            vat = vats.AddOrUpdateVat(new VatModel { VatCode = "10", VatValue = 10, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps }).ID;
+            vat = vats.AddOrUpdateVat(new VatModel { VatCode = "10", VatValue = 0.1, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps }).ID;
             department = departments.AddOrUpdateDepartment(new DepartmentModel { DepartmentID = 1, Department = "Bakery", UpdateDate = Now, ServerMaps = NoMaps }).ID;
             priceGroups = new[] { "Retail", "Wholesale" }.Select(g => groups.AddOrUpdatePriceGroup(new PriceGroupsModel { PriceGroup = g, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps }).ID).ToArray();
         }

@@ -40,7 +40,7 @@ namespace DbManager.Tests
         private static ItemModel[] AddItems(params (string Code, SupplierReferenceModel[] References)[] items)
         {
             Db.Instance(out IDbVat vats, out IDbDepartment departments, out IDbItems itemsDb);
-            var vat = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 22, UpdateDate = Now, ServerMaps = NoMaps });
+            var vat = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 0.22, UpdateDate = Now, ServerMaps = NoMaps });
             var department = departments.AddOrUpdateDepartment(new DepartmentModel { DepartmentID = 1, Department = "Grocery", UpdateDate = Now, ServerMaps = NoMaps });
             foreach (var i in items)
             {

@@ -24,7 +24,7 @@ namespace DbManager.Tests
         {
             Lib.Instance(out IDbVat vats, out IDbDepartment departments, out IDbItemsCategories categories, out IDbItems items);
             Lib.Instance(out IDbSuppliers suppliers, out IDbInterface manager);
-            var vat = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 22, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var vat = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 0.22, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
             var department = departments.AddOrUpdateDepartment(new DepartmentModel { DepartmentID = 1, Department = "Grocery", UpdateDate = Now, ServerMaps = NoMaps });
             var category = categories.AddOrUpdateItemsCategory(new ItemsCategoryModel { Category = "Food", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps }, false);
             supplier = suppliers.AddOrUpdateSupplier(new SupplierModel { Society = "Mill Ltd", UpdateBy = "t", UpdateDate = Now, OtherLocations = new OtherLocationModel[0], ServerMaps = NoMaps });

@@ -17,7 +17,7 @@ namespace DbManager.Tests
         {
             global::DbManager.DbManager.Instance(out IDbVat vats, out IDbDepartment departments, out IDbItemsCategories categories, out IDbItems items, out IDbDocuments documents);
             var now = DateTime.Now;
-            var vat = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 22, UpdateBy = "test", UpdateDate = now, ServerMaps = new ServerMapModel[0] });
+            var vat = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 0.22, UpdateBy = "test", UpdateDate = now, ServerMaps = new ServerMapModel[0] });
             var category = categories.AddOrUpdateItemsCategory(new ItemsCategoryModel { Category = "Food", UpdateBy = "test", UpdateDate = now, ServerMaps = new ServerMapModel[0] }, false);
             var itemIds = new List<long>();
             var departmentIds = new List<long>();
