@@ -29,7 +29,7 @@ namespace DbManager.Tests
             Lib.Instance(out IDbItems items, out IDbPriceGroups priceGroups, out IDbWarehouse warehouses, out IDbSuppliers suppliers);
             Lib.Instance(out IDbCustomers customers, out IDbPaymentMethods methods);
             config.AddOrUpdateServerConfig(new ServerConfigModel { ServerType = ServerType.Single });
-            var vat = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 22, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var vat = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 0.22, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
             var department = departments.AddOrUpdateDepartment(new DepartmentModel { DepartmentID = 1, Department = "Grocery", UpdateDate = Now, ServerMaps = NoMaps });
             var category = categories.AddOrUpdateItemsCategory(new ItemsCategoryModel { Category = "Pasta", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps }, false);
             var priceGroup = priceGroups.AddOrUpdatePriceGroup(new PriceGroupsModel { PriceGroup = "Base", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
@@ -91,7 +91,7 @@ namespace DbManager.Tests
 
         DocumentLinesModel Line(double quantity, double price)
         {
-            return new DocumentLinesModel { ItemId = itemId, Description = "Spaghetti", DocLineType = DocumentLineType.ItemLine, Quantity = quantity, UnitPrice = price, VatValue = 22, TotalLineVat = quantity * price, TotalLineNoVat = quantity * price };
+            return new DocumentLinesModel { ItemId = itemId, Description = "Spaghetti", DocLineType = DocumentLineType.ItemLine, Quantity = quantity, UnitPrice = price, VatValue = 0.22, TotalLineVat = quantity * price, TotalLineNoVat = quantity * price };
         }
 
         /// <summary>A customer invoice of 100 on two rates, saved, confirmed (making its rates), with its first rate paid.</summary>
@@ -171,6 +171,7 @@ namespace DbManager.Tests
             var numbered = Document(DocumentType.SupplierDeliveryNote, 10, 2.5);
             numbered.NumerationID = 1;
             var first = documents.AddOrUpdateDocument(numbered, false);
+            numbered.ID = 0;
             numbered.DocumentCode = "second";
             var check = documents.ValidationDocument(numbered);
             Assert.False(check.Result);
@@ -250,6 +251,9 @@ namespace DbManager.Tests
                 var ids = Lib.CreateRates(db, credit, CycleType.In);
                 Assert.Equal(new[] { -3.33, -3.33, -3.34 }, ids.Select(id => Math.Round(rates.GetRate(id).RateValue, 2)));
             }
+            // Saved already confirmed in one call, a new invoice gets its rates as well.
+            var four = documents.AddOrUpdateDocument(Document(DocumentType.CustomerInvoice, 1, 40, PaymentType(4).ID, true), false);
+            Assert.Equal(4, rates.GetRates(new RatesFilter { All = true }).Count(r => r.DocumentId == four.ID));
         }
 
         [StandInFact]
@@ -322,9 +326,16 @@ namespace DbManager.Tests
             Assert.Equal(-50, accounting.GetSummaryAccountingLegerEntry(new AccountingLeadgerEntryFilter()).Total);
 
             Lib.Instance(out IDbItemLeadgerEntry items, out IDbItemValueLeadgerEntry values, out IDbPointFidelityLeadgerEntry points);
-            // Stock ledgers are not written by the library (the database does that), so they stay empty here.
-            Assert.Equal(0, items.GetCount(new ItemLeadgerEntryFilter()) + items.GetItemLeadgerEntryModels(new ItemLeadgerEntryFilter { All = true }).Length + items.GetSummaryItemLegerEntry(new ItemLeadgerEntryFilter()).TotalItemLeadgerEntry);
-            Assert.Equal(0, values.GetCount(new ItemValueLeadgerEntryFilter()) + points.GetPointFidelityLeadgerEntryModels(new PointFidelityLeadgerEntryFilter { All = true }).Length);
+            // Stock and point ledgers are not written by the library (the database does that), so entries with no document go straight in.
+            using (var db = new DbOperatons.DatabaseEntities(false))
+            {
+                db.ItemLeadgerEntry.Add(new DbOperatons.ItemLeadgerEntry { ItemId = itemId, WarehouseId = warehouse.ID, EntryDate = Now.Ticks, Quantity = 2 });
+                db.ItemValueLeadgerEntry.Add(new DbOperatons.ItemValueLeadgerEntry { ItemId = itemId, WarehouseId = warehouse.ID, EntryDate = Now.Ticks, Quantity = 2, Value = 3 });
+                db.PointFidelityLeadgerEntry.Add(new DbOperatons.PointFidelityLeadgerEntry { CustomerId = customer.ID, WarehouseId = warehouse.ID, EntryDate = Now.Ticks, Quantity = 5 });
+                db.SaveChanges();
+            }
+            Assert.Equal(3, items.GetCount(new ItemLeadgerEntryFilter()) + items.GetItemLeadgerEntryModels(new ItemLeadgerEntryFilter { All = true }).Length + items.GetSummaryItemLegerEntry(new ItemLeadgerEntryFilter()).TotalItemLeadgerEntry);
+            Assert.Equal(3, values.GetCount(new ItemValueLeadgerEntryFilter()) + values.GetItemValueLeadgerEntryModels(new ItemValueLeadgerEntryFilter { All = true }).Length + points.GetPointFidelityLeadgerEntryModels(new PointFidelityLeadgerEntryFilter { All = true }).Length);
         }
 
         [StandInFact]
