@@ -400,6 +400,23 @@ namespace DbManager.Tests
         }
 
         [StandInFact]
+        public void Item_price_comes_with_the_lowest_active_promo_discount()
+        {
+            Db.Instance(out IDbSellPromo promos, out IDbItems items);
+            AddServerConfig();
+            var item = AddItems(("1001", null)).Single();
+            foreach (var (code, discount) in new[] { ("P1", 0.9), ("P2", 0.5) })
+            {
+                var promo = Promo(PromoType.Discount, code);
+                promo.Active = true;
+                promo.SellPromoDiscountModel = new[] { new SellPromoDiscountModel { ItemId = item.ID, PriceDiscount = discount } };
+                promos.AddOrUpdateSellPromo(promo, true);
+            }
+            Assert.Equal(0.5, items.GetItemPrice(item.ID, 0).SellPromoDiscountModel.Single().PriceDiscount);
+            Assert.Equal(0.5, items.GetItemPrice("1001", 0).SellPromoDiscountModel.Single().PriceDiscount);
+        }
+
+        [StandInFact]
         public void Coupons_and_gift_cards_keep_consumption_unless_all_is_updated()
         {
             Db.Instance(out IDbCoupons coupons, out IDbGiftCards cards);

@@ -78,6 +78,10 @@ namespace EfExtensions
         {
             var objects = ((IObjectContextAdapter)context).ObjectContext;
             var tracked = parents.All(p => IsTracked(objects, p));
+            if (node.IsCollection && node.Filter.Any(f => f.Method.ReturnType == node.ChildType))
+            {
+                return LoadFirst<TParent>(context, key, parents, node, tracked);
+            }
             var byKey = new Dictionary<TKey, List<object>>();
             foreach (var parent in parents)
             {
@@ -138,6 +142,41 @@ namespace EfExtensions
                     }
                 }
                 children.AddRange(related);
+            }
+            return children;
+        }
+
+        /// <summary>
+        /// A collection include that ends in First/FirstOrDefault: each parent's first row, read by
+        /// a query of its own over the related rows (a loaded collection can't nest a subquery on
+        /// every host). A first-level filter reads the root entity as that parent's row.
+        /// </summary>
+        static List<object> LoadFirst<TParent>(DbContext context, PropertyInfo key, List<object> parents, IncludeNode node, bool tracked) where TParent : class
+        {
+            var children = new List<object>();
+            foreach (var parent in parents)
+            {
+                IQueryable<TParent> source = context.Set<TParent>();
+                if (!tracked)
+                {
+                    source = source.AsNoTracking();
+                }
+                source = EntityModel.WhereIn(source, new[] { key }, new List<object[]> { new[] { key.GetValue(parent) } });
+                var row = Expression.Parameter(typeof(TParent), "p");
+                var related = Expression.Lambda(typeof(Func<,>).MakeGenericType(typeof(TParent), typeof(IEnumerable<>).MakeGenericType(node.ChildType)), Expression.Property(row, node.Navigation), row);
+                Expression query = Expression.Call(typeof(Queryable), "SelectMany", new[] { typeof(TParent), node.ChildType }, source.Expression, Expression.Quote(related));
+                var root = Expression.Call(typeof(Queryable), "FirstOrDefault", new[] { typeof(TParent) }, source.Expression);
+                foreach (var call in node.Filter)
+                {
+                    var arguments = call.Arguments.Skip(1).Select(a => node.Root == null ? a : new ParameterReplacer(node.Root, root).Visit(a));
+                    query = Expression.Call(typeof(Queryable), call.Method.Name, call.Method.GetGenericArguments(),
+                        new[] { query }.Concat(arguments.Select(a => a is LambdaExpression ? Expression.Quote(a) : a)).ToArray());
+                }
+                var child = source.Provider.Execute(query);
+                var found = child == null ? new List<object>() : new List<object> { child };
+                MarkLoaded(context, parent, node.Navigation.Name, tracked);
+                Fill(parent, node, found, tracked);
+                children.AddRange(found);
             }
             return children;
         }

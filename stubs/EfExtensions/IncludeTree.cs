@@ -49,8 +49,10 @@ namespace EfExtensions
         public Expression Apply(Expression parent)
         {
             Expression current = Expression.Property(parent, Navigation);
-            foreach (var call in Filter)
+            foreach (var filter in Filter)
             {
+                // A first-level filter reads the root entity as the parent row itself.
+                var call = Root == null ? filter : (MethodCallExpression)new ParameterReplacer(Root, parent).Visit(filter);
                 if (!IsCollection)
                 {
                     // A Where on a reference keeps the related row only when it matches.
@@ -129,16 +131,17 @@ namespace EfExtensions
 
         public bool UsesRoot
         {
-            get { return Nodes(Roots).Any(n => n.Root != null); }
+            get { return Roots.SelectMany(r => Nodes(r.Children)).Any(n => n.Root != null); }
         }
 
         /// <summary>
-        /// A copy whose filters read the given root entity's values in place of the path parameter.
+        /// A copy whose filters below the first level read the given root entity's values in place
+        /// of the path parameter.
         /// </summary>
         public IncludeTree BindRoot(object root)
         {
             var copy = Clone();
-            foreach (var node in Nodes(copy.Roots).Where(n => n.Root != null))
+            foreach (var node in copy.Roots.SelectMany(r => Nodes(r.Children)).Where(n => n.Root != null))
             {
                 var value = Expression.Constant(root, node.Root.Type);
                 node.Filter = node.Filter.Select(f => (MethodCallExpression)new ParameterReplacer(node.Root, value).Visit(f)).ToList();
