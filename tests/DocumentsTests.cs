@@ -179,6 +179,23 @@ namespace DbManager.Tests
         }
 
         [StandInFact]
+        public void Voiding_stock_writes_a_confirmed_stock_balance_with_a_line_per_stock_row()
+        {
+            Setup();
+            using (var db = new DbOperatons.DatabaseEntities(false))
+            {
+                // Stock rows are written by the database, not by the library.
+                db.ItemStocks.Add(new DbOperatons.ItemStocks { ItemId = itemId, WarehouseId = warehouse.ID, Quantity = 4 });
+                db.SaveChanges();
+            }
+            Lib.Instance(out IDbItems items, out IDbDocuments documents, out IDbNumerations numerations);
+            numerations.AddOrUpdateNumeration(new NumerationsModel { NumerationType = NumerationType.DocStock, Prefix = "S", Start = 0, Step = 1, UpdateBy = "t", UpdateDate = Now });
+            items.ToVoidQuantityOnSalesNoStock(new[] { itemId });
+            var balance = Assert.Single(documents.GetDocuments(new DocumentsFilter { DocumentType = DocumentType.StockBalance, All = true }));
+            Assert.Equal(4, Assert.Single(documents.GetDocument(balance.ID, true).DocLinesModel).Quantity);
+        }
+
+        [StandInFact]
         public void Numerations_are_stored_read_and_hand_out_their_next_value()
         {
             Lib.Instance(out IDbNumerations numerations);

@@ -40,7 +40,7 @@ namespace Common.Model
 
         public DateTime Date { get; set; }
 
-        public List<DocumentLinesModel> DocLinesModel { get; set; }
+        public List<DocumentLinesModel> DocLinesModel { get; set; } = new List<DocumentLinesModel>();
 
         public string DocumentCode { get; set; }
 
@@ -52,7 +52,7 @@ namespace Common.Model
 
         public string Info { get; set; }
 
-        public List<MeatControlModel> MeatControls { get; set; }
+        public List<MeatControlModel> MeatControls { get; set; } = new List<MeatControlModel>();
 
         public bool normalSell { get; set; }
 
