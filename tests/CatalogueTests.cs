@@ -294,7 +294,7 @@ namespace DbManager.Tests
             global::DbManager.DbManager.Instance(out IDbItems items, out IDbCustomers customers, out IDbServerConfig config);
             config.AddOrUpdateServerConfig(new ServerConfigModel { ServerType = ServerType.Master, DefaultPriceGroup = b.priceGroup });
             items.AddOrUpdateItem(Item("1001", "Spaghetti 500 g", b, 1.20));
-            var customer = new CustomerModel { OperationCode = (int)DocumentStatus.ToDelete + 1, Customer = "Rossi Srl", City = "Roma", PriceGroup = new PriceGroupsModel { ID = b.priceGroup }, UpdateBy = "t", UpdateDate = Now, OtherLocations = new OtherLocationModel[0], ServerMaps = NoMaps };
+            var customer = new CustomerModel { Customer = "Rossi Srl", City = "Roma", PriceGroup = new PriceGroupsModel { ID = b.priceGroup }, UpdateBy = "t", UpdateDate = Now, OtherLocations = new OtherLocationModel[0], ServerMaps = NoMaps };
             Queue(ImportType.Customers, System.Text.Json.JsonSerializer.Serialize(customer));
             Queue(ImportType.PriceList, "[{\"ItemCode\":\"1001\",\"PriceGroup\":\"Retail\",\"Price\":1.35,\"UpdateBy\":\"t\"}]");
             Queue(ImportType.PriceList, "[{\"ItemCode\":\"9999\",\"Price\":3}]");

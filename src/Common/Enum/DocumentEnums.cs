@@ -130,7 +130,7 @@ namespace Common.Enum
     /// </summary>
     public enum DocumentStatus
     {
-        ToDelete = 0
+        ToDelete = 1
     }
 
     /// <summary>
