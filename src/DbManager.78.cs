@@ -191,7 +191,7 @@ namespace DbManager
 
 			using (DatabaseEntities db = new DatabaseEntities())
 			{
-				var expr = PredicateBuilderHelper.ToExpression(filter);
+				var expr = getDocumentsFilter(db, filter);
 
 				var result = db.Documents.Where(expr)
 					.GroupBy(s => new {s.Type })

@@ -107,6 +107,8 @@ namespace DbManager.Tests
             var counts = reports.getDocumentTypeCount(new DocumentsFilter());
             Assert.Equal(new Dictionary<int, int> { { (int)DocumentType.Table, 3 }, { (int)DocumentType.SellCashBarrier, 1 } }, counts);
             Assert.Empty(reports.getDocumentTypeCount(new DocumentsFilter { CustomerId = 999 }));
+            var filter = new DocumentsFilter { DocumentType = DocumentType.Table, FromDate = Day, ExcludeIDs = new[] { table } };
+            Assert.Equal(new Dictionary<int, int> { { (int)DocumentType.Table, 1 } }, reports.getDocumentTypeCount(filter));
         }
 
         [StandInFact]
