@@ -17,11 +17,6 @@ namespace Common.Helper
     /// </summary>
     public static class PredicateBuilderHelper
     {
-        public static Expression<Func<Documents, bool>> ToExpression(DocumentsFilter filter)
-        {
-            return build<Documents>(filter);
-        }
-
         public static Expression<Func<ImportsBuffer, bool>> ToExpression(ImportModelFilter filter)
         {
             return build<ImportsBuffer>(filter);
