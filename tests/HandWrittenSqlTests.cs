@@ -109,12 +109,13 @@ namespace DbManager.Tests
             Assert.DoesNotContain("D.CustomerId in", movements);
             Assert.Contains("order by", movements);
 
-            // Each line type a statistic selects is one it gives a sign, and the reverse.
+            // Each line type a statistic selects is one it gives a sign, and the reverse, and none is a restaurant row type.
             Func<string, string, string[]> numbers = (text, pattern) => Regex.Matches(text, pattern).Select(m => m.Groups[1].Value).OrderBy(n => n).ToArray();
             foreach (var sql in new[] { buy, sell, movements })
             {
                 Assert.Equal(numbers(Regex.Match(sql, @"LineType in \(([\d,]+)\)").Groups[1].Value, @"(\d+)"),
                     numbers(Regex.Match(sql, @"CASE DL.LineType(.*?)END as QuantitySgn", RegexOptions.Singleline).Groups[1].Value, @"WHEN (\d+)"));
+                Assert.Empty(numbers(Regex.Match(sql, @"LineType in \(([\d,]+)\)").Groups[1].Value, @"(\d+)").Intersect(Enum.GetValues(typeof(DocumentRowType)).Cast<int>().Select(n => n.ToString())));
             }
 
             var week = answered("SELECT 2024 AS DateYear, 5 AS DateWeek, 7 AS DepartmentID, 'Bakery' AS Department, 12.5 AS Total, 4.0 AS TotalCost, 3.0 AS Quantity, 3.0 AS CounterQ", () => statistics.GetAdvancedStatistics(new AdvancedStatisticsFilter

@@ -122,7 +122,7 @@ namespace Common.Enum
     {
         TicketHeader = 23,
         Sell = 1,
-        AdditionalDiscount = 2
+        AdditionalDiscount = 64
     }
 
     /// <summary>
