@@ -151,6 +151,8 @@ namespace DbManager
             var priceGroupBO = db.ServerConfig.Select(s => s.PriceGroupBO).FirstOrDefault();
 
             var curr = db.ItemList.AsNoTracking().Where(w => w.ID == id).FirstOrDefault();
+            if (curr == null)
+                return null;
             // If the list has no price group, or the group's ID is 0, an empty price group model
             // is used in place of null.
             var item = new Common.Model.ItemListModel
