@@ -41,7 +41,7 @@ namespace DbManager
                 // The name lookup takes the first category whose name matches exactly.
                 long? mainCategoryID = db.ItemsCategories.AsNoTracking()
                .Where(f => f.Category == filter.MainCategory)
-               .Select(s => s.ID).FirstOrDefault();
+               .Select(s => (long?)s.ID).FirstOrDefault();
                 if (mainCategoryID != null)
                     expr = expr.AndAlso(l => l.MainCategory == mainCategoryID);
             }
