@@ -595,8 +595,8 @@ namespace DbManager
                                 dbCash.SellPromo.BulkMerge(sellPromos);
                                 dbCash.SellPromo.Where(w => w.UpdateDate != updateDatetime.Ticks).DeleteFromQuery();
 
-                                // This is a plain insert, done only on the first page. The buffer
-                                // then holds category images plus the images of that page's items.
+                                // This is a plain insert. On the first page the buffer holds
+                                // category images plus the images of that page's items.
                                 dbCash.ImageBuffer.BulkInsert(imageBuffer.Values);
                             }
 
@@ -707,6 +707,9 @@ namespace DbManager
                                 dbCash.SellPromoTakeBuy.BulkMerge(takeBuyes);
                                 dbCash.SellPromoTrigger.BulkMerge(triggers);
                                 dbCash.SellPromoLastCall.BulkMerge(lastCalls);
+                                // Later pages insert the images of their own items.
+                                if (start > 0)
+                                    dbCash.ImageBuffer.BulkInsert(imageBuffer.Values);
                             }
                         });
                         
