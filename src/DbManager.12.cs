@@ -51,7 +51,7 @@ namespace DbManager
                     promoType = sellPromoTakeBuy == null ? "" : String.Format("{0}x{1}", sellPromoTakeBuy.Take, sellPromoTakeBuy.Buy);
                     // Take 3, Buy 2 gives "3x2", and the total charges the Buy units at full
                     // price.
-                    totalPrice = Math.Round(price * sellPromoTakeBuy.Buy);
+                    totalPrice = Math.Round(price * sellPromoTakeBuy.Buy, 2);
                 }
                 else
                 {
