@@ -294,7 +294,7 @@ namespace DbManager
 
             this.AddOrUpdateServerMapCustomer(db, customerModel, curr.ID);
 
-            return this.getCustomer(db, curr);
+            return this.getCustomer(db, curr.ID);
         }
 
         /// <summary>
