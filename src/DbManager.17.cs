@@ -169,6 +169,7 @@ namespace DbManager
                 foreach (var row in docsBuffer.ToArray())
                 {
                     var isCredit = false;
+                    dirIncrement = 1;
                     if (!isCredit)
                     {
                         if (row.Quantity < 0)
@@ -221,11 +222,19 @@ namespace DbManager
                     }
                 }
 
-                // Marks every buffer row with this document number as imported. The date filter
-                // above is not applied here.
+                // Marks the buffer rows with this document number as imported. The date filter
+                // above is applied here as well.
                 if (setImported)
-                    db.ImportsBuffer.Where(w => documentNo.ToLower() == w.DocumentNumber.ToLower())
-                        .UpdateFromQuery(u => new ImportsBuffer {ImportState = 2});
+                {
+                    var importedRows = db.ImportsBuffer.Where(w => documentNo.ToLower() == w.DocumentNumber.ToLower());
+                    if (date != null)
+                    {
+                        var importedTick = date.Value.Date.Ticks;
+                        importedRows = importedRows.Where(w => w.DateDocument == importedTick);
+                    }
+
+                    importedRows.UpdateFromQuery(u => new ImportsBuffer {ImportState = 2});
+                }
 
                 return righe.ToArray();
             }
