@@ -79,6 +79,8 @@ namespace DbManager
         private CapTableModel getCap(DatabaseEntities db, long id)
         {
             var dbModel = db.CapTable.AsNoTracking().FirstOrDefault(u => u.ID == id);
+            if (dbModel == null)
+                return null;
 
             return getCap(db, dbModel);
         }
