@@ -71,16 +71,16 @@ namespace DbManager
 
             if (filter.FromImport.HasValue)
             {
-                // Both import bounds are cut to midnight and are inclusive. A ToImport of 10 March
-                // at 15:00 becomes 10 March 00:00 in ticks.
+                // Both import bounds are cut to midnight and are inclusive of their whole day. A
+                // ToImport of 10 March at 15:00 keeps rows before 11 March 00:00 in ticks.
                 long _fromDate = filter.FromImport.Value.Date.Ticks;
                 _where = DBUtility.AndAlso(_where, l => l.DateImport >= _fromDate, false);
             }
 
             if (filter.ToImport.HasValue)
             {
-                long _toDate = filter.ToImport.Value.Date.Ticks;
-                _where = DBUtility.AndAlso(_where, l => l.DateImport <= _toDate, false);
+                long _toDate = filter.ToImport.Value.Date.AddDays(1).Ticks;
+                _where = DBUtility.AndAlso(_where, l => l.DateImport < _toDate, false);
             }
 
             if (!filter.PromoCode.IsNullOrEmpties())
