@@ -21,16 +21,16 @@ namespace DbManager
                 // up to stop; start 20 and stop 40 returns 20 groups. A missing DateDocument falls
                 // back to the group's DateImport.
                 return db.ImportsBuffer.AsNoTracking().Where(importBufferFilter).
-                    GroupBy(s => new { s.ImportType, s.DocumentNumber, s.DateImport }).
-                    OrderByDescending(o => o.Key.DateImport).Skip(start).Take(stop - start).
+                    GroupBy(s => new { s.ImportType, s.DocumentNumber }).
+                    OrderByDescending(o => o.Max(m => m.DateImport)).Skip(start).Take(stop - start).
                     Select(s => new
                     {
                         s.Key.DocumentNumber,
                         s.Key.ImportType,
                         RowNumber = s.Max(m => m.RowNumber),
                         CediCode = s.Max(m => m.CediCode),
-                        s.Key.DateImport,
-                        DateDocument = s.Max(m => m.DateDocument ?? s.Key.DateImport),
+                        DateImport = s.Max(m => m.DateImport),
+                        DateDocument = s.Max(m => m.DateDocument) ?? s.Max(m => m.DateImport),
                         CreatedBy = s.Max(m => m.CreatedBy)
                     }).ToArray().Select(s => new Common.Model.Imports.ImportDocumentModel(s.DocumentNumber, (Common.Enum.ImportType)s.ImportType) {
                         RowNumber = s.RowNumber,
