@@ -380,8 +380,10 @@ namespace DbManager
                     {
                         if (serverConfig.DefaultPriceGroup != null)
                         {
-                            // Only scales whose SlaveBalance is true or null are matched.
-                            var balance = db.Balances.AsNoTracking().Where(w => w.BalanceGroup == importsBuffer.Balance.Value && w.SlaveBalance != false).FirstOrDefault();
+                            // Scales whose SlaveBalance is true or null are matched first, then a
+                            // scale created below by an earlier import.
+                            var balance = db.Balances.AsNoTracking().Where(w => w.BalanceGroup == importsBuffer.Balance.Value && w.SlaveBalance != false).FirstOrDefault()
+                                ?? db.Balances.AsNoTracking().Where(w => w.BalanceGroup == importsBuffer.Balance.Value && w.SlaveBalance == false && w.CreatedBy == "System").FirstOrDefault();
                             if (balance == null)
                             {
                                 // A scale created here is inactive, marked as not slave, and uses
