@@ -253,7 +253,7 @@ namespace DbManager
                                 long? TriggerItemID = db.SuppliersReference.Where(w => w.Supplier == importsBuffer.SupplierId && w.Reference == importsBuffer.TriggerItem).Select(s => (long?)s.Item).FirstOrDefault();
                                 if (TriggerItemID == null)
                                 {
-                                    TriggerItemID = (long)db.Items.Where(w => w.ItemCode == importsBuffer.Reference).Select(s => s.ID).FirstOrDefault();
+                                    TriggerItemID = db.Items.Where(w => w.ItemCode == importsBuffer.TriggerItem).Select(s => (long?)s.ID).FirstOrDefault();
                                 }
 
                                 if (TriggerItemID == null)
