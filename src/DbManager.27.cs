@@ -181,7 +181,7 @@ namespace DbManager
                 .Where(w => w.ItemVariantID == curr.ID)
                     .DeleteFromQuery();
 
-            return getItemVariant(db, curr, true);
+            return getItemVariant(db, curr.ID, true);
         }
 
         private ItemVariantLine populateItemListLine(ItemVariantLineModel model, long itemVariantID)
