@@ -188,35 +188,41 @@ namespace DbManager
             }
 
             // ID, DocumentId and DocumentCode above are always combined with AND; the criteria
-            // from here on pass IsOrLogic to the combining call.
+            // from here on pass IsOrLogic to the combining call and are then ANDed as one group.
+            System.Linq.Expressions.Expression<Func<PointFidelityLeadgerEntry, bool>> crit = filter.IsOrLogic ? (System.Linq.Expressions.Expression<Func<PointFidelityLeadgerEntry, bool>>)(l => false) : (l => true);
             if (fromDatetimeTick != null)
             {
                 // Both date bounds are inclusive and are compared as ticks against EntryDate.
-                exp = exp.AndAlso(l => l.EntryDate >= fromDatetimeTick, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.EntryDate >= fromDatetimeTick, filter.IsOrLogic);
             }
             if (toDatetimeTick != null)
             {
-                exp = exp.AndAlso(l => l.EntryDate <= toDatetimeTick, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.EntryDate <= toDatetimeTick, filter.IsOrLogic);
             }
 
             if (filter.WarehouseId != null)
             {
-                exp = exp.AndAlso(l => l.WarehouseId == filter.WarehouseId.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.WarehouseId == filter.WarehouseId.Value, filter.IsOrLogic);
             }
 
             if (filter.CustomerId != null)
             {
-                exp = exp.AndAlso(l => l.CustomerId == filter.CustomerId.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.CustomerId == filter.CustomerId.Value, filter.IsOrLogic);
             }
 
             if (filter.Processed != null)
             {
-                exp = exp.AndAlso(l => l.Processed == filter.Processed.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Processed == filter.Processed.Value, filter.IsOrLogic);
             }
 
             if (pointEntryType != null)
             {
-                exp = exp.AndAlso(l => l.PointEntryType == pointEntryType, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.PointEntryType == pointEntryType, filter.IsOrLogic);
+            }
+
+            if (fromDatetimeTick != null || toDatetimeTick != null || filter.WarehouseId != null || filter.CustomerId != null || filter.Processed != null || pointEntryType != null)
+            {
+                exp = exp.AndAlso(crit);
             }
 
             return exp;
