@@ -147,7 +147,7 @@ namespace DbManager
             long? fromDatetimePayTick = filter.FromDatePayment?.Ticks;
             long? toDatetimePayTick = filter.ToDatePayment?.Ticks;
             long? fromDatetimeDocTick = filter.FromDateDocument?.Ticks;
-            long? toDatetimeDocTick = filter.ToDatePayment?.Ticks;
+            long? toDatetimeDocTick = filter.ToDateDocument?.Ticks;
 
             var type = filter.CycleType.ToInt();
 
@@ -162,31 +162,33 @@ namespace DbManager
             if (!filter.DocumentCode.IsNullOrEmpties())
                 expr = expr.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.Documents.Code.ToLower() == filter.DocumentCode.ToLower());
 
+            // The criteria from here on are joined by IsOrLogic among themselves, then ANDed as one group.
+            Expression<Func<DbOperatons.PaymentsLeadgerEntry, bool>> crit = null;
             if (fromDatetimePayTick != null)
-                expr = expr.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.EntryDate >= fromDatetimePayTick, filter.IsOrLogic);
+                crit = crit.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.EntryDate >= fromDatetimePayTick, filter.IsOrLogic);
 
             if (toDatetimePayTick != null)
-                expr = expr.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.EntryDate <= toDatetimePayTick, filter.IsOrLogic);
+                crit = crit.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.EntryDate <= toDatetimePayTick, filter.IsOrLogic);
 
             if (fromDatetimeDocTick != null)
-                expr = expr.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.Documents.Date >= fromDatetimeDocTick, filter.IsOrLogic);
+                crit = crit.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.Documents.Date >= fromDatetimeDocTick, filter.IsOrLogic);
 
             if (toDatetimeDocTick != null)
-                expr = expr.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.Documents.Date <= toDatetimeDocTick, filter.IsOrLogic);
+                crit = crit.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.Documents.Date <= toDatetimeDocTick, filter.IsOrLogic);
 
 
             // From here on every condition gets the filter's IsOrLogic flag, unlike the ID and
             // code conditions above.
             if (filter.SupplierId != null)
-                expr = expr.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.SupplierId == filter.SupplierId.Value, filter.IsOrLogic);
+                crit = crit.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.SupplierId == filter.SupplierId.Value, filter.IsOrLogic);
 
             if (filter.CustomerId != null)
-                expr = expr.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.CustomerId == filter.CustomerId.Value, filter.IsOrLogic);
+                crit = crit.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.CustomerId == filter.CustomerId.Value, filter.IsOrLogic);
 
             if (filter.Closed != null)
-                expr = expr.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.Closed == filter.Closed.Value, filter.IsOrLogic);
+                crit = crit.AndAlso<DbOperatons.PaymentsLeadgerEntry>(l => l.Closed == filter.Closed.Value, filter.IsOrLogic);
 
-            return expr;
+            return expr.AndAlso(crit);
         }
 
         private int getPaymentLeadgerEntryCount(DatabaseEntities db, PaymentsLeadgerEntryFilter filter)

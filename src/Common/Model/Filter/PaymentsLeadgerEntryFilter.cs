@@ -21,6 +21,8 @@ namespace Common.Model.Filter
 
         public long? SupplierId { get; set; }
 
+        public DateTime? ToDateDocument { get; set; }
+
         public DateTime? ToDatePayment { get; set; }
     }
 }
