@@ -48,7 +48,7 @@ namespace DbManager
             // match by description.
             var ddd = query.Where(itemsFilter).OrderBy(o => o.Description).ToArray();
             if (ddd.Length > 1)
-                data = ddd.Where(w => w.ItemCode.ToLower() == filter.ItemCode.ToLower()).FirstOrDefault();
+                data = ddd.Where(w => string.Equals(w.ItemCode, filter.ItemCode, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
             if (data is null)
                 data = ddd.FirstOrDefault();
             // data is null when nothing matched, and it is still passed on.
@@ -99,7 +99,7 @@ namespace DbManager
             if (filter.WithPricingInfo)
             {
                 if (filter.OnlyDefault)
-                    query = query.Include(i => i.PriceTable.Where(w => w.PriceGroupID == defPriceGroup));
+                    query = query.IncludeOptimized(i => i.PriceTable.Where(w => w.PriceGroupID == defPriceGroup));
                 else
                     query = query.Include(i => i.PriceTable);
 
@@ -120,18 +120,18 @@ namespace DbManager
             if (filter.WithItemStock)
             {
                 if (filter.OnlyDefault)
-                    query = query.Include(i => i.ItemStocks.Where(w => w.WarehouseId == defWarehouse));
+                    query = query.IncludeOptimized(i => i.ItemStocks.Where(w => w.WarehouseId == defWarehouse));
                 else
                     query = query.Include(i => i.ItemStocks);
                 // Variant includes are added whether or not the stock rows are limited to the
                 // default warehouse.
-                query = query.Include(i => i.ItemStocks.Select(s => s.ItemVariant));
-                query = query.Include(i => i.ItemStocks.Select(s => s.ItemVariant1));
+                query = query.IncludeOptimized(i => i.ItemStocks.Select(s => s.ItemVariant));
+                query = query.IncludeOptimized(i => i.ItemStocks.Select(s => s.ItemVariant1));
             }
             if (filter.WithItemValueStock)
             {
                 if (filter.OnlyDefault)
-                    query = query.Include(i => i.ItemValueStocks.Where(w => w.WarehouseId == defWarehouse));
+                    query = query.IncludeOptimized(i => i.ItemValueStocks.Where(w => w.WarehouseId == defWarehouse));
                 else
                     query = query.Include(i => i.ItemValueStocks);
             }
