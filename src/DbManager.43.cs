@@ -272,7 +272,7 @@ namespace DbManager
                             {
                                 ItemPriceHistory ph = new ItemPriceHistory()
                                 {
-                                    ItemId = itemModel.ID,
+                                    ItemId = item.ID,
                                     ChangedBy = priceParent.UpdateBy,
                                     Price = priceParent.Price,
                                     PriceGroupId = priceParent.PriceGroupID,
