@@ -105,7 +105,8 @@ public partial class DbManager :
         if (cat.IsNullOrEmpties())
             return getItemsCategory(db, main, false, false);
 
-        var category = db.ItemsCategories.FirstOrDefault(u => u.ImportAlias.ToLower() == cat.ToLower() || u.Category.ToLower() == cat.ToLower());
+        long? mainId = main?.ID;
+        var category = db.ItemsCategories.FirstOrDefault(u => (mainId == null || u.MainCategory == mainId) && (u.ImportAlias.ToLower() == cat.ToLower() || u.Category.ToLower() == cat.ToLower()));
         if (category == null)
         {
             category = new ItemsCategories()
@@ -215,24 +216,25 @@ public partial class DbManager :
         {
             expr = expr.AndAlso(l => l.ID == filter.ID.Value, false);
         }
+        Expression<Func<RestaurantIngredients, bool>> crit = null;
         if (!filter.Code.IsNullOrEmpties())
         {
-            expr = expr.AndAlso(l => l.Code == filter.Code, filter.IsOrLogic);
+            crit = crit.AndAlso(l => l.Code == filter.Code, filter.IsOrLogic);
         }
         if (!filter.Ingredient.IsNullOrEmpties())
         {
-            expr = expr.AndAlso(l => l.Ingredient.Contains(filter.Ingredient), filter.IsOrLogic);
+            crit = crit.AndAlso(l => l.Ingredient.Contains(filter.Ingredient), filter.IsOrLogic);
         }
         if (filter.Enabled.HasValue)
         {
-            expr = expr.AndAlso(l => l.Enabled == filter.Enabled.Value, filter.IsOrLogic);
+            crit = crit.AndAlso(l => l.Enabled == filter.Enabled.Value, filter.IsOrLogic);
         }
         if (filter.ItemId.HasValue)
         {
-            expr = expr.AndAlso(l => l.ItemId == filter.ItemId.Value, filter.IsOrLogic);
+            crit = crit.AndAlso(l => l.ItemId == filter.ItemId.Value, filter.IsOrLogic);
         }
 
-        return expr;
+        return expr.AndAlso(crit);
     }
 
     private RestaurantIngredientModel[] getRestaurantIngredients(DatabaseEntities db, RestaurantIngredientsFilter filter)
