@@ -270,10 +270,11 @@ namespace DbManager
                     Closed = false
                 });
 
-                // Remainder owed on the document after this line. For example, a document total of
-                // 100 paid with a line of 60 leaves 40, which reopens as a new instalment. A line
-                // of 100 leaves 0 and marks the document paid.
-                double remainsToPay = line.DocumentTotal - line.ValueLine;
+                // Remainder owed on the document after this line: the total less the lines of other
+                // confirmed payments and this line. For example, a document total of 100 paid with a
+                // line of 60 leaves 40, which reopens as a new instalment; a later line of 40 leaves
+                // 0 and marks the document paid.
+                double remainsToPay = line.DocumentTotal - (db.PaymentLines.Where(w => w.DocumentId == line.DocumentId && w.Confirmed && w.PaymentID != currModel.ID).Sum(s => (double?)s.ValueLine) ?? 0) - line.ValueLine;
 
                 // Only lines not tied to an instalment reopen the balance. Lines paying a specific
                 // rate leave the rates table untouched.
@@ -290,6 +291,8 @@ namespace DbManager
                     if (remainsToPay > 0)
                     {
                         // The whole remainder becomes a single instalment, number 1 of 1.
+                        // Without an open rate to copy, the rate is due on the payment date and
+                        // takes the payment's method.
                         db.Rates.SingleInsert(new DbOperatons.Rates
                         {
                             Closed = false,
@@ -300,8 +303,8 @@ namespace DbManager
                             RateValue = remainsToPay,
                             TotalRates = 1,
                             UpdateDate = DateTime.Now.Ticks,
-                            RateExp = previRate.RateExp,
-                            PaymentMethods = previRate.PaymentMethods
+                            RateExp = previRate?.RateExp ?? currModel.PaymentDate.Ticks,
+                            PaymentMethods = previRate?.PaymentMethods ?? currModel.PaymentMethodId
                         });
                     }
 
