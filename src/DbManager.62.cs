@@ -55,7 +55,7 @@ namespace DbManager
                     UpdateDate = DateTime.Now,
                     UpdateBy = "System",
                 });
-            return getVat(db, result);
+            return result == null ? null : getVat(db, result);
         }
 
         VatModel getVat(DatabaseEntities db, long id)
@@ -66,7 +66,7 @@ namespace DbManager
             if (GlobalServerProperty.Instance().ServerType == ServerType.Master)
                 query = query.Include(i => i.VatServerMap);
             var result = query.AsNoTracking().FirstOrDefault();
-            return getVat(db, result);
+            return result == null ? null : getVat(db, result);
         }
         VatModel getVat(DatabaseEntities db, DbOperatons.VAT currVat)
         {
@@ -162,7 +162,7 @@ namespace DbManager
             db.VAT.SingleMerge(vat);
             AddOrUpdateServerMapVat(db, vatModel, vat.ID);
 
-            return getVat(db, vat);
+            return getVat(db, vat.ID);
         }
 
         private void AddOrUpdateServerMapVat(DatabaseEntities db, VatModel vatModel, long entityID)
