@@ -124,7 +124,7 @@ namespace DbManager
             db.PaymentMethods.SingleMerge(pm);
             // Needs pm.ID, which SingleMerge sets for a new row.
             AddOrUpdateServerMapPaymentMethods(db, currModel, pm.ID);
-            return getPaymentMethod(db, pm);
+            return getPaymentMethod(db, pm.ID);
         }
 
         private void AddOrUpdateServerMapPaymentMethods(DatabaseEntities db, PaymentMethodsModel model, long entityID)
