@@ -88,14 +88,15 @@ namespace DbManager
                 return getAllTreeAccounts(db);
 
             var rule = getAccountingAccFilter(db, filter);
-            // When sub-accounts are requested, they are looked up only among the rows this query
-            // returned, not across the whole table.
+            // When sub-accounts are requested, they are looked up across the whole table, not
+            // only among the rows this query returned.
             var res  = db.AccountingAccounts.AsNoTracking().Where(rule).OrderBy(o => o.AccountingAccount).ToArray();
+            var all  = filter.WithSubAccount ? db.AccountingAccounts.AsNoTracking().OrderBy(o => o.AccountingAccount).ToArray() : res;
 
             var results = new List<AccountingAccountsModel>();
 
             foreach (var t in res)
-                results.Add(getAccountingAccount(db, t, filter.WithSubAccount, res));
+                results.Add(getAccountingAccount(db, t, filter.WithSubAccount, all));
 
             return results.ToArray();
         }
@@ -134,10 +135,11 @@ namespace DbManager
         private AccountingAccountsModel[] getMainAccountingAccounts(DatabaseEntities db, bool withSubAcc)
         {
             var query = db.AccountingAccounts.AsNoTracking().Where(l => l.IsSubAccount == false).OrderBy(o => o.AccountingAccount).ToArray();
+            var all   = withSubAcc ? db.AccountingAccounts.AsNoTracking().OrderBy(o => o.AccountingAccount).ToArray() : query;
 
             var results = new List<AccountingAccountsModel>();
             foreach (var t in query)
-                results.Add(getAccountingAccount(db, t, withSubAcc, query));
+                results.Add(getAccountingAccount(db, t, withSubAcc, all));
 
             return results.ToArray();
         }
