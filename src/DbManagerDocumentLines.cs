@@ -44,6 +44,8 @@ namespace DbManager
 		{
 			var doc = db.Documents.AsNoTracking().Where(w => w.ID == documentId).FirstOrDefault();
 			bool result = false;
+			if (doc == null)
+				return false;
 
 
 
