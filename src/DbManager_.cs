@@ -134,7 +134,8 @@ namespace DbManager
         {
           CreationDate = currModel.UpdateDate.Ticks,
           CreatedBy = currModel.UpdateBy,
-          SubAccountingAccount = accAcc.ID
+          SubAccountingAccount = accAcc.ID,
+          ServerSlaveID = currModel.ServerSlaveId
         };
       }
       else
@@ -397,9 +398,12 @@ namespace DbManager
           entry.State = System.Data.Entity.EntityState.Unchanged;
           break;
         case System.Data.Entity.EntityState.Deleted:
-        case System.Data.Entity.EntityState.Added:
-          // Deleted and Added entries are reloaded from the database.
+          // Deleted entries are reloaded from the database.
           entry.Reload();
+          break;
+        case System.Data.Entity.EntityState.Added:
+          // Added entries are not in the database yet, so they are detached.
+          entry.State = System.Data.Entity.EntityState.Detached;
           break;
         }
       }
