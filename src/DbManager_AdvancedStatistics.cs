@@ -455,7 +455,7 @@ namespace DbManager
 
                 convertTable<AdvancedStatisticsBuyModel>(res, tableResult, campiRaggruppamentoTemporaneo, groupings, groupFieldsID);
 
-                if (filter.FromCompare != null || filter.ToCompare != null)
+                if (filter.FromCompare != null && filter.ToCompare != null)
                 {
                     List<AdvancedStatisticsModel> resultsCompare = new List<AdvancedStatisticsModel>();
 
