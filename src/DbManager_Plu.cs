@@ -292,7 +292,7 @@ namespace DbManager
 
             query = query.AndAlso(l => l.Items.ID == itemId);
             List<PriceTableModel> rtnPrices = new List<PriceTableModel>();
-            foreach (var price in db.PriceTable.AsNoTracking().Include(i => i.PriceGroups.PriceGroup).Where(query).ToArray())
+            foreach (var price in db.PriceTable.AsNoTracking().Include(i => i.PriceGroups).Where(query).ToArray())
             {
                 rtnPrices.Add(getPriceTable(db, price));
             }
@@ -310,7 +310,7 @@ namespace DbManager
 
         private PriceTableModel getPriceTable(DatabaseEntities db, long itemId, long? priceGroupId)
         {
-            var curr = db.PriceTable.AsNoTracking().Include(i => i.PriceGroups.PriceGroup).Where(u => u.Items.ID == itemId && u.PriceGroupID == priceGroupId).FirstOrDefault();
+            var curr = db.PriceTable.AsNoTracking().Include(i => i.PriceGroups).Where(u => u.Items.ID == itemId && u.PriceGroupID == priceGroupId).FirstOrDefault();
             if (curr == null)
                 return null;
             else
@@ -319,7 +319,7 @@ namespace DbManager
 
         private PriceTableModel getPriceTable(DatabaseEntities db, long id)
         {
-            var curr = db.PriceTable.AsNoTracking().Include(i => i.PriceGroups.PriceGroup).Where(u => u.ID == id).FirstOrDefault();
+            var curr = db.PriceTable.AsNoTracking().Include(i => i.PriceGroups).Where(u => u.ID == id).FirstOrDefault();
             if (curr == null)
                 return null;
             else
