@@ -166,6 +166,10 @@ namespace DbManager
         private OtherLocationModel getOtherLocation(DatabaseEntities db, long id)
         {
             var dbResult = db.OtherLocations.AsNoTracking().FirstOrDefault(u => u.ID == id);
+            if (dbResult == null)
+            {
+                return null;
+            }
             return getOtherLocation(db, dbResult);
         }
         private OtherLocationModel getOtherLocation(DatabaseEntities db, OtherLocations otherLocations)
