@@ -214,6 +214,7 @@ namespace DbManager.Tests
             var list = lists.GenerateItemList(new[] { ids[0], ids[1], ids[1] }, "t", "DOC1");
             var read = lists.GetItemList(list.ID);
             Assert.Equal(new[] { "1001", "1002" }, read.ItemListLine.Select(l => l.Item.ItemCode).OrderBy(c => c).ToArray());
+            Assert.Null(lists.GetItemList(list.ID + 1));
             Assert.Equal("Retail", lists.GetItemLists(new ItemListFilter { ItemListCode = list.ItemListCode }).Single().PriceGroups.PriceGroup);
             Assert.Equal(1, lists.GetCount(new ItemListFilter()));
 
@@ -351,7 +352,8 @@ namespace DbManager.Tests
         public void Server_maps_are_stored_and_read_back_only_on_a_master_server_and_an_empty_list_removes_them()
         {
             var b = Basics();
-            global::DbManager.DbManager.Instance(out IDbItems items, out IDbServerSlave slaves, out IDbPriceGroups groups);
+            global::DbManager.DbManager.Instance(out IDbItems items, out IDbServerSlave slaves, out IDbPriceGroups groups, out IDbCustomers customers, out IDbServerConfig config);
+            config.AddOrUpdateServerConfig(new ServerConfigModel());
             var shop = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Shop", Ip = "127.0.0.12", Enabled = true, ServerType = ServerType.Slave });
             var saved = GlobalServerProperty.Instance().ServerType;
             try
@@ -364,6 +366,8 @@ namespace DbManager.Tests
                 var mapped = groups.GetPriceGroupsModels(new PriceGroupsFilter { ServerSlaveIDs = new List<long> { shop.ID } }).Single();
                 Assert.Equal("Trade", mapped.PriceGroup);
                 Assert.Equal(shop.ID, mapped.ServerMaps.Single().ServerID);
+                var customer = new CustomerModel { Customer = "Rossi Srl", City = "Roma", PriceGroup = new PriceGroupsModel { ID = b.priceGroup }, UpdateBy = "t", UpdateDate = Now, OtherLocations = new OtherLocationModel[0], ServerMaps = new[] { new ServerMapModel { ServerID = shop.ID } } };
+                Assert.Equal(shop.ID, customers.AddOrUpdateCustomer(customer).ServerMaps.Single().ServerID);
 
                 GlobalServerProperty.Instance().ServerType = ServerType.Slave;
                 Assert.Null(items.GetItemCodeOrBarcode("1001", Filter()).ServerMaps);
