@@ -385,9 +385,9 @@ namespace DbManager
                 selectValues = selectValues.Where(w => !w.EndsWith("ID")).ToArray();
                 var result = new List<AdvancedStatisticsModel>();
                 convertTable<AdvancedStatisticsSellModel>(result, table, whereIDs, selectValues, entityGrouped);
-                // Runs the same query for the comparison period. FromCompare and ToCompare must
-                // both have values once either is set, because .Value throws on a null.
-                if (filter.FromCompare != null || filter.ToCompare != null)
+                // Runs the same query for the comparison period, only when both FromCompare and
+                // ToCompare are set.
+                if (filter.FromCompare != null && filter.ToCompare != null)
                     {
                     var seconda = new List<AdvancedStatisticsModel>();
 

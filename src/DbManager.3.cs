@@ -347,9 +347,8 @@ namespace DbManager
 				List<AdvancedStatisticsModel> result = new List<AdvancedStatisticsModel>();
 				convertTable<AdvancedStatisticsMovementModel>(result, table, rag, grouping, id);
 
-				// Once either compare bound is set, both must be, because casting a null DateTime?
-				// throws.
-				if (filter.FromCompare != null || filter.ToCompare != null)
+				// The comparison period runs only when both compare bounds are set.
+				if (filter.FromCompare != null && filter.ToCompare != null)
 				{
 					List<AdvancedStatisticsModel> compareResult = new List<AdvancedStatisticsModel>();
 					var tableComapre = db.DynamicListFromSql(getSQLWithDate(SQL, (DateTime)filter.FromCompare, (DateTime)filter.ToCompare));
