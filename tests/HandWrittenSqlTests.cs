@@ -124,6 +124,10 @@ namespace DbManager.Tests
                 Grouping = AdvancedStatisticsGrouping.Department, TemporaryGrouping = AdvancedStatisticsTemporaryGrouping.Week
             })).Single();
             Assert.Equal((2024, 5, "Bakery", 7L, 12.5), (week.YearGrouped.Value, week.WeekGrouped.Value, week.EntityGrouped, week.EntityGroupedID, week.TotalGrouped));
+            Assert.Null(answered("SELECT 7 AS DepartmentID, 'Bakery' AS Department, 12.5 AS Total, 4.0 AS TotalCost, 3.0 AS Quantity, 3.0 AS CounterQ", () => statistics.GetAdvancedStatistics(new AdvancedStatisticsFilter
+            {
+                Type = AdvancedStatisticsType.Buy, From = new DateTime(2024, 1, 1), To = new DateTime(2024, 2, 29), FromCompare = new DateTime(2023, 1, 1), WarehouseIDs = new long[0], CustomerID = new long[0], Grouping = AdvancedStatisticsGrouping.Department
+            })).Single().CompareModel);
 
             Assert.Null(statistics.GetAdvancedStatistics(new AdvancedStatisticsFilter { Type = (AdvancedStatisticsType)9 }));
         }

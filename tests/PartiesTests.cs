@@ -282,6 +282,7 @@ namespace DbManager.Tests
             var shop = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Shop 1", Ip = "127.0.0.11", Port = 8080, ServerType = ServerType.Slave, DbName = " shop1 ", DbAddress = " " });
             var spare = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Spare" });
             var warehouse = warehouses.AddOrUpdateWarehouse(new WarehouseModel { Warehouse = "Main", UpdateDate = Now, ServerMaps = NoMaps });
+            Assert.Equal(shop.ID, warehouses.GetWarehouse(warehouses.AddOrUpdateWarehouse(new WarehouseModel { Warehouse = "Shop", ServerSlaveId = shop.ID, UpdateDate = Now, ServerMaps = NoMaps }).ID).ServerSlaveId);
 
             var read = slaves.GetServerSlave(shop.ID);
             Assert.Equal((8080, ServerType.Slave, "shop1", (string)null), (read.Port, read.ServerType, read.DbName, read.DbAddress));

@@ -25,6 +25,11 @@ namespace DbManager.Tests
                     db.SaveChanges();
                     throw new InvalidOperationException("handler failed after saving");
                 });
+                Assert.Equal(0, global::DbManager.DbManager.ExecuteTransaction<int>(db, transaction =>
+                {
+                    db.Nations.Add(new Nations { NationShort = "DE" });
+                    throw new InvalidOperationException("handler failed before saving");
+                }));
             }
 
             Assert.Equal(7, done);
