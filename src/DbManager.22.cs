@@ -186,7 +186,7 @@ namespace DbManager
                                     if (model != null && model.ID > 0)
                                     {
                                         reimport = false;
-                                        db.ImportsBuffer.AsNoTracking().Where(w => w.DocumentNumber == documentCode).DeleteFromQuery();
+                                        db.ImportsBuffer.AsNoTracking().Where(w => w.DocumentNumber == documentCode && w.DateDocument == documentLine.DateDocument).DeleteFromQuery();
                                     }
                                 }
                             }
