@@ -67,6 +67,8 @@ namespace DbManager
             if (id == 0)
                 return null;
             var model = db.ScheduledExecution.Where(u => u.ID == id).AsNoTracking().FirstOrDefault();
+            if (model == null)
+                return null;
             return getScheduledExecution(db, model);
         }
 
