@@ -185,6 +185,7 @@ namespace DbManager.Tests
             global::DbManager.DbManager.Instance(out IDbItemVariant variants);
             Func<string, ItemVariantLineModel> line = c => new ItemVariantLineModel { VariantCode = c, Description = "Size " + c, UpdateBy = "t", UpdateDate = Now, CreationDate = Now };
             var size = variants.AddOrUpdateItemVariant(new ItemVariantModel { Code = "SIZE", Description = "Sizes", UpdateBy = "t", UpdateDate = Now, ItemVariantLines = new[] { line("S"), line("M") } });
+            Assert.Equal(new[] { "M", "S" }, size.ItemVariantLines.Select(l => l.VariantCode).OrderBy(c => c).ToArray());
             variants.AddOrUpdateItemVariant(new ItemVariantModel { Code = "COL", Description = "Colours", UpdateBy = "t", UpdateDate = Now, ItemVariantLines = new ItemVariantLineModel[0] });
 
             Assert.Equal(new[] { "M", "S" }, variants.GetItemVariant(size.ID).ItemVariantLines.Select(l => l.VariantCode).OrderBy(c => c).ToArray());
@@ -273,6 +274,7 @@ namespace DbManager.Tests
             var stored = buffer.GetImportedBuffer(filter);
             Assert.Equal(new[] { "A3", "A2", "A1" }, stored.Cast<ImportItemModel>().Select(r => r.Reference).ToArray());
             Assert.Equal(1, buffer.GetImportedBufferCount(new ImportModelFilter { ImportType = ImportType.Items, ItemCode = "a2" }));
+            Assert.Equal(3, buffer.GetImportedBufferCount(new ImportModelFilter { ImportType = ImportType.Items, ToImport = Now.Date }));
 
             Assert.True(buffer.DeleteImportedBuffer(new[] { stored[0].ID }));
             Assert.True(buffer.DeleteImportedBufferFromFilter(new ImportModelFilter { ImportType = ImportType.Items, ItemCode = "A1" }));

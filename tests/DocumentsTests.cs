@@ -4,6 +4,7 @@ using System.Linq;
 using Common.Enum;
 using Common.Model;
 using Common.Model.Filter;
+using Common.Model.Imports;
 using DbManager.Interfaces;
 using Xunit;
 using Lib = DbManager.DbManager;
@@ -142,6 +143,17 @@ namespace DbManager.Tests
             Assert.Equal(DocumentType.CustomerInvoice, documents.GetDocument(draft.ID, false).DocumentType);
             Assert.True(documents.DeleteDocuments(new[] { draft.ID }));
             Assert.Equal(new[] { note.ID, invoice.ID }, documents.GetDocuments(new DocumentsFilter { All = true }).Select(d => d.ID).OrderBy(id => id));
+        }
+
+        [StandInFact]
+        public void Supplier_lines_loaded_from_the_import_buffer_keep_each_row_sign_and_mark_only_that_date_imported()
+        {
+            Lib.Instance(out IDbImportsBuffer buffer, out IDbDocuments documents);
+            Func<int, double, DateTime, ImportModel> row = (n, quantity, date) => new ImportDocumentModel("F1", ImportType.Document) { RowNumber = n, Reference = "R" + n, Price = 10, VatValue = 0.22, Quantity = quantity, DateDocument = date, DateImport = Now };
+            Assert.True(buffer.UpdateImportedBuffer(new[] { row(1, -1, Now.Date), row(2, 2, Now.Date), row(3, 1, Now.Date.AddDays(-7)) }));
+
+            Assert.Equal(new[] { -10.0, 20.0 }, documents.LoadDocLine(0, 0, "F1", Now.Date).Select(l => l.TotalLineNoVat).ToArray());
+            Assert.Equal(1, buffer.GetImportedBufferCount(new ImportModelFilter { ImportType = ImportType.Document, ImportState = new[] { ImportState.Create } }));
         }
 
         [StandInFact]

@@ -143,6 +143,9 @@ namespace DbManager.Tests
 
             Assert.Equal(2, library.getExportResultModelCount(new ImportModelFilter { ImportType = ImportType.Document }, (int)ImportState.Imported, (int)ImportState.OnError));
             Assert.Equal(1, library.getExportResultModelCount(byState, (int)ImportState.Imported, (int)ImportState.OnError));
+
+            Assert.True(buffer.UpdateImportedBuffer(new[] { new ImportDocumentModel("D1", ImportType.Document) { RowNumber = 3, Reference = "D13", DateDocument = Now, DateImport = Now.AddMinutes(1), Quantity = 1 } }));
+            Assert.Equal(new[] { "D1", "D2", "D3" }, buffer.GetImportedBufferDistinct(new ImportModelFilter { ImportType = ImportType.Document, All = true }).Select(d => d.DocumentNumber).OrderBy(d => d).ToArray());
         }
 
         [StandInFact]

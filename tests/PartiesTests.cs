@@ -130,6 +130,7 @@ namespace DbManager.Tests
             Assert.Equal(1, caps.GetCount(new CapTableFilter { CAP = "20100" }));
 
             Assert.True(caps.DeleteCap(milano));
+            Assert.Null(caps.GetCap(milano.ID));
             Assert.True(caps.DeleteCaps(new[] { roma }));
             Assert.Equal(0, caps.GetCount(new CapTableFilter()));
         }
@@ -271,6 +272,7 @@ namespace DbManager.Tests
             Assert.Equal(1, executions.GetCount(new ScheduledExecutionFilter { Name = "NIGHT" }));
 
             Assert.True(executions.DeleteScheduledExecution(nightly));
+            Assert.Null(executions.GetScheduledExecution(nightly.ID));
             Assert.True(executions.DeleteScheduledExecutions(new[] { weekly }));
             Assert.Equal(0, executions.GetCount(new ScheduledExecutionFilter()));
         }
