@@ -102,6 +102,45 @@ namespace DbManager.Tests
         }
 
         [StandInFact]
+        public void Only_default_reads_the_prices_and_stock_of_the_default_price_group_and_warehouse()
+        {
+            var b = Basics();
+            global::DbManager.DbManager.Instance(out IDbItems items, out IDbPriceGroups groups, out IDbWarehouse warehouses);
+            var main = warehouses.AddOrUpdateWarehouse(new WarehouseModel { Warehouse = "Main", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var shop = warehouses.AddOrUpdateWarehouse(new WarehouseModel { Warehouse = "Shop", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var wholesale = groups.AddOrUpdatePriceGroup(new PriceGroupsModel { PriceGroup = "Wholesale", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var item = Item("1001", "Spaghetti 500 g", b, 1.20);
+            item.PriceTable = item.PriceTable.Append(new PriceTableModel { PriceGroupID = wholesale.ID, Price = 0.90, UpdateBy = "t", UpdateDate = Now }).ToArray();
+            items.AddOrUpdateItem(item);
+            var id = items.GetItemCodeOrBarcode("1001", Filter()).ID;
+            using (var db = new DatabaseEntities(false))
+            {
+                db.ItemStocks.Add(new ItemStocks { ItemId = id, WarehouseId = main.ID, Quantity = 4 });
+                db.ItemStocks.Add(new ItemStocks { ItemId = id, WarehouseId = shop.ID, Quantity = 6 });
+                db.SaveChanges();
+            }
+            var read = items.GetItems(new ItemsFilter(false, true, true) { WithPricingInfo = true, WithItemStock = true }).Single();
+            Assert.Equal(1.20, read.PriceTable.Single().Price);
+            Assert.Equal(4, read.ItemStocks.Single().Quantity);
+        }
+
+        [StandInFact]
+        public void A_variant_gets_its_own_price_history_when_the_parent_price_changes()
+        {
+            var b = Basics();
+            global::DbManager.DbManager.Instance(out IDbItems items);
+            items.AddOrUpdateItem(Item("1001", "Spaghetti 500 g", b, 1.20));
+            var parent = items.GetItemCodeOrBarcode("1001", Filter());
+            var variant = Item("1002", "Spaghetti 1 kg", b, 1.20);
+            variant.MainItem = parent;
+            items.AddOrUpdateItem(variant);
+            var update = Edit(Item("1001", "Spaghetti 500 g", b, 1.50), parent);
+            items.AddOrUpdateItem(update);
+            var variantId = items.GetItemCodeOrBarcode("1002", Filter()).ID;
+            Assert.Contains(items.GetItemInfo(variantId).PriceItemHistoryModels, h => h.ID > 0 && h.Price == 1.50);
+        }
+
+        [StandInFact]
         public void Categories_are_listed_counted_and_deleted_with_their_children_moved_up()
         {
             global::DbManager.DbManager.Instance(out IDbItemsCategories categories);

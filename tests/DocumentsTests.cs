@@ -253,6 +253,21 @@ namespace DbManager.Tests
             Assert.Equal(50, documents.GetDocument(invoice.ID, false).TotalToPaid);
             Assert.False(rates.PaymentRate(rates.GetRate(open.ID - 1), "again", Now).Result);
             Assert.Null(rates.GetRate(999));
+            open.UpdateBy = "t";
+            Assert.True(rates.PaymentRate(open, "cash", Now).Result);
+            Assert.Equal(new object[] { 0d, true }, new object[] { documents.GetDocument(invoice.ID, false).TotalToPaid, documents.GetDocument(invoice.ID, false).Paid });
+        }
+
+        [StandInFact]
+        public void A_payment_line_without_a_rate_on_an_invoice_with_no_rates_leaves_the_rest_as_one_rate()
+        {
+            Setup();
+            Lib.Instance(out IDbServerConfig config, out IDbDocuments documents, out IDbPayment payments, out IDbRates rates);
+            config.AddOrUpdateServerConfig(new ServerConfigModel { ServerType = ServerType.BackOffice });
+            var invoice = documents.AddOrUpdateDocument(Document(DocumentType.CustomerInvoice, 20, 5, PaymentType(2).ID, true), false);
+            var payment = payments.AddOrUpdatePayment(new PaymentsModel(CycleType.Active) { CustomerId = customer.ID, PaymentMethodId = method.ID, PaymentDate = Now, PaymentCode = "P1", Total = 60, UpdateBy = "t", UpdateDate = Now, PaymentLines = new List<PaymentLineModel> { new PaymentLineModel { DocumentId = invoice.ID, ValueLine = 60 } } });
+            Assert.NotNull(payments.ConfirmPayment(payment));
+            Assert.Equal(40, Assert.Single(rates.GetRates(new RatesFilter { All = true })).RateValue);
         }
 
         [StandInFact]
@@ -345,6 +360,8 @@ namespace DbManager.Tests
             var entry = Assert.Single(payments.GetPaymentLeadgerEntryModels(new PaymentsLeadgerEntryFilter { CustomerId = customer.ID, All = true }));
             Assert.Equal(50, entry.ValueLine);
             Assert.Equal(50, payments.GetSummaryPaymentsLegerEntry(new PaymentsLeadgerEntryFilter()).Total);
+            Assert.Equal(0, payments.GetCount(new PaymentsLeadgerEntryFilter { ToDateDocument = Now.Date.AddDays(-1) }));
+            Assert.Equal(0, payments.GetCount(new PaymentsLeadgerEntryFilter { IsOrLogic = true, CustomerId = customer.ID + 1, SupplierId = supplier.ID + 1 }));
 
             Assert.True(payment.ProcessPaymentLedgerEntry().Result);
             Assert.Equal(1, payments.GetCount(new PaymentsLeadgerEntryFilter { Closed = true }));
@@ -365,6 +382,7 @@ namespace DbManager.Tests
             }
             Assert.Equal(3, items.GetCount(new ItemLeadgerEntryFilter()) + items.GetItemLeadgerEntryModels(new ItemLeadgerEntryFilter { All = true }).Length + items.GetSummaryItemLegerEntry(new ItemLeadgerEntryFilter()).TotalItemLeadgerEntry);
             Assert.Equal(3, values.GetCount(new ItemValueLeadgerEntryFilter()) + values.GetItemValueLeadgerEntryModels(new ItemValueLeadgerEntryFilter { All = true }).Length + points.GetPointFidelityLeadgerEntryModels(new PointFidelityLeadgerEntryFilter { All = true }).Length);
+            Assert.Equal(0, points.GetCount(new PointFidelityLeadgerEntryFilter { IsOrLogic = true, CustomerId = customer.ID + 1, WarehouseId = warehouse.ID + 1 }));
         }
 
         [StandInFact]
