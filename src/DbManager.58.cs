@@ -401,7 +401,7 @@ namespace DbManager
             addOrUpdateOtherLocations(db, supplier.ID, null, supplierModel.OtherLocations, false);
 
             AddOrUpdateServerMapSuppliers(db, supplierModel, supplier.ID);
-            return getSupplier(db, supplier);
+            return getSupplier(db, supplier.ID);
         }
         #endregion
     }

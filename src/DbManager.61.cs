@@ -213,7 +213,7 @@ namespace DbManager
             if (GlobalServerProperty.Instance().ServerType == ServerType.Slave)
                 query = query.Include(i => i.TicketsTypeServerMap);
             var model = query.AsNoTracking().FirstOrDefault();
-            return getTicketsType(db, model);
+            return model == null ? null : getTicketsType(db, model);
         }
 
         private TicketsTypeModel getTicketsType(DatabaseEntities db,
@@ -275,7 +275,7 @@ namespace DbManager
             // key the merge generated before the maps are written.
             AddOrUpdateServerMapTicketsType(db, model, vatDb.ID);
 
-            return getTicketsType(db, vatDb);
+            return getTicketsType(db, vatDb.ID);
         }
         private void AddOrUpdateServerMapTicketsType(DatabaseEntities db, TicketsTypeModel model, long entityID)
         {

@@ -38,7 +38,7 @@ namespace DbManager
             // departements.ID holds the generated key here only because SingleMerge ran above.
             AddOrUpdateServerMapDepartments(db, currModel, departements.ID);
 
-            return getDepartment(db, departements);
+            return getDepartment(db, departements.ID);
         }
 
         private void AddOrUpdateServerMapDepartments(DatabaseEntities db, DepartmentModel model, long entityID)

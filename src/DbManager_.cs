@@ -164,7 +164,7 @@ namespace DbManager
       db.Warehouses.SingleMerge(curr);
       // Runs after the merge so a new warehouse already has its ID for the map rows.
       AddOrUpdateServerMapWarehouses(db, currModel, curr.ID);
-      return getWarehouse(db, curr, accAcc);
+      return getWarehouse(db, curr.ID);
     }
 
     private void AddOrUpdateServerMapWarehouses(DatabaseEntities db, Common.Model.WarehouseModel model, long entityID)
