@@ -182,9 +182,11 @@ namespace DbManager.Tests
         [StandInFact]
         public void Vat_rates_are_stored_with_their_sub_account_updated_listed_and_deleted()
         {
-            global::DbManager.DbManager.Instance(out IDbVat vats);
+            global::DbManager.DbManager.Instance(out IDbVat vats, out IDbServerSlave slaves);
+            var shop = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Shop" });
             var normal = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 0.224, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
-            var reduced = vats.AddOrUpdateVat(new VatModel { VatCode = "10", VatValue = 0.1, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var reduced = vats.AddOrUpdateVat(new VatModel { VatCode = "10", VatValue = 0.1, UpdateBy = "t", UpdateDate = Now, ServerMaps = new[] { new ServerMapModel { ServerID = shop.ID } } });
+            Assert.Equal(shop.ID, reduced.ServerMaps.Single().ServerID);
 
             Assert.Equal(0.22, vats.GetVat(normal.ID).VatValue);
             Assert.NotEqual(normal.AccountingAccountId, reduced.AccountingAccountId);
@@ -194,6 +196,7 @@ namespace DbManager.Tests
             vats.AddOrUpdateVat(normal);
             Assert.Equal(1, vats.GetCount(new VatFilter { VatCode = "n" }));
             Assert.True(vats.DeleteVat(normal));
+            Assert.Null(vats.GetVat(normal.ID));
             using (var db = new DatabaseEntities(true))
             {
                 Assert.False(db.AccountingAccounts.Any(a => a.ID == normal.AccountingAccountId));

@@ -142,6 +142,7 @@ namespace DbManager.Tests
             Manager().ConvertIntoInvoice(new[] { draft.ID }, DocumentType.CustomerInvoice);
             Assert.Equal(DocumentType.CustomerInvoice, documents.GetDocument(draft.ID, false).DocumentType);
             Assert.True(documents.DeleteDocuments(new[] { draft.ID }));
+            Assert.False(documents.RevertDocuments(new[] { draft.ID }, "t"));
             Assert.Equal(new[] { note.ID, invoice.ID }, documents.GetDocuments(new DocumentsFilter { All = true }).Select(d => d.ID).OrderBy(id => id));
         }
 
@@ -304,7 +305,9 @@ namespace DbManager.Tests
         public void Payment_methods_types_and_payments_are_stored_read_confirmed_and_deleted()
         {
             Setup();
-            Lib.Instance(out IDbPaymentMethods methods, out IDbPaymentTypes types, out IDbPayment payments);
+            Lib.Instance(out IDbPaymentMethods methods, out IDbPaymentTypes types, out IDbPayment payments, out IDbServerSlave slaves);
+            var shop = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Shop" });
+            Assert.Equal(shop.ID, methods.AddOrUpdatePaymentMethod(new PaymentMethodsModel { PaymentMethods = "Card", ServerMaps = new[] { new ServerMapModel { ServerID = shop.ID } } }).ServerMaps.Single().ServerID);
             var type = PaymentType(3);
             Assert.Equal(new[] { type.ID }, types.GetPaymentTypes(new PaymentTypeFilter { PaymentMethodsId = method.ID, All = true }).Select(t => t.ID));
             Assert.Equal(TimeSpan.FromDays(30), types.GetPaymentType(type.ID).BeforeFirstRate);
@@ -393,8 +396,8 @@ namespace DbManager.Tests
             var sub = accounts.AddOrUpdateAccountingAccount(new AccountingAccountsModel { AccountingAccount = "C_Rossi", IsSubAccount = true, MainAccountID = main.ID, UpdateBy = "t", UpdateDate = Now });
             var tree = Assert.Single(accounts.GetAccountingAccounts(new AccountingAccountFilter { All = true }));
             Assert.Equal(sub.ID, Assert.Single(tree.SubAccounts).ID);
-            // Asked for by filter, sub-accounts are looked up only among the rows the filter kept.
-            Assert.Empty(Assert.Single(accounts.GetAccountingAccounts(new AccountingAccountFilter { MainAccountOnly = true, WithSubAccount = true })).SubAccounts);
+            // Asked for by filter, sub-accounts are looked up across the whole table.
+            Assert.Equal(sub.ID, Assert.Single(Assert.Single(accounts.GetAccountingAccounts(new AccountingAccountFilter { MainAccountOnly = true, WithSubAccount = true })).SubAccounts).ID);
             Assert.Equal(1, accounts.GetCount(new AccountingAccountFilter { SubAccountOnly = true, AccountingAccount = "rossi" }));
             Assert.ThrowsAny<Exception>(() => accounts.DeleteAccountingAccount(main));
             Assert.True(accounts.DeleteAccountingAccount(sub));

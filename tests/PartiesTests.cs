@@ -255,6 +255,7 @@ namespace DbManager.Tests
             Assert.Equal(2, tickets.GetCount(new TicketsTypeFilter()));
 
             Assert.True(tickets.DeleteTicketsType(lunch));
+            Assert.Null(tickets.GetTicketsType(lunch.ID));
             Assert.True(tickets.DeleteTicketsTypes(new[] { meal }));
             Assert.Equal(0, tickets.GetCount(new TicketsTypeFilter()));
         }
