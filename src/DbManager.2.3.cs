@@ -17,7 +17,7 @@ namespace DbManager
         /// <summary>
         /// The filter starts from ID &gt; 0, which always holds, so that each condition can be
         /// chained onto it. The ID condition always uses false as the second argument, and the
-        /// other conditions use filter.IsOrLogic.
+        /// other conditions use filter.IsOrLogic among themselves, then are ANDed as one group.
         /// </summary>
         private System.Linq.Expressions.Expression<System.Func<RestaurantPrinters, bool>> getRestaurantPrintersFilter(DatabaseEntities db, RestaurantPrintersFilter filter)
         {
@@ -28,24 +28,25 @@ namespace DbManager
                 whereExp = whereExp.AndAlso(l => l.ID == filter.ID.Value, false);
             }
 
+            System.Linq.Expressions.Expression<System.Func<RestaurantPrinters, bool>> crit = null;
             if (!filter.Printer.IsNullOrEmpties())
             {
                 // Contains is a substring match on the printer name, not an exact one.
-                whereExp = whereExp.AndAlso(l => l.Printer.Contains(filter.Printer), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Printer.Contains(filter.Printer), filter.IsOrLogic);
             }
 
             if (filter.Context.HasValue)
             {
                 // Context is stored as an int, so the enum is converted before comparing.
-                whereExp = whereExp.AndAlso(l => l.Context == (int)filter.Context.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Context == (int)filter.Context.Value, filter.IsOrLogic);
             }
 
             if (filter.Enabled.HasValue)
             {
-                whereExp = whereExp.AndAlso(l => l.Enabled == filter.Enabled.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Enabled == filter.Enabled.Value, filter.IsOrLogic);
             }
 
-            return whereExp;
+            return whereExp.AndAlso(crit);
         }
 
         private RestaurantPrinterModel[] getRestaurantPrinters(DatabaseEntities db, RestaurantPrintersFilter filter)
@@ -227,12 +228,13 @@ namespace DbManager
                 whereExp = whereExp.AndAlso(l => l.ID == filter.ID.Value, false);
             }
 
+            System.Linq.Expressions.Expression<System.Func<RestaurantOrderPayments, bool>> crit = null;
             if (filter.OrderId.HasValue)
             {
-                whereExp = whereExp.AndAlso(l => l.OrderId == filter.OrderId.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.OrderId == filter.OrderId.Value, filter.IsOrLogic);
             }
 
-            return whereExp;
+            return whereExp.AndAlso(crit);
         }
     }
 }

@@ -375,8 +375,8 @@ namespace DbManager
 
 		/// <summary>
 		/// Builds the ledger entry predicate. It starts from ID &gt; 0 so every optional condition
-		/// has an expression to combine with. Some conditions pass filter.IsOrLogic, and the others
-		/// always pass false.
+		/// has an expression to combine with. Some conditions pass filter.IsOrLogic, as one group
+		/// ANDed with the others, which always pass false.
 		/// </summary>
 		private System.Linq.Expressions.Expression<Func<DbOperatons.AccountingLeadgerEntry, bool>> getAccountingLeadgerEntryFilter(DatabaseEntities db, Common.Model.Filter.AccountingLeadgerEntryFilter filter)
 		{
@@ -391,8 +391,9 @@ namespace DbManager
 				predicate = predicate.AndAlso(l => l.ID == filter.ID, false);
 			if (filter.DocumentId != null)
 				predicate = predicate.AndAlso(l => l.DocumentId == filter.DocumentId, false);
+			System.Linq.Expressions.Expression<Func<DbOperatons.AccountingLeadgerEntry, bool>> crit = null;
 			if (documentType != null)
-				predicate = predicate.AndAlso(l => l.Documents.Type == documentType, filter.IsOrLogic);
+				crit = crit.AndAlso(l => l.Documents.Type == documentType, filter.IsOrLogic);
 			if (!filter.DocumentCode.IsNullOrEmpties())
 				predicate = predicate.AndAlso(l => l.AccountingId == filter.AccountingId, false);
 			if (filter.AccountingId != null)
@@ -400,17 +401,17 @@ namespace DbManager
 			if (!filter.AccountingAccount.IsNullOrEmpties())
 				predicate = predicate.AndAlso(l => l.AccountingAccounts.AccountingAccount.ToLower().Contains(filter.AccountingAccount.ToLower()), false);
 			if (fromDatetimeTick != null)
-				predicate = predicate.AndAlso(l => l.EntryDate >= fromDatetimeTick, filter.IsOrLogic);
+				crit = crit.AndAlso(l => l.EntryDate >= fromDatetimeTick, filter.IsOrLogic);
 			if (toDatetimeTick != null)
-				predicate = predicate.AndAlso(l => l.EntryDate <= toDatetimeTick, filter.IsOrLogic);
+				crit = crit.AndAlso(l => l.EntryDate <= toDatetimeTick, filter.IsOrLogic);
 			if (filter.SupplierId != null)
-				predicate = predicate.AndAlso(l => l.Documents.SupplierId == filter.SupplierId, filter.IsOrLogic);
+				crit = crit.AndAlso(l => l.Documents.SupplierId == filter.SupplierId, filter.IsOrLogic);
 			if (filter.CustomerId != null)
-				predicate = predicate.AndAlso(l => l.Documents.CustomerId == filter.CustomerId, filter.IsOrLogic);
+				crit = crit.AndAlso(l => l.Documents.CustomerId == filter.CustomerId, filter.IsOrLogic);
 			if (filter.Closed != null)
-				predicate = predicate.AndAlso(l => l.Closed == filter.Closed, filter.IsOrLogic);
+				crit = crit.AndAlso(l => l.Closed == filter.Closed, filter.IsOrLogic);
 
-			return predicate;
+			return predicate.AndAlso(crit);
 		}
 
 		private int getAccountingLeadgerEntryCount(DatabaseEntities db, Common.Model.Filter.AccountingLeadgerEntryFilter filter)

@@ -100,31 +100,32 @@ namespace DbManager
             if (filter.ItemCode.IsNullOrEmpties() == false)
                 filter_linq = filter_linq.AndAlso(l => l.Items.ItemCode == filter.ItemCode);
 
-            // From here on each clause passes filter.IsOrLogic to AndAlso, while the ID, document,
-            // item, barcode, code and lot clauses above and below do not.
+            // From here on each clause passes filter.IsOrLogic to AndAlso in one group ANDed at the
+            // end, while the ID, document, item, barcode, code and lot clauses above and below do not.
+            Expression<Func<ItemLeadgerEntry, bool>> crit = null;
             if (fromDatetimeTick.HasValue)
-                filter_linq = filter_linq.AndAlso(l => l.EntryDate >= fromDatetimeTick, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.EntryDate >= fromDatetimeTick, filter.IsOrLogic);
 
             if (toDatetimeTick.HasValue)
-                filter_linq = filter_linq.AndAlso(l => l.EntryDate <= toDatetimeTick, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.EntryDate <= toDatetimeTick, filter.IsOrLogic);
 
             if (filter.WarehouseId != null)
-                filter_linq = filter_linq.AndAlso(l => l.WarehouseId == filter.WarehouseId.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.WarehouseId == filter.WarehouseId.Value, filter.IsOrLogic);
 
             if (filter.SupplierId != null)
-                filter_linq = filter_linq.AndAlso(l => l.SupplierId == filter.SupplierId.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.SupplierId == filter.SupplierId.Value, filter.IsOrLogic);
 
             if (filter.Processed != null)
-                filter_linq = filter_linq.AndAlso(l => l.Processed == filter.Processed.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Processed == filter.Processed.Value, filter.IsOrLogic);
 
             if (entryType != null)
-                filter_linq = filter_linq.AndAlso(l => l.EntryType == entryType, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.EntryType == entryType, filter.IsOrLogic);
 
             // The lot test is a case-insensitive substring match, done by lowering both sides.
             if (filter.Lot.IsNullOrEmpties() == false)
                 filter_linq = filter_linq.AndAlso(l => l.Lot.ToLower().Contains(filter.Lot.ToLower()));
 
-            return filter_linq;
+            return filter_linq.AndAlso(crit);
 
         }
 

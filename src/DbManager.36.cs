@@ -219,11 +219,12 @@ namespace DbManager {
             System.Linq.Expressions.Expression<System.Func<ItemValueStocks, bool>> query = l => l.ID > 0;
             if (filter.ID.HasValue)
                 query = query.AndAlso(l => l.ID == filter.ID.Value, false);
+            System.Linq.Expressions.Expression<System.Func<ItemValueStocks, bool>> crit = null;
             if (filter.ItemId.HasValue)
-                query = query.AndAlso(l => l.ItemId == filter.ItemId, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.ItemId == filter.ItemId, filter.IsOrLogic);
             if (filter.WarehouseId.HasValue)
-                query = query.AndAlso(l => l.WarehouseId == filter.WarehouseId, filter.IsOrLogic);
-            return query;
+                crit = crit.AndAlso(l => l.WarehouseId == filter.WarehouseId, filter.IsOrLogic);
+            return query.AndAlso(crit);
         }
 
         private ItemStockModel[] getItemStocks(DatabaseEntities db, Items item, ICollection<ItemStocks> itemStocks) {

@@ -184,83 +184,84 @@ namespace DbManager
             if (!filter.ItemCode.IsNullOrEmpties())
                 query = query.AndAlso(l => l.ItemCode.ToLower() == filter.ItemCode.ToLower());
 
+            Expression<Func<Items, bool>> crit = null;
             if (!filter.Description.IsNullOrEmpties())
-                query = query.AndAlso(l => l.Description.ToLower().Contains(filter.Description.ToLower()), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Description.ToLower().Contains(filter.Description.ToLower()), filter.IsOrLogic);
 
             // The barcode is compared exactly as given, unlike code, description and brand, which
             // are lowered on both sides. Any one of the item's barcodes may match.
             if (!filter.Barcode.IsNullOrEmpties())
-                query = query.AndAlso(l => l.Barcodes.Any(a => a.Barcode == filter.Barcode), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Barcodes.Any(a => a.Barcode == filter.Barcode), filter.IsOrLogic);
 
             if (!filter.Brand.IsNullOrEmpties())
-                query = query.AndAlso(l => l.Brand.ToLower().Contains(filter.Brand.ToLower()), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Brand.ToLower().Contains(filter.Brand.ToLower()), filter.IsOrLogic);
 
             if (filter.ItemsState.HasValue)
-                query = query.AndAlso(l => l.State == (int)filter.ItemsState.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.State == (int)filter.ItemsState.Value, filter.IsOrLogic);
 
             if (filter.UM.HasValue)
-                query = query.AndAlso(l => l.UM == (int)filter.UM.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.UM == (int)filter.UM.Value, filter.IsOrLogic);
 
             if (filter.ItemsType.HasValue)
-                query = query.AndAlso(l => l.Type == (int)filter.ItemsType.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Type == (int)filter.ItemsType.Value, filter.IsOrLogic);
 
             if (filter.Gender.HasValue)
-                query = query.AndAlso(l => l.Sex == (int)filter.Gender, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Sex == (int)filter.Gender, filter.IsOrLogic);
 
             if (filter.VatId.HasValue)
-                query = query.AndAlso(l => l.VAT == filter.VatId, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.VAT == filter.VatId, filter.IsOrLogic);
 
             if (filter.SellType.HasValue)
-                query = query.AndAlso(l => l.SellType == (int)filter.SellType, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.SellType == (int)filter.SellType, filter.IsOrLogic);
 
             if (filter.Trasmitted.HasValue)
-                query = query.AndAlso(l => l.Trasmitted == filter.Trasmitted, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Trasmitted == filter.Trasmitted, filter.IsOrLogic);
 
             if (filter.PromoVariation.HasValue)
-                query = query.AndAlso(l => l.PromoVariation == filter.PromoVariation, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.PromoVariation == filter.PromoVariation, filter.IsOrLogic);
 
             if (filter.PriceVariation.HasValue)
-                query = query.AndAlso(l => l.PriceVariation == filter.PriceVariation, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.PriceVariation == filter.PriceVariation, filter.IsOrLogic);
 
             if (filter.Plu.HasValue)
-                query = query.AndAlso(l => l.PLUTable.Any(a => a.PLU == filter.Plu), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.PLUTable.Any(a => a.PLU == filter.Plu), filter.IsOrLogic);
 
             if (filter.Family.HasValue)
-                query = query.AndAlso(l => l.PLUTable.Any(a => a.Family == filter.Family), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.PLUTable.Any(a => a.Family == filter.Family), filter.IsOrLogic);
 
             if (filter.Plu.HasValue)
-                query = query.AndAlso(l => l.PLUTable.Any(a => a.PLU == filter.Plu), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.PLUTable.Any(a => a.PLU == filter.Plu), filter.IsOrLogic);
 
             if (filter.Balance.HasValue)
-                query = query.AndAlso(l => l.PLUTable.Any(a => a.BalanceID == filter.Balance), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.PLUTable.Any(a => a.BalanceID == filter.Balance), filter.IsOrLogic);
 
             if (filter.CashCategoryId.HasValue)
-                query = query.AndAlso(l => l.CashCategory == filter.CashCategoryId, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.CashCategory == filter.CashCategoryId, filter.IsOrLogic);
 
             if (filter.MenuCategoryId.HasValue)
-                query = query.AndAlso(l => l.MenuCategory == filter.MenuCategoryId, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.MenuCategory == filter.MenuCategoryId, filter.IsOrLogic);
 
             // This applies only when both supplier and reference are given, and both must match on
             // the same supplier-reference row.
             if (filter.SuppID.HasValue && !filter.Reference.IsNullOrEmpties())
-                query = query.AndAlso(l => l.SuppliersReference.Any(a => a.Supplier == filter.SuppID && a.Reference == filter.Reference), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.SuppliersReference.Any(a => a.Supplier == filter.SuppID && a.Reference == filter.Reference), filter.IsOrLogic);
 
             // A direct category takes precedence, so MainCategoryId is ignored whenever CategoryId
             // is set.
             if (filter.CategoryId.HasValue)
             {
-                query = query.AndAlso(l => l.Category == filter.CategoryId, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Category == filter.CategoryId, filter.IsOrLogic);
             }
             else if (filter.MainCategoryId.HasValue)
             {
                 // Subcategory ids are loaded first, so the query can test membership in a fixed
                 // list. Items without a category never match this clause.
                 long[] subCategories = getSubCategory(db, filter.MainCategoryId.Value);
-                query = query.AndAlso(l => l.Category.HasValue && subCategories.Contains(l.Category.Value), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Category.HasValue && subCategories.Contains(l.Category.Value), filter.IsOrLogic);
             }
 
 
-            return query;
+            return query.AndAlso(crit);
         }
 
         private int getItemsCount(DatabaseEntities db, ItemsFilter filter)

@@ -368,23 +368,24 @@ namespace DbManager
             if (filter.ID.HasValue)
             {
                 // The ID condition always passes false to AndAlso, while the Hall and Enabled
-                // conditions pass filter.IsOrLogic.
+                // conditions pass filter.IsOrLogic in one group that is ANDed.
                 exp = exp.AndAlso(cpu => cpu.ID == filter.ID.Value, false);
             }
 
+            System.Linq.Expressions.Expression<Func<RestaurantHalls, bool>> crit = null;
             if (!filter.Hall.IsNullOrEmpties())
             {
                 // Contains matches the filter text anywhere in the hall name, not only the whole
                 // name.
-                exp = exp.AndAlso(cpu => cpu.Hall.Contains(filter.Hall), filter.IsOrLogic);
+                crit = crit.AndAlso(cpu => cpu.Hall.Contains(filter.Hall), filter.IsOrLogic);
             }
 
             if (filter.Enabled.HasValue)
             {
-                exp = exp.AndAlso(cpu => cpu.Enabled == filter.Enabled.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(cpu => cpu.Enabled == filter.Enabled.Value, filter.IsOrLogic);
             }
 
-            return exp;
+            return exp.AndAlso(crit);
         }
 
         private RestaurantHallModel[] getRestaurantHalls(DatabaseEntities db, RestaurantHallsFilter filter)

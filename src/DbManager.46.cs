@@ -162,24 +162,25 @@ namespace DbManager
             Expression<Func<RestaurantTables, bool>> expr = l => l.ID > 0;
 
             // ID is combined with the flag fixed to false. The other criteria pass
-            // filter.IsOrLogic, so only they change with it.
+            // filter.IsOrLogic among themselves, so only they change with it.
             if (filter.ID != null)
                 expr = expr.AndAlso(l => l.ID == filter.ID, false);
 
+            Expression<Func<RestaurantTables, bool>> crit = null;
             // Contains becomes a substring match on the table name.
             if (!filter.Table.IsNullOrEmpties())
-                expr = expr.AndAlso(l => l.TableName.Contains(filter.Table), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.TableName.Contains(filter.Table), filter.IsOrLogic);
 
             if (filter.HallId.HasValue)
-                expr = expr.AndAlso(l => l.HallId == filter.HallId.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.HallId == filter.HallId.Value, filter.IsOrLogic);
 
             if (filter.Enabled != null)
-                expr = expr.AndAlso(l => l.Enabled == filter.Enabled, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Enabled == filter.Enabled, filter.IsOrLogic);
 
             if (filter.Status != null)
-                expr = expr.AndAlso(l => l.Status == (int)filter.Status.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Status == (int)filter.Status.Value, filter.IsOrLogic);
 
-            return expr;
+            return expr.AndAlso(crit);
         }
 
         private RestaurantTableModel[] getRestaurantTables(DatabaseEntities db, RestaurantTablesFilter filter)
@@ -378,10 +379,11 @@ namespace DbManager
 
             if (filter.ID != null)
                 expr = expr.AndAlso(l => l.ID == filter.ID, false);
+            Expression<Func<RestaurantHallDecorations, bool>> crit = null;
             if (filter.HallId != null)
-                expr = expr.AndAlso(l => l.HallId == filter.HallId.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.HallId == filter.HallId.Value, filter.IsOrLogic);
 
-            return expr;
+            return expr.AndAlso(crit);
         }
 
         private RestaurantHallDecorationModel[] getRestaurantHallDecorations(DatabaseEntities db, RestaurantHallDecorationsFilter filter)

@@ -71,13 +71,14 @@ namespace DbManager
       Expression<Func<RestaurantFormats, bool>> restaurantFormatsFilter = (Expression<Func<RestaurantFormats, bool>>) (l => l.ID > 0L);
       if (filter.ID.HasValue)
         restaurantFormatsFilter = DBUtility.AndAlso<RestaurantFormats>(restaurantFormatsFilter, (Expression<Func<RestaurantFormats, bool>>) (l => l.ID == filter.ID.Value), false);
+      Expression<Func<RestaurantFormats, bool>> crit = null;
       if (!StringExtender.IsNullOrEmpties(filter.Format))
-        restaurantFormatsFilter = DBUtility.AndAlso<RestaurantFormats>(restaurantFormatsFilter, (Expression<Func<RestaurantFormats, bool>>) (l => l.Format.Contains(filter.Format)), filter.IsOrLogic);
+        crit = DBUtility.AndAlso<RestaurantFormats>(crit, (Expression<Func<RestaurantFormats, bool>>) (l => l.Format.Contains(filter.Format)), filter.IsOrLogic);
       if (filter.GroupId.HasValue)
-        restaurantFormatsFilter = DBUtility.AndAlso<RestaurantFormats>(restaurantFormatsFilter, (Expression<Func<RestaurantFormats, bool>>) (l => l.GroupId == filter.GroupId.Value), filter.IsOrLogic);
+        crit = DBUtility.AndAlso<RestaurantFormats>(crit, (Expression<Func<RestaurantFormats, bool>>) (l => l.GroupId == filter.GroupId.Value), filter.IsOrLogic);
       if (filter.Enabled.HasValue)
-        restaurantFormatsFilter = DBUtility.AndAlso<RestaurantFormats>(restaurantFormatsFilter, (Expression<Func<RestaurantFormats, bool>>) (l => l.Enabled == filter.Enabled.Value), filter.IsOrLogic);
-      return restaurantFormatsFilter;
+        crit = DBUtility.AndAlso<RestaurantFormats>(crit, (Expression<Func<RestaurantFormats, bool>>) (l => l.Enabled == filter.Enabled.Value), filter.IsOrLogic);
+      return DBUtility.AndAlso<RestaurantFormats>(restaurantFormatsFilter, crit);
     }
 
     private RestaurantFormatModel[] getRestaurantFormats(

@@ -455,13 +455,14 @@ namespace DbManager
                 predicate = predicate.AndAlso(l => l.ID == filter.ID.Value, false);
             }
 
+            Expression<Func<CashCategories, bool>> crit = null;
             if (!filter.Name.IsNullOrEmpties())
             {
                 // Both sides are lowered, so the name match is a case-insensitive substring match.
-                predicate = predicate.AndAlso(l => l.Name.ToLower().Contains(filter.Name.ToLower()), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Name.ToLower().Contains(filter.Name.ToLower()), filter.IsOrLogic);
             }
 
-            return predicate;
+            return predicate.AndAlso(crit);
         }
 
         private int getCashCategoriesCount(DatabaseEntities db, CashCategoryFilter filter)

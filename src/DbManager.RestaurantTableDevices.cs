@@ -34,28 +34,29 @@ namespace DbManager
                 expr = expr.AndAlso(l => l.ID == filter.ID.Value);
             }
 
+            Expression<Func<RestaurantTableDevices, bool>> crit = null;
             // DeviceCode matches as a substring. HardwareId below must match exactly.
             if (!filter.DeviceCode.IsNullOrEmpties())
             {
-                expr = expr.AndAlso(l => l.DeviceCode.Contains(filter.DeviceCode), ((GenericFilter)filter).IsOrLogic);
+                crit = crit.AndAlso(l => l.DeviceCode.Contains(filter.DeviceCode), ((GenericFilter)filter).IsOrLogic);
             }
 
             if (!filter.HardwareId.IsNullOrEmpties())
             {
-                expr = expr.AndAlso(l => l.HardwareId == filter.HardwareId, ((GenericFilter)filter).IsOrLogic);
+                crit = crit.AndAlso(l => l.HardwareId == filter.HardwareId, ((GenericFilter)filter).IsOrLogic);
             }
 
             if (filter.TableId.HasValue)
             {
-                expr = expr.AndAlso(l => l.TableId == filter.TableId.Value, ((GenericFilter)filter).IsOrLogic);
+                crit = crit.AndAlso(l => l.TableId == filter.TableId.Value, ((GenericFilter)filter).IsOrLogic);
             }
 
             if (filter.Enabled.HasValue)
             {
-                expr = expr.AndAlso(l => l.Enabled == filter.Enabled.Value, ((GenericFilter)filter).IsOrLogic);
+                crit = crit.AndAlso(l => l.Enabled == filter.Enabled.Value, ((GenericFilter)filter).IsOrLogic);
             }
 
-            return expr;
+            return expr.AndAlso(crit);
         }
 
         #endregion Filter

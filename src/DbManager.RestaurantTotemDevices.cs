@@ -28,16 +28,17 @@ namespace DbManager
             // Enabled.
             if (filter.ID.HasValue) expr = expr.AndAlso(l => l.ID == filter.ID.Value);
 
+            Expression<Func<RestaurantTotemDevices, bool>> crit = null;
             if (!filter.DeviceCode.IsNullOrEmpties())
-                expr = expr.AndAlso(l => l.DeviceCode.Contains(filter.DeviceCode), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.DeviceCode.Contains(filter.DeviceCode), filter.IsOrLogic);
 
             if (!filter.HardwareId.IsNullOrEmpties())
-                expr = expr.AndAlso(l => l.HardwareId == filter.HardwareId, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.HardwareId == filter.HardwareId, filter.IsOrLogic);
 
             if (filter.Enabled.HasValue)
-                expr = expr.AndAlso(l => l.Enabled == filter.Enabled.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Enabled == filter.Enabled.Value, filter.IsOrLogic);
 
-            return expr;
+            return expr.AndAlso(crit);
         }
 
         #endregion Filter

@@ -76,16 +76,17 @@ namespace DbManager
             if (filter.ID != null)
                 where = where.AndAlso(l => l.ID == filter.ID, false);
 
+            Expression<Func<RestaurantWaiterDevices, bool>> crit = null;
             if (!filter.DeviceCode.IsNullOrEmpties())
-                where = where.AndAlso(l => l.DeviceCode.Contains(filter.DeviceCode), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.DeviceCode.Contains(filter.DeviceCode), filter.IsOrLogic);
 
             if (!filter.HardwareId.IsNullOrEmpties())
-                where = where.AndAlso(l => l.HardwareId == filter.HardwareId, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.HardwareId == filter.HardwareId, filter.IsOrLogic);
 
             if (filter.Enabled != null)
-                where = where.AndAlso(l => l.Enabled == filter.Enabled, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Enabled == filter.Enabled, filter.IsOrLogic);
 
-            return where;
+            return where.AndAlso(crit);
         }
 
         private RestaurantWaiterDeviceModel[] getRestaurantWaiterDevices(DatabaseEntities db, RestaurantWaiterDevicesFilter filter)
@@ -237,16 +238,17 @@ namespace DbManager
             if (filter.ID != null)
                 where = where.AndAlso(l => l.ID == filter.ID, false);
 
+            Expression<Func<RestaurantKitchenDevices, bool>> crit = null;
             if (!filter.DeviceCode.IsNullOrEmpties())
-                where = where.AndAlso(l => l.DeviceCode.Contains(filter.DeviceCode), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.DeviceCode.Contains(filter.DeviceCode), filter.IsOrLogic);
 
             if (!filter.HardwareId.IsNullOrEmpties())
-                where = where.AndAlso(l => l.HardwareId == filter.HardwareId, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.HardwareId == filter.HardwareId, filter.IsOrLogic);
 
             if (filter.Enabled != null)
-                where = where.AndAlso(l => l.Enabled == filter.Enabled, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Enabled == filter.Enabled, filter.IsOrLogic);
 
-            return where;
+            return where.AndAlso(crit);
         }
 
         private RestaurantKitchenDeviceModel[] getRestaurantKitchenDevices(DatabaseEntities db, RestaurantKitchenDevicesFilter filter)

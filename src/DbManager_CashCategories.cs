@@ -205,26 +205,27 @@ namespace DbManager
                 exp = exp.AndAlso(l => l.ID == filter.ID.Value, false);
             }
 
+            System.Linq.Expressions.Expression<Func<CashBarrier, bool>> crit = null;
             if (!filter.CashName.IsNullOrEmpties())
             {
-                exp = exp.AndAlso(l => l.CashName.ToLower().Contains(filter.CashName.ToLower()), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.CashName.ToLower().Contains(filter.CashName.ToLower()), filter.IsOrLogic);
             }
 
             if (filter.CashType.HasValue)
             {
-                exp = exp.AndAlso(l => l.CashType == (int)filter.CashType.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.CashType == (int)filter.CashType.Value, filter.IsOrLogic);
             }
 
             if (filter.Enabled.HasValue)
             {
-                exp = exp.AndAlso(l => l.Enabled == filter.Enabled.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Enabled == filter.Enabled.Value, filter.IsOrLogic);
             }
             if (filter.WarehouseID.HasValue)
             {
-                exp = exp.AndAlso(l => l.Warehouses.ID == filter.WarehouseID.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Warehouses.ID == filter.WarehouseID.Value, filter.IsOrLogic);
             }
 
-            return exp;
+            return exp.AndAlso(crit);
         }
 
         private int getCashBarriersCount(DatabaseEntities db, CashBarrierFilter filter)

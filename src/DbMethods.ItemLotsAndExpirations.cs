@@ -111,23 +111,24 @@ namespace DbManager
             Expression<Func<ItemLotsAndExpirations, bool>> expssion
                   = (l) => l.ID > 0;
 
+            Expression<Func<ItemLotsAndExpirations, bool>> crit = null;
             if (filter.ItemId.HasValue)
-                expssion = expssion.AndAlso((l) => l.ItemId == filter.ItemId, filter.IsOrLogic);
+                crit = crit.AndAlso((l) => l.ItemId == filter.ItemId, filter.IsOrLogic);
 
             if (!filter.ItemCode.IsNullOrEmpties())
-                expssion = expssion.AndAlso((l) => l.Items.ItemCode == filter.ItemCode, filter.IsOrLogic);
+                crit = crit.AndAlso((l) => l.Items.ItemCode == filter.ItemCode, filter.IsOrLogic);
 
             if (!filter.Lots.IsNullOrEmpties())
-                expssion = expssion.AndAlso((l) => l.Lot.ToLower().Contains(filter.Lots.ToLower()), filter.IsOrLogic);
+                crit = crit.AndAlso((l) => l.Lot.ToLower().Contains(filter.Lots.ToLower()), filter.IsOrLogic);
 
             if (!filter.ItemDescr.IsNullOrEmpties())
-                expssion = expssion.AndAlso((l) => l.Items.Description.ToLower().Contains(filter.ItemDescr.ToLower()), filter.IsOrLogic);
+                crit = crit.AndAlso((l) => l.Items.Description.ToLower().Contains(filter.ItemDescr.ToLower()), filter.IsOrLogic);
 
             if (!filter.Barcode.IsNullOrEmpties())
-                expssion = expssion.AndAlso(l => l.Items.Barcodes.Any(a => a.Barcode == filter.Barcode), filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Items.Barcodes.Any(a => a.Barcode == filter.Barcode), filter.IsOrLogic);
 
             if (filter.Closed.HasValue)
-                expssion = expssion.AndAlso((l) => l.Closed == filter.Closed, filter.IsOrLogic);
+                crit = crit.AndAlso((l) => l.Closed == filter.Closed, filter.IsOrLogic);
 
             if (filter.Expired.HasValue)
             {
@@ -137,11 +138,11 @@ namespace DbManager
                 var now = DateTime.Now.Ticks;
                 if (filter.Expired.Value)
                 {
-                    expssion = expssion.AndAlso(l => l.Expiration < now, filter.IsOrLogic);
+                    crit = crit.AndAlso(l => l.Expiration < now, filter.IsOrLogic);
                 }
                 else
                 {
-                    expssion = expssion.AndAlso(l => l.Expiration >= now, filter.IsOrLogic);
+                    crit = crit.AndAlso(l => l.Expiration >= now, filter.IsOrLogic);
                 }
             }
 
@@ -150,22 +151,22 @@ namespace DbManager
                 // This adds ExpNext's ticks to now and keeps lots expiring before that point.
                 // There is no lower bound, so lots that have already expired also match.
                 var next = DateTime.Now.Ticks + filter.ExpNext.Value.Ticks;
-                expssion = expssion.AndAlso(l => l.Expiration < next, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Expiration < next, filter.IsOrLogic);
             }
 
             if (filter.FromExp.HasValue)
             {
                 var from = filter.FromExp.Value.Ticks;
                 // The comparison is strict, so a lot expiring exactly at FromExp is excluded.
-                expssion = expssion.AndAlso(l => l.Expiration > from, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Expiration > from, filter.IsOrLogic);
             }
 
             if (filter.WarehouseId.HasValue)
-                expssion = expssion.AndAlso((l) => l.WarehouseId == filter.WarehouseId, filter.IsOrLogic);
+                crit = crit.AndAlso((l) => l.WarehouseId == filter.WarehouseId, filter.IsOrLogic);
 
             if (filter.SupplierId.HasValue)
-                expssion = expssion.AndAlso((l) => l.SupplierId == filter.SupplierId, filter.IsOrLogic);
-            return expssion;
+                crit = crit.AndAlso((l) => l.SupplierId == filter.SupplierId, filter.IsOrLogic);
+            return expssion.AndAlso(crit);
         }
 
         private bool updateLotAndExp(DatabaseEntities db, ItemLotsAndExpirationModel[] listToUpd)
@@ -265,7 +266,7 @@ namespace DbManager
              = (l) => l.ID > 0;
 
             // ID, document, barcode and item-code conditions are always ANDed. Only the conditions
-            // from the date range onward follow IsOrLogic.
+            // from the date range onward follow IsOrLogic, as one group ANDed to the rest.
             if (filter.ID != null) expssion = expssion.AndAlso((l) => l.ID == filter.ID.Value, false);
             if (filter.DocumentId != null) expssion = expssion.AndAlso((l) => l.DocumentId == filter.DocumentId.Value, false);
             if (!filter.DocumentCode.IsNullOrEmpties()) expssion = expssion.AndAlso((l) => l.DocumentLines.Documents.Code == filter.DocumentCode, false);
@@ -273,14 +274,15 @@ namespace DbManager
             if (!string.IsNullOrEmpty(filter.Barcode)) expssion = expssion.AndAlso(l => l.Items.Barcodes.Any(a => a.Barcode == filter.Barcode), false);
 
             if (!filter.ItemCode.IsNullOrEmpties()) expssion = expssion.AndAlso((l) => (l.Items.ItemCode == filter.ItemCode), false);
+            Expression<Func<ItemValueLeadgerEntry, bool>> crit = null;
             // The date range is inclusive at both ends.
-            if (fromDatetimeTick.HasValue) expssion = expssion.AndAlso((l) => l.EntryDate >= fromDatetimeTick, filter.IsOrLogic);
-            if (toDatetimeTick.HasValue) expssion = expssion.AndAlso((l) => l.EntryDate <= toDatetimeTick, filter.IsOrLogic);
-            if (filter.WarehouseId.HasValue) expssion = expssion.AndAlso((l) => l.WarehouseId == filter.WarehouseId.Value, filter.IsOrLogic);
-            if (filter.SupplierId.HasValue) expssion = expssion.AndAlso((l) => l.SupplierId == filter.SupplierId.Value, filter.IsOrLogic);
-            if (filter.Processed.HasValue) expssion = expssion.AndAlso((l) => l.Processed == filter.Processed.Value, filter.IsOrLogic);
-            if (entryType.HasValue) expssion = expssion.AndAlso((l) => l.EntryValueType == entryType, filter.IsOrLogic);
-            return expssion;
+            if (fromDatetimeTick.HasValue) crit = crit.AndAlso((l) => l.EntryDate >= fromDatetimeTick, filter.IsOrLogic);
+            if (toDatetimeTick.HasValue) crit = crit.AndAlso((l) => l.EntryDate <= toDatetimeTick, filter.IsOrLogic);
+            if (filter.WarehouseId.HasValue) crit = crit.AndAlso((l) => l.WarehouseId == filter.WarehouseId.Value, filter.IsOrLogic);
+            if (filter.SupplierId.HasValue) crit = crit.AndAlso((l) => l.SupplierId == filter.SupplierId.Value, filter.IsOrLogic);
+            if (filter.Processed.HasValue) crit = crit.AndAlso((l) => l.Processed == filter.Processed.Value, filter.IsOrLogic);
+            if (entryType.HasValue) crit = crit.AndAlso((l) => l.EntryValueType == entryType, filter.IsOrLogic);
+            return expssion.AndAlso(crit);
         }
 
         #endregion ITEM VALUE LEADGERENTRY

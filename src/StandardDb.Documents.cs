@@ -20,7 +20,7 @@ namespace DbManager
             /// <summary>
             /// Builds the document predicate from the filter. The seed ID &gt; 0 gives every later
             /// condition something to combine with. ID is combined with false, while all other
-            /// conditions use filter.IsOrLogic.
+            /// conditions use filter.IsOrLogic among themselves, then are ANDed as one group.
             /// </summary>
             private Expression<Func<DbOperatons.Documents, bool>> getDocumentsFilter(DbOperatons.DatabaseEntities db, DocumentsFilter filter)
         {
@@ -33,23 +33,24 @@ namespace DbManager
             if (filter.ID != null)
                 expr = expr.AndAlso(l => l.ID == filter.ID.Value, false);
 
+            Expression<Func<DbOperatons.Documents, bool>> crit = null;
             if (!filter.DocumentCode.IsNullOrEmpties())
             {
                 // Both sides are lowered, so code matching ignores case.
                 if (filter.ExactCode)
-                    expr = expr.AndAlso(l => l.Code.ToLower() == filter.DocumentCode.ToLower(), filter.IsOrLogic);
+                    crit = crit.AndAlso(l => l.Code.ToLower() == filter.DocumentCode.ToLower(), filter.IsOrLogic);
                 else
-                    expr = expr.AndAlso(l => l.Code.ToLower().Contains(filter.DocumentCode.ToLower()), filter.IsOrLogic);
+                    crit = crit.AndAlso(l => l.Code.ToLower().Contains(filter.DocumentCode.ToLower()), filter.IsOrLogic);
             }
 
             if (filter.DocumentType.HasValue)
-                expr = expr.AndAlso(l => l.Type == (int)filter.DocumentType, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Type == (int)filter.DocumentType, filter.IsOrLogic);
 
             if (fromDatetimeTick.HasValue)
-                expr = expr.AndAlso(l => l.Date >= fromDatetimeTick, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Date >= fromDatetimeTick, filter.IsOrLogic);
 
             if (toDatetimeTick.HasValue)
-                expr = expr.AndAlso(l => l.Date <= toDatetimeTick, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Date <= toDatetimeTick, filter.IsOrLogic);
 
             // ForPayments requires SupplierId; .Value throws InvalidOperationException when it is
             // null. The supplier's own ID is combined with every supplier flagged Rebilling whose
@@ -65,48 +66,48 @@ namespace DbManager
                 // document predicate is built.
                 supplierId.AddRange(db.Suppliers.AsNoTracking().Where(w => w.Rebilling && w.RebillingFor == filter.SupplierId.Value).Select(s => (long?)s.ID).Distinct().ToArray());
 
-                expr = expr.AndAlso(l => supplierId.Contains(l.SupplierId), filter.IsOrLogic);
+                crit = crit.AndAlso(l => supplierId.Contains(l.SupplierId), filter.IsOrLogic);
             }
             else if (filter.SupplierId != null)
-                expr = expr.AndAlso(l => l.SupplierId == filter.SupplierId.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.SupplierId == filter.SupplierId.Value, filter.IsOrLogic);
 
             if (filter.WarehouseId != null)
-                expr = expr.AndAlso(l => l.WarehouseId == filter.WarehouseId.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.WarehouseId == filter.WarehouseId.Value, filter.IsOrLogic);
 
             if (filter.Confirmed != null)
-                expr = expr.AndAlso(l => l.Confirmed == filter.Confirmed.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Confirmed == filter.Confirmed.Value, filter.IsOrLogic);
 
             if (filter.Paid != null)
-                expr = expr.AndAlso(l => l.Paid == filter.Paid.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Paid == filter.Paid.Value, filter.IsOrLogic);
 
             if (filter.Closed != null)
-                expr = expr.AndAlso(l => l.Closed == filter.Closed.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Closed == filter.Closed.Value, filter.IsOrLogic);
 
             if (filter.CustomerId != null)
-                expr = expr.AndAlso(l => l.CustomerId == filter.CustomerId.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.CustomerId == filter.CustomerId.Value, filter.IsOrLogic);
 
             if (filter.Associated != null)
-                expr = expr.AndAlso(l => l.Associated == filter.Associated.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Associated == filter.Associated.Value, filter.IsOrLogic);
 
             if (filter.Reverted != null)
-                expr = expr.AndAlso(l => l.Reverted == filter.Reverted.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.Reverted == filter.Reverted.Value, filter.IsOrLogic);
 
             if (filter.PartialInventory != null)
-                expr = expr.AndAlso(l => l.PartialInventory == filter.PartialInventory.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.PartialInventory == filter.PartialInventory.Value, filter.IsOrLogic);
 
             if (filter.ExcludeIDs != null && filter.ExcludeIDs.Length > 0)
-                expr = expr.AndAlso(l => !filter.ExcludeIDs.Contains(l.ID), filter.IsOrLogic);
+                crit = crit.AndAlso(l => !filter.ExcludeIDs.Contains(l.ID), filter.IsOrLogic);
 
             if (filter.NumerationID != null)
-                expr = expr.AndAlso(l => l.NumerationID == filter.NumerationID, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.NumerationID == filter.NumerationID, filter.IsOrLogic);
 
             if (filter.TableId != null)
-                expr = expr.AndAlso(l => l.TableId == filter.TableId.Value, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.TableId == filter.TableId.Value, filter.IsOrLogic);
 
             if (!string.IsNullOrWhiteSpace(filter.ClientGuid))
-                expr = expr.AndAlso(l => l.ClientGuid == filter.ClientGuid, filter.IsOrLogic);
+                crit = crit.AndAlso(l => l.ClientGuid == filter.ClientGuid, filter.IsOrLogic);
 
-            return expr;
+            return expr.AndAlso(crit);
         }
 
         #region get
