@@ -370,6 +370,7 @@ namespace DbManager.Tests
 
             Assert.Empty(items.GetItems(new ItemsFilter(false, true, false) { Description = "spaghetti", Brand = "bolla" }));
             Assert.Equal(2, items.GetCount(new ItemsFilter(true, true, false) { Description = "spaghetti", Brand = "bolla" }));
+            Assert.Equal(0, items.GetCount(new ItemsFilter(true, true, false) { Description = "fusilli", Brand = "barilla" }));
             var spaghetti = items.GetItemCodeOrBarcode("1001", Filter()).ID;
             Assert.Equal(0, items.GetCount(new ItemsFilter(true, true, false) { ID = spaghetti, ItemCode = "1002" }));
             Assert.Equal("1002", items.GetItem(new ItemsFilter(false, true, false) { ItemCode = "1002", Barcode = "" }).ItemCode);
