@@ -319,7 +319,7 @@ namespace DbManager
                 .IncludeOptimized(i => i.OrderLinesItem.Select(ii => ii.Items.SellPromoDiscount.Where(w => w.SellPromo.Active && w.SellPromo.SellPromoType == (int)Common.Enum.SellPromoType.Discount)))
                 .FirstOrDefault(t => t.ID == id);
 
-            return getOrder(db, order, withLine);
+            return order == null ? null : getOrder(db, order, withLine);
         }
 
         private Common.Model.OrderModel getOrder(DatabaseEntities db, global::DbManager.DbOperatons.Orders order, bool withLine)

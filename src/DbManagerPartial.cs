@@ -268,7 +268,7 @@ namespace DbManager
         NationModel getNation(DatabaseEntities db, long id)
         {
             var nation = db.Nations.AsNoTracking().FirstOrDefault(u => u.ID == id);
-            return getNation(db, nation);
+            return nation == null ? null : getNation(db, nation);
         }
 
         NationModel getNation(DatabaseEntities db, Nations nations)
