@@ -103,7 +103,7 @@ namespace DbManager
                     // Saving happens before getItemList so that the list is read back after it has
                     // been written.
                     db.SaveChanges();
-                    return getItemList(db, itemList);
+                    return getItemList(db, itemList.ID, false);
                 }, IsolationLevel.ReadCommitted);
             }
         }

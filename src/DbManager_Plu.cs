@@ -248,7 +248,7 @@ namespace DbManager
             // group ID.
             db.PriceGroups.SingleMerge(curr);
             addOrUpdateServerMapPriceGroup(db, currModel, curr.ID);
-            return getPriceGroupById(db, curr);
+            return getPriceGroupById(db, curr.ID);
         }
         private void addOrUpdateServerMapPriceGroup(DatabaseEntities db, PriceGroupsModel model, long entityID)
         {
