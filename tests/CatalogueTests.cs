@@ -255,6 +255,7 @@ namespace DbManager.Tests
             var ids = items.GetItems(Filter()).Select(i => i.ID).ToArray();
 
             var list = lists.GenerateItemList(new[] { ids[0], ids[1], ids[1] }, "t", "DOC1");
+            Assert.Equal("Retail", list.PriceGroups.PriceGroup);
             var read = lists.GetItemList(list.ID);
             Assert.Equal(new[] { "1001", "1002" }, read.ItemListLine.Select(l => l.Item.ItemCode).OrderBy(c => c).ToArray());
             Assert.Null(lists.GetItemList(list.ID + 1));
@@ -407,7 +408,7 @@ namespace DbManager.Tests
                 items.AddOrUpdateItem(Item("1001", "Spaghetti 500 g", b, 1.20, new ServerMapModel { ServerID = shop.ID }));
                 var item = items.GetItemCodeOrBarcode("1001", Filter());
                 Assert.Equal(shop.ID, item.ServerMaps.Single().ServerID);
-                groups.AddOrUpdatePriceGroup(new PriceGroupsModel { PriceGroup = "Trade", UpdateBy = "t", UpdateDate = Now, ServerMaps = new[] { new ServerMapModel { ServerID = shop.ID } } });
+                Assert.Equal(shop.ID, groups.AddOrUpdatePriceGroup(new PriceGroupsModel { PriceGroup = "Trade", UpdateBy = "t", UpdateDate = Now, ServerMaps = new[] { new ServerMapModel { ServerID = shop.ID } } }).ServerMaps.Single().ServerID);
                 var mapped = groups.GetPriceGroupsModels(new PriceGroupsFilter { ServerSlaveIDs = new List<long> { shop.ID } }).Single();
                 Assert.Equal("Trade", mapped.PriceGroup);
                 Assert.Equal(shop.ID, mapped.ServerMaps.Single().ServerID);

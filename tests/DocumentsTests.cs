@@ -352,6 +352,7 @@ namespace DbManager.Tests
             orders.AddOrUpdateOrder(second);
             Assert.Throws<Exception>(() => orders.DeleteOrder(second));
             Assert.True(orders.DeleteOrder(first));
+            Assert.Null(orders.GetOrder(first.ID));
             Assert.Equal(1, orders.GetCount(new OrdersFilter()));
         }
 

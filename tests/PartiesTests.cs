@@ -147,6 +147,7 @@ namespace DbManager.Tests
             Assert.Equal(0, nations.GetCount(new NationsFilter { Nation = "F" }));
 
             Assert.True(nations.DeleteNation(italy));
+            Assert.Null(nations.GetNation(italy.ID));
             Assert.True(nations.DeleteNations(new[] { france }));
             Assert.Equal(0, nations.GetCount(new NationsFilter()));
         }
