@@ -102,6 +102,45 @@ namespace DbManager.Tests
         }
 
         [StandInFact]
+        public void Only_default_reads_the_prices_and_stock_of_the_default_price_group_and_warehouse()
+        {
+            var b = Basics();
+            global::DbManager.DbManager.Instance(out IDbItems items, out IDbPriceGroups groups, out IDbWarehouse warehouses);
+            var main = warehouses.AddOrUpdateWarehouse(new WarehouseModel { Warehouse = "Main", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var shop = warehouses.AddOrUpdateWarehouse(new WarehouseModel { Warehouse = "Shop", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var wholesale = groups.AddOrUpdatePriceGroup(new PriceGroupsModel { PriceGroup = "Wholesale", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var item = Item("1001", "Spaghetti 500 g", b, 1.20);
+            item.PriceTable = item.PriceTable.Append(new PriceTableModel { PriceGroupID = wholesale.ID, Price = 0.90, UpdateBy = "t", UpdateDate = Now }).ToArray();
+            items.AddOrUpdateItem(item);
+            var id = items.GetItemCodeOrBarcode("1001", Filter()).ID;
+            using (var db = new DatabaseEntities(false))
+            {
+                db.ItemStocks.Add(new ItemStocks { ItemId = id, WarehouseId = main.ID, Quantity = 4 });
+                db.ItemStocks.Add(new ItemStocks { ItemId = id, WarehouseId = shop.ID, Quantity = 6 });
+                db.SaveChanges();
+            }
+            var read = items.GetItems(new ItemsFilter(false, true, true) { WithPricingInfo = true, WithItemStock = true }).Single();
+            Assert.Equal(1.20, read.PriceTable.Single().Price);
+            Assert.Equal(4, read.ItemStocks.Single().Quantity);
+        }
+
+        [StandInFact]
+        public void A_variant_gets_its_own_price_history_when_the_parent_price_changes()
+        {
+            var b = Basics();
+            global::DbManager.DbManager.Instance(out IDbItems items);
+            items.AddOrUpdateItem(Item("1001", "Spaghetti 500 g", b, 1.20));
+            var parent = items.GetItemCodeOrBarcode("1001", Filter());
+            var variant = Item("1002", "Spaghetti 1 kg", b, 1.20);
+            variant.MainItem = parent;
+            items.AddOrUpdateItem(variant);
+            var update = Edit(Item("1001", "Spaghetti 500 g", b, 1.50), parent);
+            items.AddOrUpdateItem(update);
+            var variantId = items.GetItemCodeOrBarcode("1002", Filter()).ID;
+            Assert.Contains(items.GetItemInfo(variantId).PriceItemHistoryModels, h => h.ID > 0 && h.Price == 1.50);
+        }
+
+        [StandInFact]
         public void Categories_are_listed_counted_and_deleted_with_their_children_moved_up()
         {
             global::DbManager.DbManager.Instance(out IDbItemsCategories categories);
@@ -143,9 +182,11 @@ namespace DbManager.Tests
         [StandInFact]
         public void Vat_rates_are_stored_with_their_sub_account_updated_listed_and_deleted()
         {
-            global::DbManager.DbManager.Instance(out IDbVat vats);
+            global::DbManager.DbManager.Instance(out IDbVat vats, out IDbServerSlave slaves);
+            var shop = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Shop" });
             var normal = vats.AddOrUpdateVat(new VatModel { VatCode = "22", VatValue = 0.224, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
-            var reduced = vats.AddOrUpdateVat(new VatModel { VatCode = "10", VatValue = 0.1, UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var reduced = vats.AddOrUpdateVat(new VatModel { VatCode = "10", VatValue = 0.1, UpdateBy = "t", UpdateDate = Now, ServerMaps = new[] { new ServerMapModel { ServerID = shop.ID } } });
+            Assert.Equal(shop.ID, reduced.ServerMaps.Single().ServerID);
 
             Assert.Equal(0.22, vats.GetVat(normal.ID).VatValue);
             Assert.NotEqual(normal.AccountingAccountId, reduced.AccountingAccountId);
@@ -155,6 +196,7 @@ namespace DbManager.Tests
             vats.AddOrUpdateVat(normal);
             Assert.Equal(1, vats.GetCount(new VatFilter { VatCode = "n" }));
             Assert.True(vats.DeleteVat(normal));
+            Assert.Null(vats.GetVat(normal.ID));
             using (var db = new DatabaseEntities(true))
             {
                 Assert.False(db.AccountingAccounts.Any(a => a.ID == normal.AccountingAccountId));
@@ -185,6 +227,7 @@ namespace DbManager.Tests
             global::DbManager.DbManager.Instance(out IDbItemVariant variants);
             Func<string, ItemVariantLineModel> line = c => new ItemVariantLineModel { VariantCode = c, Description = "Size " + c, UpdateBy = "t", UpdateDate = Now, CreationDate = Now };
             var size = variants.AddOrUpdateItemVariant(new ItemVariantModel { Code = "SIZE", Description = "Sizes", UpdateBy = "t", UpdateDate = Now, ItemVariantLines = new[] { line("S"), line("M") } });
+            Assert.Equal(new[] { "M", "S" }, size.ItemVariantLines.Select(l => l.VariantCode).OrderBy(c => c).ToArray());
             variants.AddOrUpdateItemVariant(new ItemVariantModel { Code = "COL", Description = "Colours", UpdateBy = "t", UpdateDate = Now, ItemVariantLines = new ItemVariantLineModel[0] });
 
             Assert.Equal(new[] { "M", "S" }, variants.GetItemVariant(size.ID).ItemVariantLines.Select(l => l.VariantCode).OrderBy(c => c).ToArray());
@@ -212,8 +255,10 @@ namespace DbManager.Tests
             var ids = items.GetItems(Filter()).Select(i => i.ID).ToArray();
 
             var list = lists.GenerateItemList(new[] { ids[0], ids[1], ids[1] }, "t", "DOC1");
+            Assert.Equal("Retail", list.PriceGroups.PriceGroup);
             var read = lists.GetItemList(list.ID);
             Assert.Equal(new[] { "1001", "1002" }, read.ItemListLine.Select(l => l.Item.ItemCode).OrderBy(c => c).ToArray());
+            Assert.Null(lists.GetItemList(list.ID + 1));
             Assert.Equal("Retail", lists.GetItemLists(new ItemListFilter { ItemListCode = list.ItemListCode }).Single().PriceGroups.PriceGroup);
             Assert.Equal(1, lists.GetCount(new ItemListFilter()));
 
@@ -272,6 +317,7 @@ namespace DbManager.Tests
             var stored = buffer.GetImportedBuffer(filter);
             Assert.Equal(new[] { "A3", "A2", "A1" }, stored.Cast<ImportItemModel>().Select(r => r.Reference).ToArray());
             Assert.Equal(1, buffer.GetImportedBufferCount(new ImportModelFilter { ImportType = ImportType.Items, ItemCode = "a2" }));
+            Assert.Equal(3, buffer.GetImportedBufferCount(new ImportModelFilter { ImportType = ImportType.Items, ToImport = Now.Date }));
 
             Assert.True(buffer.DeleteImportedBuffer(new[] { stored[0].ID }));
             Assert.True(buffer.DeleteImportedBufferFromFilter(new ImportModelFilter { ImportType = ImportType.Items, ItemCode = "A1" }));
@@ -325,6 +371,7 @@ namespace DbManager.Tests
 
             Assert.Empty(items.GetItems(new ItemsFilter(false, true, false) { Description = "spaghetti", Brand = "bolla" }));
             Assert.Equal(2, items.GetCount(new ItemsFilter(true, true, false) { Description = "spaghetti", Brand = "bolla" }));
+            Assert.Equal(0, items.GetCount(new ItemsFilter(true, true, false) { Description = "fusilli", Brand = "barilla" }));
             var spaghetti = items.GetItemCodeOrBarcode("1001", Filter()).ID;
             Assert.Equal(0, items.GetCount(new ItemsFilter(true, true, false) { ID = spaghetti, ItemCode = "1002" }));
             Assert.Equal("1002", items.GetItem(new ItemsFilter(false, true, false) { ItemCode = "1002", Barcode = "" }).ItemCode);
@@ -351,7 +398,8 @@ namespace DbManager.Tests
         public void Server_maps_are_stored_and_read_back_only_on_a_master_server_and_an_empty_list_removes_them()
         {
             var b = Basics();
-            global::DbManager.DbManager.Instance(out IDbItems items, out IDbServerSlave slaves, out IDbPriceGroups groups);
+            global::DbManager.DbManager.Instance(out IDbItems items, out IDbServerSlave slaves, out IDbPriceGroups groups, out IDbCustomers customers, out IDbServerConfig config);
+            config.AddOrUpdateServerConfig(new ServerConfigModel());
             var shop = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Shop", Ip = "127.0.0.12", Enabled = true, ServerType = ServerType.Slave });
             var saved = GlobalServerProperty.Instance().ServerType;
             try
@@ -360,10 +408,12 @@ namespace DbManager.Tests
                 items.AddOrUpdateItem(Item("1001", "Spaghetti 500 g", b, 1.20, new ServerMapModel { ServerID = shop.ID }));
                 var item = items.GetItemCodeOrBarcode("1001", Filter());
                 Assert.Equal(shop.ID, item.ServerMaps.Single().ServerID);
-                groups.AddOrUpdatePriceGroup(new PriceGroupsModel { PriceGroup = "Trade", UpdateBy = "t", UpdateDate = Now, ServerMaps = new[] { new ServerMapModel { ServerID = shop.ID } } });
+                Assert.Equal(shop.ID, groups.AddOrUpdatePriceGroup(new PriceGroupsModel { PriceGroup = "Trade", UpdateBy = "t", UpdateDate = Now, ServerMaps = new[] { new ServerMapModel { ServerID = shop.ID } } }).ServerMaps.Single().ServerID);
                 var mapped = groups.GetPriceGroupsModels(new PriceGroupsFilter { ServerSlaveIDs = new List<long> { shop.ID } }).Single();
                 Assert.Equal("Trade", mapped.PriceGroup);
                 Assert.Equal(shop.ID, mapped.ServerMaps.Single().ServerID);
+                var customer = new CustomerModel { Customer = "Rossi Srl", City = "Roma", PriceGroup = new PriceGroupsModel { ID = b.priceGroup }, UpdateBy = "t", UpdateDate = Now, OtherLocations = new OtherLocationModel[0], ServerMaps = new[] { new ServerMapModel { ServerID = shop.ID } } };
+                Assert.Equal(shop.ID, customers.AddOrUpdateCustomer(customer).ServerMaps.Single().ServerID);
 
                 GlobalServerProperty.Instance().ServerType = ServerType.Slave;
                 Assert.Null(items.GetItemCodeOrBarcode("1001", Filter()).ServerMaps);

@@ -4,6 +4,7 @@ using System.Linq;
 using Common.Enum;
 using Common.Model;
 using Common.Model.Filter;
+using Common.Model.Imports;
 using DbManager.Interfaces;
 using Xunit;
 using Lib = DbManager.DbManager;
@@ -141,7 +142,19 @@ namespace DbManager.Tests
             Manager().ConvertIntoInvoice(new[] { draft.ID }, DocumentType.CustomerInvoice);
             Assert.Equal(DocumentType.CustomerInvoice, documents.GetDocument(draft.ID, false).DocumentType);
             Assert.True(documents.DeleteDocuments(new[] { draft.ID }));
+            Assert.False(documents.RevertDocuments(new[] { draft.ID }, "t"));
             Assert.Equal(new[] { note.ID, invoice.ID }, documents.GetDocuments(new DocumentsFilter { All = true }).Select(d => d.ID).OrderBy(id => id));
+        }
+
+        [StandInFact]
+        public void Supplier_lines_loaded_from_the_import_buffer_keep_each_row_sign_and_mark_only_that_date_imported()
+        {
+            Lib.Instance(out IDbImportsBuffer buffer, out IDbDocuments documents);
+            Func<int, double, DateTime, ImportModel> row = (n, quantity, date) => new ImportDocumentModel("F1", ImportType.Document) { RowNumber = n, Reference = "R" + n, Price = 10, VatValue = 0.22, Quantity = quantity, DateDocument = date, DateImport = Now };
+            Assert.True(buffer.UpdateImportedBuffer(new[] { row(1, -1, Now.Date), row(2, 2, Now.Date), row(3, 1, Now.Date.AddDays(-7)) }));
+
+            Assert.Equal(new[] { -10.0, 20.0 }, documents.LoadDocLine(0, 0, "F1", Now.Date).Select(l => l.TotalLineNoVat).ToArray());
+            Assert.Equal(1, buffer.GetImportedBufferCount(new ImportModelFilter { ImportType = ImportType.Document, ImportState = new[] { ImportState.Create } }));
         }
 
         [StandInFact]
@@ -241,6 +254,21 @@ namespace DbManager.Tests
             Assert.Equal(50, documents.GetDocument(invoice.ID, false).TotalToPaid);
             Assert.False(rates.PaymentRate(rates.GetRate(open.ID - 1), "again", Now).Result);
             Assert.Null(rates.GetRate(999));
+            open.UpdateBy = "t";
+            Assert.True(rates.PaymentRate(open, "cash", Now).Result);
+            Assert.Equal(new object[] { 0d, true }, new object[] { documents.GetDocument(invoice.ID, false).TotalToPaid, documents.GetDocument(invoice.ID, false).Paid });
+        }
+
+        [StandInFact]
+        public void A_payment_line_without_a_rate_on_an_invoice_with_no_rates_leaves_the_rest_as_one_rate()
+        {
+            Setup();
+            Lib.Instance(out IDbServerConfig config, out IDbDocuments documents, out IDbPayment payments, out IDbRates rates);
+            config.AddOrUpdateServerConfig(new ServerConfigModel { ServerType = ServerType.BackOffice });
+            var invoice = documents.AddOrUpdateDocument(Document(DocumentType.CustomerInvoice, 20, 5, PaymentType(2).ID, true), false);
+            var payment = payments.AddOrUpdatePayment(new PaymentsModel(CycleType.Active) { CustomerId = customer.ID, PaymentMethodId = method.ID, PaymentDate = Now, PaymentCode = "P1", Total = 60, UpdateBy = "t", UpdateDate = Now, PaymentLines = new List<PaymentLineModel> { new PaymentLineModel { DocumentId = invoice.ID, ValueLine = 60 } } });
+            Assert.NotNull(payments.ConfirmPayment(payment));
+            Assert.Equal(40, Assert.Single(rates.GetRates(new RatesFilter { All = true })).RateValue);
         }
 
         [StandInFact]
@@ -277,7 +305,9 @@ namespace DbManager.Tests
         public void Payment_methods_types_and_payments_are_stored_read_confirmed_and_deleted()
         {
             Setup();
-            Lib.Instance(out IDbPaymentMethods methods, out IDbPaymentTypes types, out IDbPayment payments);
+            Lib.Instance(out IDbPaymentMethods methods, out IDbPaymentTypes types, out IDbPayment payments, out IDbServerSlave slaves);
+            var shop = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Shop" });
+            Assert.Equal(shop.ID, methods.AddOrUpdatePaymentMethod(new PaymentMethodsModel { PaymentMethods = "Card", ServerMaps = new[] { new ServerMapModel { ServerID = shop.ID } } }).ServerMaps.Single().ServerID);
             var type = PaymentType(3);
             Assert.Equal(new[] { type.ID }, types.GetPaymentTypes(new PaymentTypeFilter { PaymentMethodsId = method.ID, All = true }).Select(t => t.ID));
             Assert.Equal(TimeSpan.FromDays(30), types.GetPaymentType(type.ID).BeforeFirstRate);
@@ -322,6 +352,7 @@ namespace DbManager.Tests
             orders.AddOrUpdateOrder(second);
             Assert.Throws<Exception>(() => orders.DeleteOrder(second));
             Assert.True(orders.DeleteOrder(first));
+            Assert.Null(orders.GetOrder(first.ID));
             Assert.Equal(1, orders.GetCount(new OrdersFilter()));
         }
 
@@ -333,6 +364,8 @@ namespace DbManager.Tests
             var entry = Assert.Single(payments.GetPaymentLeadgerEntryModels(new PaymentsLeadgerEntryFilter { CustomerId = customer.ID, All = true }));
             Assert.Equal(50, entry.ValueLine);
             Assert.Equal(50, payments.GetSummaryPaymentsLegerEntry(new PaymentsLeadgerEntryFilter()).Total);
+            Assert.Equal(0, payments.GetCount(new PaymentsLeadgerEntryFilter { ToDateDocument = Now.Date.AddDays(-1) }));
+            Assert.Equal(0, payments.GetCount(new PaymentsLeadgerEntryFilter { IsOrLogic = true, CustomerId = customer.ID + 1, SupplierId = supplier.ID + 1 }));
 
             Assert.True(payment.ProcessPaymentLedgerEntry().Result);
             Assert.Equal(1, payments.GetCount(new PaymentsLeadgerEntryFilter { Closed = true }));
@@ -353,6 +386,7 @@ namespace DbManager.Tests
             }
             Assert.Equal(3, items.GetCount(new ItemLeadgerEntryFilter()) + items.GetItemLeadgerEntryModels(new ItemLeadgerEntryFilter { All = true }).Length + items.GetSummaryItemLegerEntry(new ItemLeadgerEntryFilter()).TotalItemLeadgerEntry);
             Assert.Equal(3, values.GetCount(new ItemValueLeadgerEntryFilter()) + values.GetItemValueLeadgerEntryModels(new ItemValueLeadgerEntryFilter { All = true }).Length + points.GetPointFidelityLeadgerEntryModels(new PointFidelityLeadgerEntryFilter { All = true }).Length);
+            Assert.Equal(0, points.GetCount(new PointFidelityLeadgerEntryFilter { IsOrLogic = true, CustomerId = customer.ID + 1, WarehouseId = warehouse.ID + 1 }));
         }
 
         [StandInFact]
@@ -363,8 +397,8 @@ namespace DbManager.Tests
             var sub = accounts.AddOrUpdateAccountingAccount(new AccountingAccountsModel { AccountingAccount = "C_Rossi", IsSubAccount = true, MainAccountID = main.ID, UpdateBy = "t", UpdateDate = Now });
             var tree = Assert.Single(accounts.GetAccountingAccounts(new AccountingAccountFilter { All = true }));
             Assert.Equal(sub.ID, Assert.Single(tree.SubAccounts).ID);
-            // Asked for by filter, sub-accounts are looked up only among the rows the filter kept.
-            Assert.Empty(Assert.Single(accounts.GetAccountingAccounts(new AccountingAccountFilter { MainAccountOnly = true, WithSubAccount = true })).SubAccounts);
+            // Asked for by filter, sub-accounts are looked up across the whole table.
+            Assert.Equal(sub.ID, Assert.Single(Assert.Single(accounts.GetAccountingAccounts(new AccountingAccountFilter { MainAccountOnly = true, WithSubAccount = true })).SubAccounts).ID);
             Assert.Equal(1, accounts.GetCount(new AccountingAccountFilter { SubAccountOnly = true, AccountingAccount = "rossi" }));
             Assert.ThrowsAny<Exception>(() => accounts.DeleteAccountingAccount(main));
             Assert.True(accounts.DeleteAccountingAccount(sub));

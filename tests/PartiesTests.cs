@@ -130,6 +130,7 @@ namespace DbManager.Tests
             Assert.Equal(1, caps.GetCount(new CapTableFilter { CAP = "20100" }));
 
             Assert.True(caps.DeleteCap(milano));
+            Assert.Null(caps.GetCap(milano.ID));
             Assert.True(caps.DeleteCaps(new[] { roma }));
             Assert.Equal(0, caps.GetCount(new CapTableFilter()));
         }
@@ -146,6 +147,7 @@ namespace DbManager.Tests
             Assert.Equal(0, nations.GetCount(new NationsFilter { Nation = "F" }));
 
             Assert.True(nations.DeleteNation(italy));
+            Assert.Null(nations.GetNation(italy.ID));
             Assert.True(nations.DeleteNations(new[] { france }));
             Assert.Equal(0, nations.GetCount(new NationsFilter()));
         }
@@ -254,6 +256,7 @@ namespace DbManager.Tests
             Assert.Equal(2, tickets.GetCount(new TicketsTypeFilter()));
 
             Assert.True(tickets.DeleteTicketsType(lunch));
+            Assert.Null(tickets.GetTicketsType(lunch.ID));
             Assert.True(tickets.DeleteTicketsTypes(new[] { meal }));
             Assert.Equal(0, tickets.GetCount(new TicketsTypeFilter()));
         }
@@ -271,6 +274,7 @@ namespace DbManager.Tests
             Assert.Equal(1, executions.GetCount(new ScheduledExecutionFilter { Name = "NIGHT" }));
 
             Assert.True(executions.DeleteScheduledExecution(nightly));
+            Assert.Null(executions.GetScheduledExecution(nightly.ID));
             Assert.True(executions.DeleteScheduledExecutions(new[] { weekly }));
             Assert.Equal(0, executions.GetCount(new ScheduledExecutionFilter()));
         }
@@ -282,6 +286,7 @@ namespace DbManager.Tests
             var shop = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Shop 1", Ip = "127.0.0.11", Port = 8080, ServerType = ServerType.Slave, DbName = " shop1 ", DbAddress = " " });
             var spare = slaves.AddOrUpdateServerSlave(new ServerSlaveModel { Name = "Spare" });
             var warehouse = warehouses.AddOrUpdateWarehouse(new WarehouseModel { Warehouse = "Main", UpdateDate = Now, ServerMaps = NoMaps });
+            Assert.Equal(shop.ID, warehouses.GetWarehouse(warehouses.AddOrUpdateWarehouse(new WarehouseModel { Warehouse = "Shop", ServerSlaveId = shop.ID, UpdateDate = Now, ServerMaps = NoMaps }).ID).ServerSlaveId);
 
             var read = slaves.GetServerSlave(shop.ID);
             Assert.Equal((8080, ServerType.Slave, "shop1", (string)null), (read.Port, read.ServerType, read.DbName, read.DbAddress));
