@@ -32,10 +32,9 @@ namespace DbManager
                 long updateDate = now.Ticks;
                 switch (entityType)
                 {
-                    // This case label is routed to the Balances tables, not to tables of the same
-                    // name. Each case below follows the same steps with its own map table and
-                    // record table.
-                    case EntityType.ArticoliCivettaIa:
+                    // Each case below follows the same steps with its own map table and record
+                    // table.
+                    case EntityType.Balances:
                         {
                             var map = new List<BalancesServerMap>();
                             // Existing links for these ids are read once and kept in memory, so
@@ -93,8 +92,7 @@ namespace DbManager
                               .UpdateFromQuery(u => new CashBarrier { UpdateDate = updateDate });
                         }
                         break;
-                    // This case label is routed to the CashCategories tables.
-                    case EntityType.ScontoCivettaIa:
+                    case EntityType.CashCategories:
                         {
                             var map = new List<CashCategoriesServerMap>();
                             var existsMapsForEntityTypeTypeByIds = db.CashCategoriesServerMap.AsNoTracking().Where(w => entityIds.Contains(w.CashCategoryID)).ToArray();
@@ -132,8 +130,7 @@ namespace DbManager
                               .UpdateFromQuery(u => new RestaurantIngredients { UpdateDate = updateDate });
                         }
                         break;
-                    // This case label is routed to the Customers tables.
-                    case EntityType.MaxArticoliCivettaIa:
+                    case EntityType.Customers:
                         {
                             var map = new List<CustomersServerMap>();
                             var existsMapsForEntityTypeTypeByIds = db.CustomersServerMap.AsNoTracking().Where(w => entityIds.Contains(w.CustomersID)).ToArray();

@@ -39,9 +39,9 @@ namespace Common.Enum
         Groups = 12,
         SellPromo = 13,
         RestaurantIngredients = 14,
-        ArticoliCivettaIa = 15,
-        ScontoCivettaIa = 16,
-        MaxArticoliCivettaIa = 17,
+        Balances = 15,
+        CashCategories = 16,
+        Customers = 17,
         DOCUMENT = 18
     }
 
