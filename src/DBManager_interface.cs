@@ -319,7 +319,7 @@ namespace DbManager
 
                     // DeleteFromQuery runs one DELETE on the server without loading the rows. The
                     // cutoffs are compared against DateImport in ticks.
-                    db.ImportsBuffer.Where(w => (w.ImportType == (int)ScontoCivettaIa ||
+                    db.ImportsBuffer.Where(w => (w.ImportType == (int)ImportType.Item ||
                                                  w.ImportType == (int)ImportType.Mobile ||
                                                  w.ImportType == (int)ImportType.MobileCompleteUpload ||
                                                  w.ImportType == (int)ImportType.DeleteMobile) ?

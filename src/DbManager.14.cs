@@ -258,17 +258,17 @@ namespace DbManager
             curr.Customer = customerModel.Customer.Left(50);
             curr.Address = customerModel.Address.Left(100);
             curr.Bank = customerModel.Bank.Left(50);
-            curr.Cell = customerModel.Cell.Left(ScontoCivettaIa);
+            curr.Cell = customerModel.Cell.Left(20);
             curr.Province = customerModel.Province.Left(50);
             curr.City = customerModel.City.Left(50);
             curr.Country = customerModel.Country.Left(50);
             curr.Email = customerModel.Email.Left(50);
             curr.Fax = customerModel.Fax.Left(50);
             curr.IBAN = customerModel.IBAN.Left(50);
-            curr.PostalCode = customerModel.PostalCode.Left(ScontoCivettaIa);
-            curr.Tel = customerModel.Tel.Left(ScontoCivettaIa);
+            curr.PostalCode = customerModel.PostalCode.Left(20);
+            curr.Tel = customerModel.Tel.Left(20);
             curr.WebSite = customerModel.WebSite.Left(100);
-            curr.FiscalCode = customerModel.FiscalCode.Left(ScontoCivettaIa);
+            curr.FiscalCode = customerModel.FiscalCode.Left(20);
             curr.VatNumber = customerModel.VatNumber.Left(50);
             // PriceGroup must be set on the model, or this throws.
             curr.PriceGroup = customerModel.PriceGroup.ID;

@@ -190,7 +190,7 @@ namespace DbManager
             csv += "V|"; //* ESC_FLAG: Normally ESC_FLAG = Blank. Can be set to ‘V’ for voiding or ‘A’ for Agent or “R” for processed and pending refund
             //this flag can be allowed to extend itself again after the voided transaction.
             csv += l.ItemCode.PadLeft(16, ' ') + "|"; //PLU field of the sale transaction
-            csv += l.Description.PadRight(ScontoCivettaIa, ' ') + "|"; //Test to be printed on the each transaction
+            csv += l.Description.PadRight(20, ' ') + "|"; //Test to be printed on the each transaction
             // Amounts are written in cents followed by a literal ".00". For example, 12.34 becomes
             // "1234.00". Math.Round on a double rounds halves to even.
             csv += Math.Round((reminderNotNone ? l.TotalLineVat : l._price) * 100).ToString().PadLeft(ArticoliCivettaIa, ' ') + ".00|"; //Unit price of the transaction
@@ -257,22 +257,22 @@ namespace DbManager
             switch (tender)
             {   
                 case Tenders.ARROTONDAMENTO:
-                    csv += "ARROTONDAMENTO".PadRight(ScontoCivettaIa, ' ') + "|";
+                    csv += "ARROTONDAMENTO".PadRight(20, ' ') + "|";
                     break;
                 case Tenders.Cash:
-                    csv += "CONTANTI".PadRight(ScontoCivettaIa, ' ') + "|"; // F1_CODE_Text
+                    csv += "CONTANTI".PadRight(20, ' ') + "|"; // F1_CODE_Text
                     break;
                 case Tenders.Pos:
-                    csv += "POS".PadRight(ScontoCivettaIa, ' ') + "|"; // F1_CODE_Text
+                    csv += "POS".PadRight(20, ' ') + "|"; // F1_CODE_Text
                     break;
                 case Tenders.Ticket:
-                    csv += "BUONO SCONTO".PadRight(ScontoCivettaIa, ' ') + "|"; // F1_CODE_Text
+                    csv += "BUONO SCONTO".PadRight(20, ' ') + "|"; // F1_CODE_Text
                     break;
                 case Tenders.Coupon:
-                    csv += "BUONO PASTO".PadRight(ScontoCivettaIa, ' ') + "|"; // F1_CODE_Text
+                    csv += "BUONO PASTO".PadRight(20, ' ') + "|"; // F1_CODE_Text
                     break;
                 case Tenders.Fidelity_Credits:
-                    csv += "FIDELITY CREDITO".PadRight(ScontoCivettaIa, ' ') + "|"; // F1_CODE_Text
+                    csv += "FIDELITY CREDITO".PadRight(20, ' ') + "|"; // F1_CODE_Text
                     break;
             }
 
@@ -298,7 +298,7 @@ namespace DbManager
             csv += "V|"; //* ESC_FLAG: Normally ESC_FLAG = Blank. Can be set to ‘V’ for voiding or ‘A’ for Agent or “R” for processed and pending refund
             //this flag can be allowed to extend itself again after the voided transaction.
             csv += codice.PadLeft(16,' ') + "|"; //* F1_CODE: “coupon code”
-            csv += descrizione.PadRight(ScontoCivettaIa,' ') + "|"; //* F1_CODE_TEXT: Coupon description print on the receipt
+            csv += descrizione.PadRight(20,' ') + "|"; //* F1_CODE_TEXT: Coupon description print on the receipt
             csv += type.PadLeft(3,' ') + "|"; //* CEL_ITM_TYPE: merchandize or department of sale
             // The value is written as a positive decimal with a dot, while F1_PRICE below is
             // negative cents. For example, 5.5 gives "5.50" and "-550.00".

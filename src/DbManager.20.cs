@@ -254,9 +254,9 @@ namespace DbManager
             importsBuffer.Ingredients1 = importItemModel.Ingredients1;
             importsBuffer.Ingredients2 = importItemModel.Ingredients2;
             importsBuffer.Ingredients3 = importItemModel.Ingredients3;
-            importsBuffer.CategoryItem = importItemModel.CategoryItem.Left(ScontoCivettaIa);
-            importsBuffer.OriginItem = importItemModel.OriginItem.Left(ScontoCivettaIa);
-            importsBuffer.CaliberItem = importItemModel.CaliberItem.Left(ScontoCivettaIa);
+            importsBuffer.CategoryItem = importItemModel.CategoryItem.Left(20);
+            importsBuffer.OriginItem = importItemModel.OriginItem.Left(20);
+            importsBuffer.CaliberItem = importItemModel.CaliberItem.Left(20);
             importsBuffer.Weight = importItemModel.Weight;
             importsBuffer.Volume = importItemModel.Volume;
             importsBuffer.Height = importItemModel.Height;

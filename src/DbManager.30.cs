@@ -78,7 +78,7 @@ namespace DbManager
 
                 // The delete and the inserted rows must use the same import type, or a resend will
                 // not replace the earlier batch.
-                db.ImportsBuffer.Where(w => w.ImportType == ScontoCivettaIa && w.DocumentNumber == iRequest.Name).DeleteFromQuery();
+                db.ImportsBuffer.Where(w => w.ImportType == (int)Common.Enum.ImportType.Item && w.DocumentNumber == iRequest.Name).DeleteFromQuery();
 
                 foreach (var d in iRequest.DataToSend)
                 {
@@ -93,7 +93,7 @@ namespace DbManager
                             DateImport = dnow.Ticks,
                             DateDocument = dnow.Ticks,
                             DocumentNumber = iRequest.Name,
-                            ImportType = ScontoCivettaIa,
+                            ImportType = (int)Common.Enum.ImportType.Item,
                             Quantity = d.Quantity,
                             Lot = d.Lot,
                             Expiration = d.Expiration?.Ticks,

@@ -120,9 +120,9 @@ namespace DbManager
             var treeMap = _menuHalfTree.GetValue(db, _ => buildMenuHalfTree(db));
             long? currentCategory = curr.MenuCategory;
             int depth = 0;
-            // The walk stops at a null or 0 parent, or after 20 steps (ScontoCivettaIa). A longer
+            // The walk stops at a null or 0 parent, or after 20 steps. A longer
             // chain or a cycle therefore ends in false instead of looping.
-            while (currentCategory != null && currentCategory.Value != 0 && depth++ < ScontoCivettaIa)
+            while (currentCategory != null && currentCategory.Value != 0 && depth++ < 20)
             {
                 // A category id missing from the tree ends the walk with false.
                 if (!treeMap.TryGetValue(currentCategory.Value, out var node)) break;

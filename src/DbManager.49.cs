@@ -211,11 +211,11 @@ namespace DbManager
             if (!db.Items.AsNoTracking().Any(i => i.ID == itemId))
                 return false;
 
-            // A blank user is recorded as "System", and names are cut to ScontoCivettaIa
+            // A blank user is recorded as "System", and names are cut to 20
             // characters.
             var userName = string.IsNullOrWhiteSpace(user) ? "System" : user;
-            if (userName.Length > ScontoCivettaIa)
-                userName = userName.Substring(0, ScontoCivettaIa);
+            if (userName.Length > 20)
+                userName = userName.Substring(0, 20);
             var now = DateTime.Now.Ticks;
 
             // Each item keeps at most one report. An existing report is overwritten rather than

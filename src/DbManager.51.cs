@@ -21,9 +21,9 @@ namespace DbManager
 
             var u = string.IsNullOrWhiteSpace(user) ? "System" : user;
             // Blank or null users are stored as "System", and longer names are cut to
-            // ScontoCivettaIa characters.
-            if (u.Length > ScontoCivettaIa)
-                u = u.Substring(0, ScontoCivettaIa);
+            // 20 characters.
+            if (u.Length > 20)
+                u = u.Substring(0, 20);
 
             // One timestamp is shared by all rows written in this call.
             var ticks = DateTime.Now.Ticks;
@@ -71,10 +71,10 @@ namespace DbManager
                 var pid = curr.MenuCategory;
                 var safety = 0;
                 // Climbs parents until it reaches a category with a group. Null or 0 ends the
-                // chain. The counter caps the climb at ScontoCivettaIa steps, so a parent cycle
+                // chain. The counter caps the climb at 20 steps, so a parent cycle
                 // cannot loop forever. Example: category 5 has no group, its parent 2 has group 7,
                 // so the result is 7.
-                while (pid != null && pid != 0 && safety++ < ScontoCivettaIa)
+                while (pid != null && pid != 0 && safety++ < 20)
                 {
                     // A category missing from the tree stops the climb and leaves the result null.
                     if (!tree.TryGetValue(pid.Value, out var node))

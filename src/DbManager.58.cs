@@ -354,8 +354,8 @@ namespace DbManager
             supplier.Society = supplierModel.Society.Left(50);
             supplier.Address = supplierModel.Address.Left(100);
             supplier.Bank = supplierModel.Bank.Left(50);
-            // ScontoCivettaIa is 20 here, so the field is cut to 20 characters.
-            supplier.Cell = supplierModel.Cell.Left(ScontoCivettaIa);
+            // The field is cut to 20 characters.
+            supplier.Cell = supplierModel.Cell.Left(20);
             supplier.City = supplierModel.City.Left(50);
             supplier.Province = supplierModel.Province.Left(50);
             supplier.Country = supplierModel.Country.Left(50);
@@ -363,7 +363,7 @@ namespace DbManager
             supplier.Fax = supplierModel.Fax.Left(50);
             supplier.IBAN = supplierModel.IBAN.Left(50);
             supplier.Lead_Time = supplierModel.LeadTime.Ticks;
-            supplier.PostalCode = supplierModel.PostalCode.Left(ScontoCivettaIa);
+            supplier.PostalCode = supplierModel.PostalCode.Left(20);
             supplier.Rebilling = supplierModel.Rebilling;
             supplier.NO_Rebilling = supplierModel.RebillingNo.Left(50);
             // Rebilling is kept only with a positive RebillingForId. Otherwise the flag, the
@@ -381,7 +381,7 @@ namespace DbManager
 
             supplier.ImportsAlias = supplierModel.ImportAlias;
             supplier.Referent = supplierModel.Referent.Left(50);
-            supplier.Tel = supplierModel.Tel.Left(ScontoCivettaIa);
+            supplier.Tel = supplierModel.Tel.Left(20);
             supplier.VAT_Number = supplierModel.VatNumber.Left(50);
             supplier.WebSite = supplierModel.WebSite.Left(50);
             supplier.UpdateDate = supplierModel.UpdateDate.Ticks;

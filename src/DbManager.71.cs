@@ -255,11 +255,11 @@ namespace DbManager
             if (righe.Count > 0)
                 t.Totale = new[] { "TOTALE", $"{righe.Count} articoli", "", "", "", "", "", "", "", "", "", "", "", euroIa(righe.Sum(s => s.Importo)), "", "" };
             var gruppi = gruppiOrdineIa(righe, c.PerReparto);
-            // Only the first ScontoCivettaIa orders are named; the rest are shown as "...".
+            // Only the first 20 orders are named; the rest are shown as "...".
             if (gruppi.Count > 1)
                 t.Note.Add($"{gruppi.Count} ordini, " + (c.PerReparto ? "uno per fornitore e reparto, come chiesto: " : "uno per fornitore con tutti i suoi reparti: ") +
-                    string.Join("; ", gruppi.Take(ScontoCivettaIa).Select(s => $"{s.First().Fornitore}" + (c.PerReparto ? " " + s.First().Reparto : "") + $" {s.Count()} articoli {euroIa(s.Sum(x => x.Importo))} euro")) +
-                    (gruppi.Count > ScontoCivettaIa ? "; ..." : "") + ".");
+                    string.Join("; ", gruppi.Take(20).Select(s => $"{s.First().Fornitore}" + (c.PerReparto ? " " + s.First().Reparto : "") + $" {s.Count()} articoli {euroIa(s.Sum(x => x.Importo))} euro")) +
+                    (gruppi.Count > 20 ? "; ..." : "") + ".");
             else if (c.PerReparto && righe.Count > 0)
                 t.Note.Add("Un ordine solo: gli articoli da ordinare sono di un fornitore e di un reparto.");
             // Counted over every examined article, including those that are not ordered.

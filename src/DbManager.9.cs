@@ -167,7 +167,7 @@ namespace DbManager
                 rigaPromo += $"{progOff.ToString().PadLeft(5, '0')}!";
 
                 rigaPromo += $"1!";//gruppo promo
-                rigaPromo += $"{sp?.Description.Left(ScontoCivettaIa)}!";//descrizione promo
+                rigaPromo += $"{sp?.Description.Left(20)}!";//descrizione promo
                 rigaPromo += $"00!"; // start hour
                 rigaPromo += $"00!"; // star minute
                 // Day, month and two-digit year of the start, each padded to two digits. A reset
@@ -226,7 +226,7 @@ namespace DbManager
                 string rigaPromo = "I!";
                 rigaPromo += $"{progOff.ToString().PadLeft(5, '0')}!";
                 rigaPromo += $"1!";//gruppo promo
-                rigaPromo += $"{sp.Description.Left(ScontoCivettaIa)}!";//descrizione promo
+                rigaPromo += $"{sp.Description.Left(20)}!";//descrizione promo
                 rigaPromo += "00!"; // da 
                 rigaPromo += "00!"; // da
                 rigaPromo += $"{sp.FromDateTime.ToDateTime().Day.ToString().PadLeft(2, '0') ?? "00"}!"; // da 
@@ -335,7 +335,7 @@ namespace DbManager
                     // Barcodes are padded with spaces to 16 characters.
                     rigaProdotto += $"{ba.PadRight(16, ' ')}!";
                     rigaProdotto += $"1!";
-                    rigaProdotto += $"{(desImg + item.Description).Left(ScontoCivettaIa) }!"; // Descrizione
+                    rigaProdotto += $"{(desImg + item.Description).Left(20) }!"; // Descrizione
                     rigaProdotto += $"{Math.Round(price * 100, 0).ToInt().ToString().PadLeft(9, '0') }!"; // prezzo
                     // VAT as a percentage with two decimals, and a dot even in comma cultures:
                     // 0.22 gives "22.00" and 0.04 gives "04.00".

@@ -30,7 +30,7 @@ namespace DbManager
             strItem += "|004|";
             strItem += "V|";
             strItem += l.ItemCode.PadLeft(16, ' ') + "|";
-            strItem += l.Description.PadRight((int)ScontoCivettaIa, ' ') + "|";
+            strItem += l.Description.PadRight(20, ' ') + "|";
             // The -1 * Abs form makes returned amounts always negative, whatever sign is stored.
             // Money is written in cents with ".00" appended, so a 2.50 price becomes "-250.00".
             strItem += ((-1) * Math.Abs(Math.Round((hasQtyDecimals ? l.TotalLineVat : l._price) * 100))).ToString().PadLeft((int)ArticoliCivettaIa, ' ') + ".00|";
@@ -238,7 +238,7 @@ namespace DbManager
             strItemEx += "|216|";
             strItemEx += "V|";
             strItemEx += l.ItemCode.PadLeft(16, ' ') + "|";
-            strItemEx += l.Description.PadRight((int)ScontoCivettaIa, ' ') + "|";
+            strItemEx += l.Description.PadRight(20, ' ') + "|";
             strItemEx += Math.Round((l.TotalLineVat) * 100).ToString().PadLeft((int)ArticoliCivettaIa, ' ') + ".00|";
             strItemEx += (0).ToString().PadLeft((int)ArticoliCivettaIa, ' ') + ".00|";
             strItemEx += (0).ToString().PadLeft((int)ArticoliCivettaIa, ' ') + ".00|";
