@@ -225,7 +225,7 @@ namespace DbManager
                                           AccountingAccount = "C_" + customerModel.Customer.Left(48),
                                           IsSubAccount = true,
                                           Value = 0,
-                                          AccountingAccountShort = customerModel.Customer.Left(ArticoliCivettaIa),
+                                          AccountingAccountShort = customerModel.Customer.Left(10),
                                           MainAccountID = mainId,
                                           BySystem = true,
                                           UpdateDate = customerModel.UpdateDate.Ticks,

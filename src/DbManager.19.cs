@@ -193,7 +193,7 @@ namespace DbManager
             csv += l.Description.PadRight(20, ' ') + "|"; //Test to be printed on the each transaction
             // Amounts are written in cents followed by a literal ".00". For example, 12.34 becomes
             // "1234.00". Math.Round on a double rounds halves to even.
-            csv += Math.Round((reminderNotNone ? l.TotalLineVat : l._price) * 100).ToString().PadLeft(ArticoliCivettaIa, ' ') + ".00|"; //Unit price of the transaction
+            csv += Math.Round((reminderNotNone ? l.TotalLineVat : l._price) * 100).ToString().PadLeft(10, ' ') + ".00|"; //Unit price of the transaction
             csv += Math.Round(reminderNotNone ? 1 : l.Quantity).ToString().PadLeft(9, ' ') + "|"; //Quantity
             // The rate is multiplied by 100 before formatting, so a VatValue of 0.22 is written as
             // "22.00".
@@ -212,7 +212,7 @@ namespace DbManager
             // A null coupon list counts as zero free items.
             string[] coupons = l.Coupons?.Split(',') ?? new string[0];
             csv += (coupons?.Length ?? 0).ToString().PadLeft(4, ' ') + "|"; //No of free items associated with this PLU
-            csv += Math.Round(l._price * 100).ToString().PadLeft(ArticoliCivettaIa, ' ') + ".00|"; //Unit cost
+            csv += Math.Round(l._price * 100).ToString().PadLeft(10, ' ') + ".00|"; //Unit cost
             csv += "     |"; //Signed 32 bit Plu number
             csv += "    0|"; //Add-On tax 2 rate
             csv += "    0|"; //Add-On tax 3 rate
@@ -235,10 +235,10 @@ namespace DbManager
             csv += Math.Round(l.VatValue * 100).ToString().PadLeft(2, ' ') + ".00000000|"; //Normal tax percentage (%)
             csv += "1|"; //Tax Type (Internat Use Only, not used by CH-5)
             csv += Math.Round(l.VatValue * 100).ToString().PadLeft(2, ' ') + "|"; //Normal Tax Rate1,internal use
-            csv += Math.Round(l.TotalDiscount * 100).ToString().PadLeft(ArticoliCivettaIa, ' ') + ".00|"; //Mix Match Group 1 Percent Off
-            csv += "0".ToString().PadLeft(ArticoliCivettaIa, ' ') + ".00|"; //Mix Match Group 2 Percent Off
-            csv += "0".ToString().PadLeft(ArticoliCivettaIa, ' ') + ".00|"; //Mix Match Group 3 Percent Off
-            csv += "0".ToString().PadLeft(ArticoliCivettaIa, ' ') + ".00|"; //Mix Match Group 4 Percent Off
+            csv += Math.Round(l.TotalDiscount * 100).ToString().PadLeft(10, ' ') + ".00|"; //Mix Match Group 1 Percent Off
+            csv += "0".ToString().PadLeft(10, ' ') + ".00|"; //Mix Match Group 2 Percent Off
+            csv += "0".ToString().PadLeft(10, ' ') + ".00|"; //Mix Match Group 3 Percent Off
+            csv += "0".ToString().PadLeft(10, ' ') + ".00|"; //Mix Match Group 4 Percent Off
             csv += "            |"; //UNIT of measure in text form, or blank when no within the situation to be used. This filed is transparent and normally used by a semi-full function scale.
             csv += "            |"; //Label to type or scale displayed text. This filed is transparent and normally used by a semi-full function scale.
             csv += "            |"; //Screen Number to select the next scale screen. This filed is transparent and normally used by a semi-full function(Text Graphics)+scale.
@@ -276,7 +276,7 @@ namespace DbManager
                     break;
             }
 
-            csv += Math.Round(amount * 100).ToString().PadLeft(ArticoliCivettaIa, ' ') + ".00|"; // F1_PRICE
+            csv += Math.Round(amount * 100).ToString().PadLeft(10, ' ') + ".00|"; // F1_PRICE
             csv += quantity.ToString().PadLeft(9, ' ') + "|";// F1_QTY
             csv += 1.ToString().PadLeft(9, ' ') + ".000|"; // F5_PRICE
             csv += l.UpdateDate.Day.ToString().PadLeft(2, '0') + "|"; // FINALIZE_SALE_DD

@@ -341,9 +341,9 @@ namespace DbManager
 
         private Common.Model.Internal.BooleanResponse processPaymentLedgerEntry(DatabaseEntities db)
         {
-            // At most ArticoliCivettaIa open entries are handled per call, so draining a backlog
+            // At most 10 open entries are handled per call, so draining a backlog
             // takes repeated calls.
-            var payLeadg = db.PaymentsLeadgerEntry.Where(w => w.Closed == false).Take(ArticoliCivettaIa).ToArray();
+            var payLeadg = db.PaymentsLeadgerEntry.Where(w => w.Closed == false).Take(10).ToArray();
 
             List<PaymentLines> paymentLines = new List<PaymentLines>();
 

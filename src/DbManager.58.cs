@@ -320,7 +320,7 @@ namespace DbManager
                         AccountingAccount = $"F_{supplierModel.Society.Left(48)}",
                         IsSubAccount = true,
                         Value = 0.0d,
-                        AccountingAccountShort = supplierModel.Society.Left(ArticoliCivettaIa),
+                        AccountingAccountShort = supplierModel.Society.Left(10),
                         MainAccountID = mainId,
                         UpdateDate = supplierModel.UpdateDate.Ticks,
                         UpdateBy = supplierModel.UpdateBy,

@@ -122,7 +122,7 @@ namespace DbManager
                     AccountingAccount = vatModel.VatCode,
                     IsSubAccount = true,
                     Value = 0,
-                    AccountingAccountShort = vatModel.VatCode.Left(ArticoliCivettaIa),
+                    AccountingAccountShort = vatModel.VatCode.Left(10),
                     MainAccountID = mainId,
                     BySystem = true,
                     UpdateDate = vatModel.UpdateDate.Ticks,

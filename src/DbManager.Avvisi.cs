@@ -74,7 +74,7 @@ namespace DbManager
                 (rimane && primaRottura < giornoOggi + r.Consegna ? senzaStock : civette).Add(new KeyValuePair<RigaOrdineIa, int>(r, primaRottura.Value));
             }
             aggiungiSenzaMerceAvvisi(res, TipoAvviso.AppPromoSenzaMerce, LivelloAvviso.Rischio, entro, senzaStock, promoArticolo);
-            aggiungiSenzaMerceAvvisi(res, (TipoAvviso)ArticoliCivettaIa, LivelloAvviso.Attenzione, entro, civette, promoArticolo);
+            aggiungiSenzaMerceAvvisi(res, TipoAvviso.AppPromoMerceScarsa, LivelloAvviso.Attenzione, entro, civette, promoArticolo);
         }
 
         private static void aggiungiSenzaMerceAvvisi(List<AvvisoModel> res, TipoAvviso tipo, LivelloAvviso livello, int giorni, List<KeyValuePair<RigaOrdineIa, int>> righe, Dictionary<long, List<long>> promoArticolo)

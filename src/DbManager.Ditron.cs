@@ -33,7 +33,7 @@ namespace DbManager
             strItem += l.Description.PadRight(20, ' ') + "|";
             // The -1 * Abs form makes returned amounts always negative, whatever sign is stored.
             // Money is written in cents with ".00" appended, so a 2.50 price becomes "-250.00".
-            strItem += ((-1) * Math.Abs(Math.Round((hasQtyDecimals ? l.TotalLineVat : l._price) * 100))).ToString().PadLeft((int)ArticoliCivettaIa, ' ') + ".00|";
+            strItem += ((-1) * Math.Abs(Math.Round((hasQtyDecimals ? l.TotalLineVat : l._price) * 100))).ToString().PadLeft(10, ' ') + ".00|";
             strItem += ((-1) * Math.Abs(Math.Round((hasQtyDecimals ? 1 : l.Quantity)))).ToString().PadLeft(9, ' ') + "|";
             // The VAT is scaled by 100, so 0.22 is written as "22.00".
             strItem += Math.Round((l.VatValue) * 100).ToString().PadLeft(2, ' ') + ".00|";
@@ -177,8 +177,8 @@ namespace DbManager
             strItem += "00000|";//numero totale articoli
             strItem += "00000|";//numero totale righe
             strItem += ticket.LastOrDefault().PadLeft(5, '0') + "|";
-            strItem += (ticket.ElementAtOrDefault(1) ?? string.Empty).ToString().PadLeft((int)ArticoliCivettaIa, '0') + "|";
-            strItem += "0".ToString().PadLeft((int)ArticoliCivettaIa, '0') + "|";
+            strItem += (ticket.ElementAtOrDefault(1) ?? string.Empty).ToString().PadLeft(10, '0') + "|";
+            strItem += "0".ToString().PadLeft(10, '0') + "|";
             strItem += header.CreationDate.Day.ToString().PadLeft(2, '0') + "|";
             strItem += header.CreationDate.Month.ToString().PadLeft(2, '0') + "|";
             strItem += header.CreationDate.Year.ToString().Right(2) + "|";
@@ -200,13 +200,13 @@ namespace DbManager
             strItem += l.UpdateDate.Hour.ToString().PadLeft(2, '0') + "|";
             strItem += l.UpdateDate.Minute.ToString().PadLeft(2, '0') + "|";
             strItem += l.UpdateDate.Second.ToString().PadLeft(2, '0') + "|";
-            strItem += Math.Round(l.TotalLineVat * 100).ToString().PadLeft((int)ArticoliCivettaIa, ' ') + ".00|";
+            strItem += Math.Round(l.TotalLineVat * 100).ToString().PadLeft(10, ' ') + ".00|";
             // The tax is gross minus net, so 12.20 - 10.00 is written as "220.00".
-            strItem += Math.Round(((l.TotalLineVat - l.TotalLineNoVat) * 100)).ToString().PadLeft((int)ArticoliCivettaIa, ' ') + ".00|";
+            strItem += Math.Round(((l.TotalLineVat - l.TotalLineNoVat) * 100)).ToString().PadLeft(10, ' ') + ".00|";
             // A null CashOut is written as 0.
-            strItem += Math.Round((l.CashOut ?? 0) * 100).ToString().PadLeft((int)ArticoliCivettaIa, ' ') + ".00|";
+            strItem += Math.Round((l.CashOut ?? 0) * 100).ToString().PadLeft(10, ' ') + ".00|";
             // The item count ends with a space instead of ".00".
-            strItem += l.TotalItemTicket.ToString().PadLeft((int)ArticoliCivettaIa, ' ') + " |";
+            strItem += l.TotalItemTicket.ToString().PadLeft(10, ' ') + " |";
             strItem += "0|";
             sb.AppendLine(strItem);
         }
@@ -239,11 +239,11 @@ namespace DbManager
             strItemEx += "V|";
             strItemEx += l.ItemCode.PadLeft(16, ' ') + "|";
             strItemEx += l.Description.PadRight(20, ' ') + "|";
-            strItemEx += Math.Round((l.TotalLineVat) * 100).ToString().PadLeft((int)ArticoliCivettaIa, ' ') + ".00|";
-            strItemEx += (0).ToString().PadLeft((int)ArticoliCivettaIa, ' ') + ".00|";
-            strItemEx += (0).ToString().PadLeft((int)ArticoliCivettaIa, ' ') + ".00|";
-            strItemEx += (0).ToString().PadLeft((int)ArticoliCivettaIa, ' ') + ".00|";
-            strItemEx += (0).ToString().PadLeft((int)ArticoliCivettaIa, ' ') + ".00|";
+            strItemEx += Math.Round((l.TotalLineVat) * 100).ToString().PadLeft(10, ' ') + ".00|";
+            strItemEx += (0).ToString().PadLeft(10, ' ') + ".00|";
+            strItemEx += (0).ToString().PadLeft(10, ' ') + ".00|";
+            strItemEx += (0).ToString().PadLeft(10, ' ') + ".00|";
+            strItemEx += (0).ToString().PadLeft(10, ' ') + ".00|";
             // The VAT rate is written twice. The second copy carries an eight-digit fraction, so
             // 0.22 gives "22" and then "22.00000000".
             strItemEx += Math.Round(l.VatValue * 100).ToString().PadLeft(2, ' ') + "|";

@@ -397,7 +397,7 @@ namespace DbManager
                 {
                     if (line.DocLineType != DocumentLineType.NoShowInSell)
                         sb.AppendLine("79" +
-                                      Math.Round(line.TotalLineVat, 2).ToString().PadLeft(ArticoliCivettaIa, ' ').Replace(",", ".") +
+                                      Math.Round(line.TotalLineVat, 2).ToString().PadLeft(10, ' ').Replace(",", ".") +
                                       Math.Round(line.Quantity, 2).ToString().PadLeft(6, ' ').Replace(",", ".") +
                                       (line.TicketNo ?? "").Left(4).PadLeft(4, ' ') +
                                       (line.ItemCode ?? "").PadRight(22, ' ') +

@@ -119,7 +119,7 @@ namespace DbManager
           AccountingAccount = currModel.Warehouse,
           IsSubAccount = true,
           Value = 0,
-          AccountingAccountShort = StringExtender.Left(currModel.Warehouse, ArticoliCivettaIa),
+          AccountingAccountShort = StringExtender.Left(currModel.Warehouse, 10),
           MainAccountID = mainId,
           BySystem = true,
           UpdateDate = currModel.UpdateDate.Ticks,
