@@ -296,7 +296,7 @@ namespace DbManager
         {
             var t = new TabellaIa();
             // The minimum here is 0, which lists only lots expiring today or already expired.
-            var giorni = Math.Max(0, Math.Min(MaxGiorniIa, p.Giorni ?? MaxArticoliCivettaIa));
+            var giorni = Math.Max(0, Math.Min(MaxGiorniIa, p.Giorni ?? 30));
             // A missing flag counts as true, so expired lots are included unless explicitly
             // excluded.
             var includiScaduti = p.IncludiScaduti != false;

@@ -145,7 +145,7 @@ namespace DbManager
                     // An explicit discount is clamped to 1-90. Otherwise the discount depends on
                     // days left, with 50% at one day or less.
                     r.Sconto = p.Sconto.HasValue ? Math.Max(1, Math.Min(90, p.Sconto.Value))
-                                                 : r.GiorniScadenza <= 1 ? 50 : r.GiorniScadenza <= 3 ? MaxArticoliCivettaIa : 20;
+                                                 : r.GiorniScadenza <= 1 ? 50 : r.GiorniScadenza <= 3 ? 30 : 20;
                     // The minimum here is only 0.01, so Last Call prices have no cost floor.
                     var prezzoPromo = (r.Prezzo > 0 ? prezzoPromoIa(r.Prezzo, r.Sconto, 0.01) : (double?)null);
                     if (prezzoPromo == null) { privi++; continue; }
