@@ -265,8 +265,8 @@ namespace DbManager
 
         private ItemCatalogModel[] getItemCatalog(DatabaseEntities db, int currentPage, int itemsPerPage, out int totalItems)
         {
-            // A non-positive page size means 2000 rows per page (MaxDomandeAssistenteIa).
-            if (itemsPerPage <= 0) itemsPerPage = MaxDomandeAssistenteIa;
+            // A non-positive page size means 2000 rows per page.
+            if (itemsPerPage <= 0) itemsPerPage = 2000;
             // Negative page numbers are clamped to the first page, 0.
             if (currentPage < 0) currentPage = 0;
             var allRows = db.GetItemCatalog(currentPage, itemsPerPage, null, null).ToArray();

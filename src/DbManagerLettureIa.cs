@@ -29,7 +29,7 @@ namespace DbManager
                   + "SELECT CAST(SCOPE_IDENTITY() AS bigint);",
                     parametroIa("@QuestionDate", SqlDbType.DateTime, d.QuestionDate),
                     testoIa("@UserName", d.UserName, 100),
-                    testoIa("@Question", d.Question ?? "", MaxDomandeAssistenteIa),
+                    testoIa("@Question", d.Question ?? "", 2000),
                     new SqlParameter("@Answer", SqlDbType.NVarChar, -1) { Value = (object)d.Answer ?? DBNull.Value },
                     testoIa("@Sources", d.Sources, 1000),
                     parametroIa("@Success", SqlDbType.Bit, d.Success),

@@ -132,13 +132,13 @@ namespace DbManager
                             {
                                 using (var ping = new System.Net.NetworkInformation.Ping())
                                 {
-                                    // MaxDomandeAssistenteIa is passed as the ping timeout in
+                                    // 2000 is passed as the ping timeout in
                                     // milliseconds. An unreachable subordinate is skipped with a
                                     // warning, not an error.
-                                    PingReply reply = ping.Send(NetHelper.GetHost(ss.Ip), MaxDomandeAssistenteIa);
+                                    PingReply reply = ping.Send(NetHelper.GetHost(ss.Ip), 2000);
                                     if (reply.Status != IPStatus.Success)
                                     {
-                                        Logger.Warning($"Ping failed for server: {ss.Ip}.", MaxDomandeAssistenteIa);
+                                        Logger.Warning($"Ping failed for server: {ss.Ip}.", 2000);
                                         return;
                                     }
                                 }
@@ -229,7 +229,7 @@ namespace DbManager
                                 {
                                     // Unreachable subordinates are skipped silently here, without
                                     // the warning that GetDocuments logs.
-                                    if (ping.Send(NetHelper.GetHost(ss.Ip), MaxDomandeAssistenteIa).Status != IPStatus.Success)
+                                    if (ping.Send(NetHelper.GetHost(ss.Ip), 2000).Status != IPStatus.Success)
                                         return;
                                 }
                                 
