@@ -186,7 +186,7 @@ namespace DbManager
                         {
                             // The branch copy is matched through Documents.ServerID, which holds
                             // this server's document ID.
-                            using (var dbSlave = new DatabaseEntities(true, SecondiAnalisiIa, GlobalStaticMethods.DbAddressOrDefault(serverSlave.DbAddress, serverSlave.Ip), GlobalStaticMethods.DbNameOrDefault(serverSlave.DbName), "sa", "DB_PASSWORD_PLACEHOLDER"))
+                            using (var dbSlave = new DatabaseEntities(true, 60, GlobalStaticMethods.DbAddressOrDefault(serverSlave.DbAddress, serverSlave.Ip), GlobalStaticMethods.DbNameOrDefault(serverSlave.DbName), "sa", "DB_PASSWORD_PLACEHOLDER"))
                             {
                                 // Only a document with something already paid has ledger entries
                                 // and rates to remove on the branch.

@@ -240,7 +240,7 @@ namespace DbManager
         {
             var t = new TabellaIa();
             // Days are clamped between 1 and MaxGiorniIa.
-            var giorni = Math.Max(1, Math.Min(MaxGiorniIa, p.Giorni ?? SecondiAnalisiIa));
+            var giorni = Math.Max(1, Math.Min(MaxGiorniIa, p.Giorni ?? 60));
             var righe = righeIa(p);
             var cond = new List<string>();
             var desc = new List<string>();

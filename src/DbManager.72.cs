@@ -34,7 +34,7 @@ namespace DbManager
             // History is kept between 2 and 26 weeks, 8 when not given. A request of 40 becomes
             // 26.
             int b = Math.Max(settimaneMin, Math.Min(settimaneMax, p.SettimaneStorico ?? 8));
-            int? c = p.Giorni == null ? (int?)null : Math.Max(1, Math.Min(SecondiAnalisiIa, p.Giorni.Value));
+            int? c = p.Giorni == null ? (int?)null : Math.Max(1, Math.Min(60, p.Giorni.Value));
             int? e = p.GiorniConsegna == null ? (int?)null : Math.Max(0, Math.Min(30, p.GiorniConsegna.Value));
             int? f = p.GiorniSicurezza == null ? (int?)null : Math.Max(0, Math.Min(30, p.GiorniSicurezza.Value));
             // The correction percentage is applied as 1 + h/100, so the limits give a factor

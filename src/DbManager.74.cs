@@ -118,7 +118,7 @@ namespace DbManager
 
             if (tipo == "scadenza")
             {
-                var giorni = Math.Max(0, Math.Min(SecondiAnalisiIa, p.Giorni.GetValueOrDefault(7)));
+                var giorni = Math.Max(0, Math.Min(60, p.Giorni.GetValueOrDefault(7)));
                 const string campiScad = ", L.Scadenza, L.Pezzi, L.Lotti ";
                 // Expirations are compared as ticks. @oggi leaves out lots already expired, and
                 // HAVING drops items with no open lot in range.

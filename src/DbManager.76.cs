@@ -36,7 +36,7 @@ namespace DbManager
                     cmd.Parameters.Add(new SqlParameter("@q", SqlDbType.BigInt) { Value = quando.Ticks });
                     cmd.Parameters.Add(new SqlParameter("@ora", SqlDbType.BigInt) { Value = DateTime.Now.Ticks });
                     cmd.Parameters.Add(new SqlParameter("@u", SqlDbType.BigInt) { Value = userId });
-                    cmd.Parameters.Add(new SqlParameter("@k", SqlDbType.VarChar, SecondiAnalisiIa) { Value = tipo.ToString() });
+                    cmd.Parameters.Add(new SqlParameter("@k", SqlDbType.VarChar, 60) { Value = tipo.ToString() });
                     cmd.ExecuteNonQuery();
                 }
             }
