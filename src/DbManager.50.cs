@@ -29,80 +29,80 @@ namespace DbManager
     {
       // A null filter is replaced by a default RestaurantFormatsFilter. The count runs through
       // ReadWithNolock.
-      using (DatabaseEntities databaseEntities = new DatabaseEntities(true, new int?(180)))
-        return databaseEntities.ReadWithNolock<int>((Common.Helper.ExecuteTransactionHandler<int>) (trans => ((IQueryable<RestaurantFormats>) ((DbQuery<RestaurantFormats>) databaseEntities.RestaurantFormats).AsNoTracking()).Count<RestaurantFormats>(this.getRestaurantFormatsFilter(filter ?? new RestaurantFormatsFilter(new long?(), false, true)))));
+      using (DatabaseEntities databaseEntities = new DatabaseEntities(true, 180))
+        return databaseEntities.ReadWithNolock(trans => databaseEntities.RestaurantFormats.AsNoTracking().Count(getRestaurantFormatsFilter(filter ?? new RestaurantFormatsFilter(null, false, true))));
     }
 
     RestaurantFormatModel IDbRestaurant.AddOrUpdateRestaurantFormat(RestaurantFormatModel model)
     {
-      using (DatabaseEntities dbContext = new DatabaseEntities(false, new int?(180)))
+      using (DatabaseEntities dbContext = new DatabaseEntities(false, 180))
       {
-        RestaurantFormatModel res = (RestaurantFormatModel) null;
-        this.executeTransaction<bool>(dbContext, (ExecuteTransactionHandler<bool>) (transaction =>
+        RestaurantFormatModel res = null;
+        executeTransaction(dbContext, transaction =>
         {
-          res = this.addOrUpdateRestaurantFormat(dbContext, model);
+          res = addOrUpdateRestaurantFormat(dbContext, model);
           // res stays null when the format was not saved, and the caller gets that null.
           return res != null;
-        }), IsolationLevel.ReadCommitted);
+        }, IsolationLevel.ReadCommitted);
         return res;
       }
     }
 
     bool IDbRestaurant.DeleteRestaurantFormats(RestaurantFormatModel[] models)
     {
-      using (DatabaseEntities dbContext = new DatabaseEntities(false, new int?(180)))
-        return this.executeTransaction<bool>(dbContext, (ExecuteTransactionHandler<bool>) (transaction =>
+      using (DatabaseEntities dbContext = new DatabaseEntities(false, 180))
+        return executeTransaction(dbContext, transaction =>
         {
           // A null models array deletes nothing. Price rows for these format ids are deleted
           // before the formats, so none refer to a deleted format. Groups emptied by the deletes
           // are removed last.
-          long[] array = ((IEnumerable<RestaurantFormatModel>) (models ?? new RestaurantFormatModel[0])).Select<RestaurantFormatModel, long>((Func<RestaurantFormatModel, long>) (m => m.ID)).ToArray<long>();
-          DbContextExtensions.DeleteFromQuery<RestaurantItemFormatPrices>(((IQueryable<RestaurantItemFormatPrices>) dbContext.RestaurantItemFormatPrices).Where<RestaurantItemFormatPrices>((Expression<Func<RestaurantItemFormatPrices, bool>>) (w => ((IEnumerable<long>) array).Contains<long>(w.FormatId))));
-          DbContextExtensions.DeleteFromQuery<RestaurantFormats>(((IQueryable<RestaurantFormats>) dbContext.RestaurantFormats).Where<RestaurantFormats>((Expression<Func<RestaurantFormats, bool>>) (w => ((IEnumerable<long>) array).Contains<long>(w.ID))));
-          this.removeEmptyFormatGroups(dbContext);
+          long[] array = (models ?? new RestaurantFormatModel[0]).Select(m => m.ID).ToArray();
+          dbContext.RestaurantItemFormatPrices.Where(w => array.Contains(w.FormatId)).DeleteFromQuery();
+          dbContext.RestaurantFormats.Where(w => array.Contains(w.ID)).DeleteFromQuery();
+          removeEmptyFormatGroups(dbContext);
           return true;
-        }), IsolationLevel.ReadCommitted);
+        }, IsolationLevel.ReadCommitted);
     }
 
     private Expression<Func<RestaurantFormats, bool>> getRestaurantFormatsFilter(RestaurantFormatsFilter filter)
     {
       // The seed predicate matches every row with a positive ID, so each optional clause has
       // something to combine with.
-      Expression<Func<RestaurantFormats, bool>> restaurantFormatsFilter = (Expression<Func<RestaurantFormats, bool>>) (l => l.ID > 0L);
+      Expression<Func<RestaurantFormats, bool>> restaurantFormatsFilter = l => l.ID > 0L;
       if (filter.ID.HasValue)
-        restaurantFormatsFilter = DBUtility.AndAlso<RestaurantFormats>(restaurantFormatsFilter, (Expression<Func<RestaurantFormats, bool>>) (l => l.ID == filter.ID.Value), false);
+        restaurantFormatsFilter = restaurantFormatsFilter.AndAlso(l => l.ID == filter.ID.Value, false);
       Expression<Func<RestaurantFormats, bool>> crit = null;
-      if (!StringExtender.IsNullOrEmpties(filter.Format))
-        crit = DBUtility.AndAlso<RestaurantFormats>(crit, (Expression<Func<RestaurantFormats, bool>>) (l => l.Format.Contains(filter.Format)), filter.IsOrLogic);
+      if (!filter.Format.IsNullOrEmpties())
+        crit = crit.AndAlso(l => l.Format.Contains(filter.Format), filter.IsOrLogic);
       if (filter.GroupId.HasValue)
-        crit = DBUtility.AndAlso<RestaurantFormats>(crit, (Expression<Func<RestaurantFormats, bool>>) (l => l.GroupId == filter.GroupId.Value), filter.IsOrLogic);
+        crit = crit.AndAlso(l => l.GroupId == filter.GroupId.Value, filter.IsOrLogic);
       if (filter.Enabled.HasValue)
-        crit = DBUtility.AndAlso<RestaurantFormats>(crit, (Expression<Func<RestaurantFormats, bool>>) (l => l.Enabled == filter.Enabled.Value), filter.IsOrLogic);
-      return DBUtility.AndAlso<RestaurantFormats>(restaurantFormatsFilter, crit);
+        crit = crit.AndAlso(l => l.Enabled == filter.Enabled.Value, filter.IsOrLogic);
+      return restaurantFormatsFilter.AndAlso(crit);
     }
 
     private RestaurantFormatModel[] getRestaurantFormats(
       DatabaseEntities db,
       RestaurantFormatsFilter filter)
     {
-      Expression<Func<RestaurantFormats, bool>> restaurantFormatsFilter = this.getRestaurantFormatsFilter(filter);
+      Expression<Func<RestaurantFormats, bool>> restaurantFormatsFilter = getRestaurantFormatsFilter(filter);
       // Group names are loaded once so mapping a row needs no extra query.
-      Dictionary<long, string> dictionary = ((IEnumerable<RestaurantFormatGroups>) ((DbQuery<RestaurantFormatGroups>) db.RestaurantFormatGroups).AsNoTracking()).ToDictionary<RestaurantFormatGroups, long, string>((Func<RestaurantFormatGroups, long>) (g => g.ID), (Func<RestaurantFormatGroups, string>) (g => g.FormatGroup));
+      Dictionary<long, string> dictionary = db.RestaurantFormatGroups.AsNoTracking().ToDictionary(g => g.ID, g => g.FormatGroup);
       // Order by group, then SortOrder, then Format, so that Skip/Take pages come out in a stable
       // order from one call to the next.
-      IQueryable<RestaurantFormats> source = ((IQueryable<RestaurantFormats>) ((IQueryable<RestaurantFormats>) ((IQueryable<RestaurantFormats>) ((IQueryable<RestaurantFormats>) ((DbQuery<RestaurantFormats>) db.RestaurantFormats).AsNoTracking()).Where<RestaurantFormats>(restaurantFormatsFilter)))).OrderBy<RestaurantFormats, long?>((Expression<Func<RestaurantFormats, long?>>) (o => o.GroupId)).ThenBy<RestaurantFormats, int>((Expression<Func<RestaurantFormats, int>>) (o => o.SortOrder)).ThenBy<RestaurantFormats, string>((Expression<Func<RestaurantFormats, string>>) (o => o.Format));
+      IQueryable<RestaurantFormats> source = db.RestaurantFormats.AsNoTracking().Where(restaurantFormatsFilter).OrderBy(o => o.GroupId).ThenBy(o => o.SortOrder).ThenBy(o => o.Format);
       if (!filter.All)
       {
-        (int start, int num) = this.getStartAndStopVirtualization((Func<int>) (() => ((IQueryable<RestaurantFormats>) ((DbQuery<RestaurantFormats>) db.RestaurantFormats).AsNoTracking()).Count<RestaurantFormats>(restaurantFormatsFilter)), (GenericFilter) filter);
+        (int start, int num) = getStartAndStopVirtualization(() => db.RestaurantFormats.AsNoTracking().Count(restaurantFormatsFilter), filter);
         // Take counts rows from start up to num; for example, start 20 and num 40 take 20 rows.
         int takeValue = num - start;
         // The lambda overloads send start and takeValue to SQL as parameters, not as constants in
         // the query text.
-        source = ((IQueryable<RestaurantFormats>) ((IQueryable<RestaurantFormats>) source.Skip<RestaurantFormats>((Expression<Func<int>>) (() => start))).Take<RestaurantFormats>((Expression<Func<int>>) (() => takeValue)));
+        source = source.Skip(() => start).Take(() => takeValue);
       }
       // Rows are loaded before mapping because toRestaurantFormatModel and ToDateTime cannot be
       // turned into SQL.
-      return ((IEnumerable<RestaurantFormatModel>) ((IEnumerable<RestaurantFormats>) source.ToArray<RestaurantFormats>()).Select<RestaurantFormats, RestaurantFormatModel>((Func<RestaurantFormats, RestaurantFormatModel>) (f => toRestaurantFormatModel(f, dictionary)))).ToArray<RestaurantFormatModel>();
+      return source.ToArray().Select(f => toRestaurantFormatModel(f, dictionary)).ToArray();
     }
 
     /// <summary>
@@ -114,7 +114,7 @@ namespace DbManager
       {
         ID = curr.ID,
         GroupId = curr.GroupId,
-        GroupName = !curr.GroupId.HasValue || !groups.TryGetValue(curr.GroupId.Value, out string str) ? (string) null : str,
+        GroupName = !curr.GroupId.HasValue || !groups.TryGetValue(curr.GroupId.Value, out string str) ? null : str,
         Format = curr.Format,
         SortOrder = curr.SortOrder,
         Enabled = curr.Enabled,
@@ -137,7 +137,7 @@ namespace DbManager
     {
       // A null model or a blank Format returns null without writing anything.
       if (model == null || string.IsNullOrWhiteSpace(model.Format))
-        return (RestaurantFormatModel) null;
+        return null;
       // Author defaults to "System" and is cut to 20 characters.
       string str1 = string.IsNullOrWhiteSpace(model.UpdateBy) ? "System" : model.UpdateBy;
       if (str1.Length > 20)
@@ -146,9 +146,9 @@ namespace DbManager
       // match.
       long ticks = DateTime.Now.Ticks;
       // A format is never saved without a group; an unresolved group aborts the save.
-      long? nullable1 = this.resolveFormatGroup(db, model, str1, ticks);
+      long? nullable1 = resolveFormatGroup(db, model, str1, ticks);
       if (!nullable1.HasValue)
-        return (RestaurantFormatModel) null;
+        return null;
       RestaurantFormats row;
       long? nullable2;
       if (model.ID == 0L)
@@ -158,13 +158,13 @@ namespace DbManager
           CreatedBy = str1,
           CreationDate = ticks
         };
-        nullable2 = new long?();
+        nullable2 = null;
       }
       else
       {
-        row = ((IQueryable<RestaurantFormats>) db.RestaurantFormats).FirstOrDefault<RestaurantFormats>((Expression<Func<RestaurantFormats, bool>>) (t => t.ID == model.ID));
+        row = db.RestaurantFormats.FirstOrDefault(t => t.ID == model.ID);
         if (row == null)
-          return (RestaurantFormatModel) null;
+          return null;
         // The previous group is kept so a move can be detected after the save.
         nullable2 = row.GroupId;
       }
@@ -187,19 +187,19 @@ namespace DbManager
       row.UpdateDate = ticks;
       if (model.ID == 0L)
       {
-        db.RestaurantFormats.SingleInsert<RestaurantFormats>(row);
+        db.RestaurantFormats.SingleInsert(row);
       }
       else
       {
-        db.RestaurantFormats.SingleMerge<RestaurantFormats>(row);
+        db.RestaurantFormats.SingleMerge(row);
       }
       // Only one default per group: other defaults in the target group are cleared. This runs
       // after the save so row.ID is already set for a new row.
       if (model.IsDefault)
-        DbContextExtensions.UpdateFromQuery<RestaurantFormats>(((IQueryable<RestaurantFormats>) db.RestaurantFormats).Where<RestaurantFormats>((Expression<Func<RestaurantFormats, bool>>) (w => w.ID != row.ID && w.IsDefault && w.GroupId == nullable1)), (Expression<Func<RestaurantFormats, RestaurantFormats>>) (u => new RestaurantFormats()
+        db.RestaurantFormats.Where(w => w.ID != row.ID && w.IsDefault && w.GroupId == nullable1).UpdateFromQuery(u => new RestaurantFormats()
         {
           IsDefault = false
-        }));
+        });
       // Only an update that moves a format to another group can empty its old group. New formats
       // skip the cleanup.
       if (nullable2.HasValue)
@@ -209,12 +209,12 @@ namespace DbManager
         // Lifted comparison of two nullables. It is true when both are null or both hold the same
         // value.
         if (!(nullable3.GetValueOrDefault() == nullable4.GetValueOrDefault() & nullable3.HasValue == nullable4.HasValue))
-          this.removeEmptyFormatGroups(db);
+          removeEmptyFormatGroups(db);
       }
       // Group names are read again because a group may have been added or removed above. The row
       // is reloaded so the caller sees the stored values.
-      Dictionary<long, string> dictionary = ((IEnumerable<RestaurantFormatGroups>) ((DbQuery<RestaurantFormatGroups>) db.RestaurantFormatGroups).AsNoTracking()).ToDictionary<RestaurantFormatGroups, long, string>((Func<RestaurantFormatGroups, long>) (g => g.ID), (Func<RestaurantFormatGroups, string>) (g => g.FormatGroup));
-      return toRestaurantFormatModel(((IQueryable<RestaurantFormats>) ((DbQuery<RestaurantFormats>) db.RestaurantFormats).AsNoTracking()).First<RestaurantFormats>((Expression<Func<RestaurantFormats, bool>>) (w => w.ID == row.ID)), dictionary);
+      Dictionary<long, string> dictionary = db.RestaurantFormatGroups.AsNoTracking().ToDictionary(g => g.ID, g => g.FormatGroup);
+      return toRestaurantFormatModel(db.RestaurantFormats.AsNoTracking().First(w => w.ID == row.ID), dictionary);
     }
 
     private long? resolveFormatGroup(
@@ -230,9 +230,9 @@ namespace DbManager
         str1 = str1.Substring(0, 30);
       if (str1.Length > 0)
       {
-        RestaurantFormatGroups formatGroups1 = ((IQueryable<RestaurantFormatGroups>) ((DbQuery<RestaurantFormatGroups>) db.RestaurantFormatGroups).AsNoTracking()).FirstOrDefault<RestaurantFormatGroups>((Expression<Func<RestaurantFormatGroups, bool>>) (g => g.FormatGroup == str1));
+        RestaurantFormatGroups formatGroups1 = db.RestaurantFormatGroups.AsNoTracking().FirstOrDefault(g => g.FormatGroup == str1);
         if (formatGroups1 != null)
-          return new long?(formatGroups1.ID);
+          return formatGroups1.ID;
         RestaurantFormatGroups formatGroups2 = new RestaurantFormatGroups()
         {
           FormatGroup = str1,
@@ -241,38 +241,38 @@ namespace DbManager
           UpdateBy = by,
           UpdateDate = now
         };
-        db.RestaurantFormatGroups.SingleInsert<RestaurantFormatGroups>(formatGroups2);
+        db.RestaurantFormatGroups.SingleInsert(formatGroups2);
         // SingleInsert fills the new group's ID, which becomes the format's GroupId.
-        return new long?(formatGroups2.ID);
+        return formatGroups2.ID;
       }
       // With a blank name, GroupId is kept only if that group exists. Otherwise null is returned
       // and the caller saves nothing.
-      if (model.GroupId.HasValue && ((IQueryable<RestaurantFormatGroups>) ((DbQuery<RestaurantFormatGroups>) db.RestaurantFormatGroups).AsNoTracking()).Any<RestaurantFormatGroups>((Expression<Func<RestaurantFormatGroups, bool>>) (g => g.ID == model.GroupId.Value)))
+      if (model.GroupId.HasValue && db.RestaurantFormatGroups.AsNoTracking().Any(g => g.ID == model.GroupId.Value))
       {
         long? groupId = model.GroupId;
-        return new long?(groupId.Value);
+        return groupId.Value;
       }
-      long? nullable = new long?();
+      long? nullable = null;
       return nullable;
     }
 
     private void removeEmptyFormatGroups(DatabaseEntities db)
     {
       // A group counts as empty when no format row points at it.
-      long[] empty = ((IQueryable<RestaurantFormatGroups>) ((DbQuery<RestaurantFormatGroups>) db.RestaurantFormatGroups).AsNoTracking()).Where<RestaurantFormatGroups>((Expression<Func<RestaurantFormatGroups, bool>>) (g => !((IQueryable<RestaurantFormats>) db.RestaurantFormats).Any<RestaurantFormats>(f => f.GroupId == (long?) g.ID))).Select<RestaurantFormatGroups, long>((Expression<Func<RestaurantFormatGroups, long>>) (g => g.ID)).ToArray<long>();
+      long[] empty = db.RestaurantFormatGroups.AsNoTracking().Where(g => !db.RestaurantFormats.Any(f => f.GroupId == g.ID)).Select(g => g.ID).ToArray();
       if (empty.Length == 0)
         return;
       // Categories and items that use an empty group have FormatGroupId set to null before the
       // group is deleted, so nothing is left pointing at a removed group.
-      DbContextExtensions.UpdateFromQuery<ItemsCategories>(((IQueryable<ItemsCategories>) db.ItemsCategories).Where<ItemsCategories>((Expression<Func<ItemsCategories, bool>>) (w => w.FormatGroupId.HasValue && ((IEnumerable<long>) empty).Contains<long>(w.FormatGroupId.Value))), (Expression<Func<ItemsCategories, ItemsCategories>>) (u => new ItemsCategories()
+      db.ItemsCategories.Where(w => w.FormatGroupId.HasValue && empty.Contains(w.FormatGroupId.Value)).UpdateFromQuery(u => new ItemsCategories()
       {
-        FormatGroupId = new long?()
-      }));
-      DbContextExtensions.UpdateFromQuery<Items>(((IQueryable<Items>) db.Items).Where<Items>((Expression<Func<Items, bool>>) (w => w.FormatGroupId.HasValue && ((IEnumerable<long>) empty).Contains<long>(w.FormatGroupId.Value))), (Expression<Func<Items, Items>>) (u => new Items()
+        FormatGroupId = null
+      });
+      db.Items.Where(w => w.FormatGroupId.HasValue && empty.Contains(w.FormatGroupId.Value)).UpdateFromQuery(u => new Items()
       {
-        FormatGroupId = new long?()
-      }));
-      DbContextExtensions.DeleteFromQuery<RestaurantFormatGroups>(((IQueryable<RestaurantFormatGroups>) db.RestaurantFormatGroups).Where<RestaurantFormatGroups>((Expression<Func<RestaurantFormatGroups, bool>>) (g => ((IEnumerable<long>) empty).Contains<long>(g.ID))));
+        FormatGroupId = null
+      });
+      db.RestaurantFormatGroups.Where(g => empty.Contains(g.ID)).DeleteFromQuery();
     }
 
     private RestaurantItemFormatPriceModel[] getItemFormatPrices(
@@ -281,7 +281,7 @@ namespace DbManager
     {
       // Per-context cache held in a ConditionalWeakTable, so an entry lives only as long as its
       // DatabaseEntities. An item with no cached entry gets an empty array, never null.
-      return !DbManager._formatPricesByItem.GetValue(db, (ConditionalWeakTable<DatabaseEntities, Dictionary<long, RestaurantItemFormatPriceModel[]>>.CreateValueCallback) buildFormatPricesByItem).TryGetValue(itemId, out RestaurantItemFormatPriceModel[] restaurantItemFormatPriceModelArray) ? new RestaurantItemFormatPriceModel[0] : restaurantItemFormatPriceModelArray;
+      return !_formatPricesByItem.GetValue(db, buildFormatPricesByItem).TryGetValue(itemId, out RestaurantItemFormatPriceModel[] restaurantItemFormatPriceModelArray) ? new RestaurantItemFormatPriceModel[0] : restaurantItemFormatPriceModelArray;
     }
   }
 }
