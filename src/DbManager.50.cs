@@ -56,9 +56,9 @@ namespace DbManager
           // A null models array deletes nothing. Price rows for these format ids are deleted
           // before the formats, so none refer to a deleted format. Groups emptied by the deletes
           // are removed last.
-          long[] array = (models ?? new RestaurantFormatModel[0]).Select(m => m.ID).ToArray();
-          dbContext.RestaurantItemFormatPrices.Where(w => array.Contains(w.FormatId)).DeleteFromQuery();
-          dbContext.RestaurantFormats.Where(w => array.Contains(w.ID)).DeleteFromQuery();
+          long[] ids = (models ?? new RestaurantFormatModel[0]).Select(m => m.ID).ToArray();
+          dbContext.RestaurantItemFormatPrices.Where(w => ids.Contains(w.FormatId)).DeleteFromQuery();
+          dbContext.RestaurantFormats.Where(w => ids.Contains(w.ID)).DeleteFromQuery();
           removeEmptyFormatGroups(dbContext);
           return true;
         }, IsolationLevel.ReadCommitted);
@@ -139,26 +139,26 @@ namespace DbManager
       if (model == null || string.IsNullOrWhiteSpace(model.Format))
         return null;
       // Author defaults to "System" and is cut to 20 characters.
-      string str1 = string.IsNullOrWhiteSpace(model.UpdateBy) ? "System" : model.UpdateBy;
-      if (str1.Length > 20)
-        str1 = str1.Substring(0, 20);
+      string author = string.IsNullOrWhiteSpace(model.UpdateBy) ? "System" : model.UpdateBy;
+      if (author.Length > 20)
+        author = author.Substring(0, 20);
       // One ticks value stamps the row and any new group, so their creation and update times
       // match.
       long ticks = DateTime.Now.Ticks;
       // A format is never saved without a group; an unresolved group aborts the save.
-      long? nullable1 = resolveFormatGroup(db, model, str1, ticks);
-      if (!nullable1.HasValue)
+      long? groupId = resolveFormatGroup(db, model, author, ticks);
+      if (!groupId.HasValue)
         return null;
       RestaurantFormats row;
-      long? nullable2;
+      long? previousGroupId;
       if (model.ID == 0L)
       {
         row = new RestaurantFormats()
         {
-          CreatedBy = str1,
+          CreatedBy = author,
           CreationDate = ticks
         };
-        nullable2 = null;
+        previousGroupId = null;
       }
       else
       {
@@ -166,12 +166,12 @@ namespace DbManager
         if (row == null)
           return null;
         // The previous group is kept so a move can be detected after the save.
-        nullable2 = row.GroupId;
+        previousGroupId = row.GroupId;
       }
-      row.GroupId = nullable1;
-      string str2 = model.Format.Trim();
+      row.GroupId = groupId;
+      string format = model.Format.Trim();
       // Format is trimmed and cut to 30 characters.
-      row.Format = str2.Length > 30 ? str2.Substring(0, 30) : str2;
+      row.Format = format.Length > 30 ? format.Substring(0, 30) : format;
       row.SortOrder = model.SortOrder;
       // A default format is always stored as enabled.
       row.Enabled = model.Enabled || model.IsDefault;
@@ -183,7 +183,7 @@ namespace DbManager
       // RoundingStep has a floor of 0.1; for example, 0 or 0.05 becomes 0.1.
       row.RoundingStep = model.RoundingStep >= 0.1 ? model.RoundingStep : 0.1;
       row.StockMultiplier = model.StockMultiplier > 0.0 ? model.StockMultiplier : 1.0;
-      row.UpdateBy = str1;
+      row.UpdateBy = author;
       row.UpdateDate = ticks;
       if (model.ID == 0L)
       {
@@ -196,19 +196,15 @@ namespace DbManager
       // Only one default per group: other defaults in the target group are cleared. This runs
       // after the save so row.ID is already set for a new row.
       if (model.IsDefault)
-        db.RestaurantFormats.Where(w => w.ID != row.ID && w.IsDefault && w.GroupId == nullable1).UpdateFromQuery(u => new RestaurantFormats()
+        db.RestaurantFormats.Where(w => w.ID != row.ID && w.IsDefault && w.GroupId == groupId).UpdateFromQuery(u => new RestaurantFormats()
         {
           IsDefault = false
         });
       // Only an update that moves a format to another group can empty its old group. New formats
       // skip the cleanup.
-      if (nullable2.HasValue)
+      if (previousGroupId.HasValue)
       {
-        long? nullable3 = nullable2;
-        long? nullable4 = nullable1;
-        // Lifted comparison of two nullables. It is true when both are null or both hold the same
-        // value.
-        if (!(nullable3.GetValueOrDefault() == nullable4.GetValueOrDefault() & nullable3.HasValue == nullable4.HasValue))
+        if (previousGroupId != groupId)
           removeEmptyFormatGroups(db);
       }
       // Group names are read again because a group may have been added or removed above. The row
@@ -225,35 +221,33 @@ namespace DbManager
     {
       // A non-blank GroupName takes precedence over GroupId. It is trimmed and cut to 30
       // characters, then matched exactly against existing groups, and inserted when not found.
-      string str1 = (model.GroupName ?? string.Empty).Trim();
-      if (str1.Length > 30)
-        str1 = str1.Substring(0, 30);
-      if (str1.Length > 0)
+      string groupName = (model.GroupName ?? string.Empty).Trim();
+      if (groupName.Length > 30)
+        groupName = groupName.Substring(0, 30);
+      if (groupName.Length > 0)
       {
-        RestaurantFormatGroups formatGroups1 = db.RestaurantFormatGroups.AsNoTracking().FirstOrDefault(g => g.FormatGroup == str1);
-        if (formatGroups1 != null)
-          return formatGroups1.ID;
-        RestaurantFormatGroups formatGroups2 = new RestaurantFormatGroups()
+        RestaurantFormatGroups existing = db.RestaurantFormatGroups.AsNoTracking().FirstOrDefault(g => g.FormatGroup == groupName);
+        if (existing != null)
+          return existing.ID;
+        RestaurantFormatGroups created = new RestaurantFormatGroups()
         {
-          FormatGroup = str1,
+          FormatGroup = groupName,
           CreatedBy = by,
           CreationDate = now,
           UpdateBy = by,
           UpdateDate = now
         };
-        db.RestaurantFormatGroups.SingleInsert(formatGroups2);
+        db.RestaurantFormatGroups.SingleInsert(created);
         // SingleInsert fills the new group's ID, which becomes the format's GroupId.
-        return formatGroups2.ID;
+        return created.ID;
       }
       // With a blank name, GroupId is kept only if that group exists. Otherwise null is returned
       // and the caller saves nothing.
       if (model.GroupId.HasValue && db.RestaurantFormatGroups.AsNoTracking().Any(g => g.ID == model.GroupId.Value))
       {
-        long? groupId = model.GroupId;
-        return groupId.Value;
+        return model.GroupId.Value;
       }
-      long? nullable = null;
-      return nullable;
+      return null;
     }
 
     private void removeEmptyFormatGroups(DatabaseEntities db)
