@@ -46,11 +46,11 @@ namespace DbManager
             query = getQueryItem(db, query, filter);
             // Every match is loaded, ordered by description, so the fallback below picks the first
             // match by description.
-            var ddd = query.Where(itemsFilter).OrderBy(o => o.Description).ToArray();
-            if (ddd.Length > 1)
-                data = ddd.Where(w => string.Equals(w.ItemCode, filter.ItemCode, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            var matches = query.Where(itemsFilter).OrderBy(o => o.Description).ToArray();
+            if (matches.Length > 1)
+                data = matches.Where(w => string.Equals(w.ItemCode, filter.ItemCode, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
             if (data is null)
-                data = ddd.FirstOrDefault();
+                data = matches.FirstOrDefault();
             // data is null when nothing matched, and it is still passed on.
             return getItem(db, data, filter);
         }
