@@ -26,7 +26,7 @@ namespace DbManager
 
                 // Any earlier batch of this import type under the same document name is deleted
                 // first, so resending a document replaces it rather than appending to it.
-                db.ImportsBuffer.Where(w => w.ImportType == 21 && w.DocumentNumber == iRequest.Name).DeleteFromQuery();
+                db.ImportsBuffer.Where(w => w.ImportType == (int)Common.Enum.ImportType.Mobile && w.DocumentNumber == iRequest.Name).DeleteFromQuery();
 
                 foreach (var d in iRequest.DataToSend)
                 {
@@ -44,7 +44,7 @@ namespace DbManager
                             DateImport = dnow.Ticks,
                             DateDocument = dnow.Ticks,
                             DocumentNumber = iRequest.Name,
-                            ImportType = 21,
+                            ImportType = (int)Common.Enum.ImportType.Mobile,
                             Quantity = d.Quantity,
                             Lot = d.Lot,
                             Expiration = d.Expiration?.Ticks,
@@ -122,7 +122,7 @@ namespace DbManager
                 List<ImportsBuffer> buffers = new List<ImportsBuffer>();
                 int rownumber = 1;
 
-                db.ImportsBuffer.Where(w => w.ImportType == 22 && w.DocumentNumber == iRequest.Name).DeleteFromQuery();
+                db.ImportsBuffer.Where(w => w.ImportType == (int)Common.Enum.ImportType.MobileCompleteUpload && w.DocumentNumber == iRequest.Name).DeleteFromQuery();
 
                 foreach (var d in iRequest.DataToSend)
                 {
@@ -137,7 +137,7 @@ namespace DbManager
                             DateImport = dnow.Ticks,
                             DateDocument = dnow.Ticks,
                             DocumentNumber = iRequest.Name,
-                            ImportType = 22,
+                            ImportType = (int)Common.Enum.ImportType.MobileCompleteUpload,
                             Quantity = d.Quantity,
                             Lot = d.Lot,
                             Expiration = d.Expiration?.Ticks,
