@@ -115,8 +115,6 @@ namespace DbManager
         private Common.Model.ItemListModel[] getItemLists(DbOperatons.DatabaseEntities db, ItemListFilter filter)
         {
             var filt = getItemListsFilter(db, filter);
-            db.ServerConfig.Select(s => s.DefaultWarehouse).FirstOrDefault();
-            db.Warehouses.Select(s => s.ID).FirstOrDefault();
             // The count uses the same filter as the page query, so the paging window is bounded by
             // the rows that can actually match.
             var (start, stop) = getStartAndStopVirtualization(() => { return db.ItemList.AsNoTracking().Count(filt); }, filter);
@@ -144,8 +142,6 @@ namespace DbManager
 
         private Common.Model.ItemListModel getItemList(DbOperatons.DatabaseEntities db, long id, bool withLine)
         {
-            db.ServerConfig.Select(s => s.DefaultWarehouse).FirstOrDefault();
-            db.Warehouses.Select(s => s.ID).FirstOrDefault();
             // The back-office price group is passed to every line model as its specific price
             // group.
             var priceGroupBO = db.ServerConfig.Select(s => s.PriceGroupBO).FirstOrDefault();
