@@ -189,7 +189,7 @@ namespace DbManager
 
             // ID, DocumentId and DocumentCode above are always combined with AND; the criteria
             // from here on pass IsOrLogic to the combining call and are then ANDed as one group.
-            System.Linq.Expressions.Expression<Func<PointFidelityLeadgerEntry, bool>> crit = filter.IsOrLogic ? (System.Linq.Expressions.Expression<Func<PointFidelityLeadgerEntry, bool>>)(l => false) : (l => true);
+            System.Linq.Expressions.Expression<Func<PointFidelityLeadgerEntry, bool>> crit = null;
             if (fromDatetimeTick != null)
             {
                 // Both date bounds are inclusive and are compared as ticks against EntryDate.
@@ -220,12 +220,7 @@ namespace DbManager
                 crit = crit.AndAlso(l => l.PointEntryType == pointEntryType, filter.IsOrLogic);
             }
 
-            if (fromDatetimeTick != null || toDatetimeTick != null || filter.WarehouseId != null || filter.CustomerId != null || filter.Processed != null || pointEntryType != null)
-            {
-                exp = exp.AndAlso(crit);
-            }
-
-            return exp;
+            return exp.AndAlso(crit);
         }
         private int getPointFidelityLeadgerEntryCount(DatabaseEntities db, PointFidelityLeadgerEntryFilter filter)
         {
