@@ -395,7 +395,7 @@ namespace DbManager
 			if (documentType != null)
 				crit = crit.AndAlso(l => l.Documents.Type == documentType, filter.IsOrLogic);
 			if (!filter.DocumentCode.IsNullOrEmpties())
-				predicate = predicate.AndAlso(l => l.AccountingId == filter.AccountingId, false);
+				predicate = predicate.AndAlso(l => l.Documents.Code.ToLower() == filter.DocumentCode.ToLower(), false);
 			if (filter.AccountingId != null)
 				predicate = predicate.AndAlso(l => l.AccountingId == filter.AccountingId, false);
 			if (!filter.AccountingAccount.IsNullOrEmpties())

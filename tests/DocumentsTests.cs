@@ -373,6 +373,7 @@ namespace DbManager.Tests
             Assert.Equal(-50, posted.ValueLine);
             Assert.Equal(customer.AccountId, posted.AccountingId);
             Assert.Equal(1, accounting.GetCount(new AccountingLeadgerEntryFilter { CustomerId = customer.ID }));
+            Assert.Equal(1, accounting.GetCount(new AccountingLeadgerEntryFilter { DocumentCode = invoice.DocumentCode }));
             Assert.Equal(-50, accounting.GetSummaryAccountingLegerEntry(new AccountingLeadgerEntryFilter()).Total);
 
             Lib.Instance(out IDbItemLeadgerEntry items, out IDbItemValueLeadgerEntry values, out IDbPointFidelityLeadgerEntry points);
