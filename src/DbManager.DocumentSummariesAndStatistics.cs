@@ -113,8 +113,7 @@ namespace DbManager
                                 statisticsItems.AvgPrice = statisticsItems.Quantity > 0 ? Math.Round((statisticsItems.TotalSellNoVat / statisticsItems.Quantity), 2) : 0;
                             }
                         }
-                        // grandTotalSell is left at 0 here, so every item row gets an Incidence of
-                        // 0.
+                        grandTotalSell = Math.Round(statisticsList.Sum(s => s.TotalSell), 2);
                         break;
                     case StatisticType.Suppliers:
                         statisticsList = db.StatisticSuppliersExtended(fromDateTick, toDateTick, statisticsFilter.SupplierId, statisticsFilter.Warehouses.ToStringable(',')).Select(ss => new StatisticsSuppliersExtended()

@@ -72,12 +72,12 @@ namespace DbManager.Tests
             var all = new StatisticsFilter { Items = new long[0], Departments = new long[0], Cashes = new long[0], Vats = new long[0], Warehouses = new long[0] };
 
             var perItem = statistics.GetStatistics(StatisticType.Items, day, day.AddDays(1), all).Cast<StatisticsItems>().ToArray();
-            Assert.Equal(new[] { "1001", "1002" }, perItem.Select(s => s.ItemCode).ToArray());
-            Assert.Equal(new[] { 3.0, 1.0 }, perItem.Select(s => s.Quantity).ToArray());
-            Assert.Equal(9.15, perItem[0].TotalSell, 6);
-            Assert.Equal(2.53, perItem[0].AvgPrice);
-            Assert.Equal(20.0, perItem[1].AvgPrice);
-            Assert.All(perItem, s => Assert.Equal(0, s.Incidence));
+            Assert.Equal(new[] { "1002", "1001" }, perItem.Select(s => s.ItemCode).ToArray());
+            Assert.Equal(new[] { 1.0, 3.0 }, perItem.Select(s => s.Quantity).ToArray());
+            Assert.Equal(9.15, perItem[1].TotalSell, 6);
+            Assert.Equal(2.53, perItem[1].AvgPrice);
+            Assert.Equal(20.0, perItem[0].AvgPrice);
+            Assert.Equal(new[] { 0.7273, 0.2727 }, perItem.Select(s => s.Incidence).ToArray());
 
             var perDepartment = statistics.GetStatistics(StatisticType.DepartmentsCoDeca, day, day.AddDays(1), all).Cast<StatisticsDepartments>().ToArray();
             Assert.Equal(new[] { departmentIds[1], departmentIds[0] }, perDepartment.Select(s => s.ID).ToArray());
