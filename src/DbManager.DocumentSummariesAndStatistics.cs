@@ -208,7 +208,6 @@ namespace DbManager
                             }).ToList<StatisticsModel>();
                         grandTotalSell = Math.Round(statisticsList.Sum(s => s.TotalSell), 2);
                         break;
-                    // No grand total is computed for VAT, so every VAT row gets an Incidence of 0.
                     case StatisticType.Vat:
                         statisticsList = db.StatisticVat(fromDateTick, toDateTick, statisticsFilter.Vats.ToStringable(','), statisticsFilter.Warehouses.ToStringable(','))
                             .Select(ss => new StatisticsVat()
@@ -221,6 +220,7 @@ namespace DbManager
                             TotalCost = ss.TotalCost.GetValueOrDefault(),
                             TotalDiscount = ss.TotalDiscount.GetValueOrDefault(),
                         }).ToList<StatisticsModel>();
+                        grandTotalSell = Math.Round(statisticsList.Sum(s => s.TotalSell), 2);
                         break;
                     default:
                         statisticsList = null;

@@ -82,6 +82,7 @@ namespace DbManager.Tests
             var perDepartment = statistics.GetStatistics(StatisticType.DepartmentsCoDeca, day, day.AddDays(1), all).Cast<StatisticsDepartments>().ToArray();
             Assert.Equal(new[] { departmentIds[1], departmentIds[0] }, perDepartment.Select(s => s.ID).ToArray());
             Assert.Equal(new[] { 0.7273, 0.2727 }, perDepartment.Select(s => s.Incidence).ToArray());
+            Assert.Equal(1, Assert.Single(statistics.GetStatistics(StatisticType.Vat, day, day.AddDays(1), all)).Incidence);
 
             var fromOnly = statistics.GetStatistics(StatisticType.Items, day.AddDays(1), null, all);
             Assert.Equal(new[] { 10.0 }, fromOnly.Select(s => ((StatisticsItems)s).Quantity).ToArray());
