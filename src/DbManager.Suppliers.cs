@@ -150,9 +150,12 @@ namespace DbManager
             if(suppliReferencesTmp.Count > 0)
             {
                 // Synchronizes only the rows whose Item matches an item in the list. References of
-                // this item that are not in the list are deleted, and rows of other items are left
-                // alone.
-                db.SuppliersReference.BulkSynchronize(suppliReferencesTmp, a => a.ColumnSynchronizeDeleteKeySubsetExpression = c => c.Item);
+                // this item that are not in the list are deleted, unless onlyAddOrUpdate is set, and
+                // rows of other items are left alone.
+                if (onlyAddOrUpdate)
+                    db.SuppliersReference.BulkMerge(suppliReferencesTmp);
+                else
+                    db.SuppliersReference.BulkSynchronize(suppliReferencesTmp, a => a.ColumnSynchronizeDeleteKeySubsetExpression = c => c.Item);
             }
             else if(!onlyAddOrUpdate)
             {

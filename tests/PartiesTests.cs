@@ -119,6 +119,23 @@ namespace DbManager.Tests
         }
 
         [StandInFact]
+        public void Importing_an_item_adds_its_supplier_references_and_keeps_the_others()
+        {
+            Db.Instance(out IDbSuppliers suppliers, out IDbItems items, out IDbItemsCategories categories);
+            var acme = suppliers.AddOrUpdateSupplier(Supplier("Acme"));
+            categories.AddOrUpdateItemsCategory(new ItemsCategoryModel { Category = "Imported", ImportAlias = "Imported", UpdateDate = Now, ServerMaps = NoMaps }, false);
+            var item = AddItems(("1001", new[] { new SupplierReferenceModel { SupplierId = acme.ID, Reference = "A-1" } })).Single();
+
+            Assert.True(items.ImportItem(new ItemModel
+            {
+                ID = item.ID, ItemCode = "1002", Description = "Item 1002", VatId = item.VatId, DepartmentId = 1, CategoryAlias = "Imported", UpdateDate = Now,
+                Barcodes = new BarcodeModel[0], SupplierReferences = new[] { new SupplierReferenceModel { SupplierId = acme.ID, Reference = "A-2" } }, PriceTable = new PriceTableModel[0],
+                BillOfMaterials = new BillOfMaterialModel[0], RestaurantIngredients = new RestaurantItemIngredientModel[0], PluModels = new PluModel[0], ServerMaps = NoMaps,
+            }));
+            Assert.Equal(new[] { "A-1", "A-2" }, items.GetSupplierRefernceModels(acme.ID).Select(r => r.Reference).OrderBy(r => r));
+        }
+
+        [StandInFact]
         public void Caps_job()
         {
             Db.Instance(out IDbCap caps);
