@@ -298,12 +298,13 @@ namespace DbManager
         {
             var supplier = new DbOperatons.Suppliers();
 
-            // On import, an existing supplier with exactly the same Society is returned unchanged
-            // and nothing is written.
+            // On import, an existing supplier with exactly the same Society, as stored (cut to 50
+            // characters), is returned unchanged and nothing is written.
             if (supplierModel._IsImport)
             {
+                var society = supplierModel.Society.Left(50);
                 var existed =
-                    db.Suppliers.Where(w => w.Society == supplierModel.Society)
+                    db.Suppliers.Where(w => w.Society == society)
                         .FirstOrDefault();
                 if (existed != null)
                     return getSupplier(db, existed.ID);

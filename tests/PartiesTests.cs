@@ -116,6 +116,10 @@ namespace DbManager.Tests
 
             Assert.True(suppliers.DeleteSupplier(beta));
             Assert.Null(suppliers.GetSupplier(beta.ID));
+
+            var longName = new string('L', 60);
+            var imported = suppliers.AddOrUpdateSupplier(new SupplierModel { Society = longName, _IsImport = true, UpdateDate = Now, OtherLocations = new OtherLocationModel[0], ServerMaps = NoMaps });
+            Assert.Equal(imported.ID, suppliers.AddOrUpdateSupplier(new SupplierModel { Society = longName, _IsImport = true, UpdateDate = Now, OtherLocations = new OtherLocationModel[0], ServerMaps = NoMaps }).ID);
         }
 
         [StandInFact]
