@@ -32,8 +32,8 @@ namespace DbManager
                 // when no item is later added to the list.
                 var code = takeValue(db, NumerationType.INVENTORY_DOCUMENT, true).GetNumerationCode();
 
-                // DefaultPriceGroup is the group the prices come from. If it is not configured,
-                // the first price group found is used in its place.
+                // The prices come from PriceGroupBO when it is set, else from DefaultPriceGroup. If
+                // that is not configured, the first price group found is used in its place.
                 var priceGroup = db.ServerConfig.AsNoTracking().Select(s => s.DefaultPriceGroup).FirstOrDefault();
                 var specificPriceGroup = db.ServerConfig.AsNoTracking().Select(s => s.PriceGroupBO).FirstOrDefault();
 
@@ -83,7 +83,7 @@ namespace DbManager
                                 .Select(v =>
                                     v.PriceTable
                                         .Where(k => specificPriceGroup == null || k.PriceGroups.ID == specificPriceGroup)
-                                        .Where(k => k.PriceGroups.ID == priceGroup)
+                                        .Where(k => specificPriceGroup != null || k.PriceGroups.ID == priceGroup)
                                         .Select(k => k.Price)
                                         .FirstOrDefault())
                                 .FirstOrDefault();

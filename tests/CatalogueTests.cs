@@ -272,6 +272,19 @@ namespace DbManager.Tests
                 Assert.Equal("Mixed", db.Bag.Single(x => x.ID == 7).Descr);
                 Assert.Equal(2m, db.BagItem.Single(x => x.BagID == 7).Qty);
             }
+
+            // With a back-office price group configured, the lines take that group's price.
+            global::DbManager.DbManager.Instance(out IDbPriceGroups groups, out IDbServerConfig config);
+            var wholesale = groups.AddOrUpdatePriceGroup(new PriceGroupsModel { PriceGroup = "Wholesale", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            config.AddOrUpdateServerConfig(new ServerConfigModel { DefaultPriceGroup = b.priceGroup, PriceGroupBO = wholesale.ID });
+            var fusilli = Item("1003", "Fusilli 500 g", b, 1.30);
+            fusilli.PriceTable = fusilli.PriceTable.Append(new PriceTableModel { PriceGroupID = wholesale.ID, Price = 0.90, UpdateBy = "t", UpdateDate = Now }).ToArray();
+            items.AddOrUpdateItem(fusilli);
+            var wholesaleList = lists.GenerateItemList(new[] { items.GetItemCodeOrBarcode("1003", Filter()).ID }, "t", "DOC2");
+            using (var db = new DatabaseEntities(true))
+            {
+                Assert.Equal(0.90, db.ItemListLine.Single(l => l.ItemListID == wholesaleList.ID).PriceDefaultGroup);
+            }
         }
 
         [StandInFact]
