@@ -98,7 +98,7 @@ namespace DbManager
                 addOrUpdatePlu(db, balance, pluImport, item);
                 db.Items.Where(w => w.ID == item.ID).UpdateFromQuery(u => new Items
                 {
-                    SellType = (int)ItemType.Return,
+                    SellType = 1,
                     UpdateDate =  DateTime.Now.Ticks
                 });
                 return true;

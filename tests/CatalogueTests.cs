@@ -288,6 +288,23 @@ namespace DbManager.Tests
         }
 
         [StandInFact]
+        public void An_imported_plu_is_stored_on_its_scale_and_marks_the_item_as_sold_by_the_scale()
+        {
+            var b = Basics();
+            global::DbManager.DbManager.Instance(out IDbItems items, out IDbBalances balances, out IDbWarehouse warehouses);
+            var warehouse = warehouses.AddOrUpdateWarehouse(new WarehouseModel { Warehouse = "Main", UpdateBy = "t", UpdateDate = Now, ServerMaps = NoMaps });
+            var scale = balances.AddOrUpdateBalance(new BalanceModel { Balance = "Deli", BalanceGroup = 3, Active = true, PluMax = 999, PriceGroupId = b.priceGroup, Warehouse = warehouse, BalanceTextListModels = new BalanceTextListModel[0], ServerMaps = NoMaps, UpdateBy = "t", UpdateDate = Now });
+            items.AddOrUpdateItem(Item("1001", "Ham", b, 2.50));
+
+            Assert.True(items.ImportPlu(new PluImportModel { PLU = 45, BalanceGroup = 3, ItemCode = "1001", UpdateBy = "t", UpdateDate = Now }));
+            using (var db = new DatabaseEntities(true))
+            {
+                Assert.Equal(scale.ID, db.PLUTable.Single(p => p.PLU == 45).BalanceID);
+                Assert.Equal(1, db.Items.Single(i => i.ItemCode == "1001").SellType);
+            }
+        }
+
+        [StandInFact]
         public void The_item_view_reads_items_with_the_default_price_group()
         {
             var b = Basics();
