@@ -73,15 +73,15 @@ namespace DbManager
                 var warehouse = db.Warehouses.Where(w => w.ID == itemsStockRequest.WarehouseID).FirstOrDefault();
                 // A missing warehouse, or one with ID 0, yields null rather than an empty array.
                 if (warehouse == null || warehouse.ID == 0) return null;
-                // Stock set here comes from the item's first stock row, with no warehouse
-                // condition. Only the OnlyPositive and NotZero filters below read it before the
-                // loop at 117 replaces it with this warehouse's quantity.
+                // Stock set here comes from the item's stock row in this warehouse. Only the
+                // OnlyPositive and NotZero filters below read it before the loop further down
+                // sets it again from the same warehouse's rows.
                 var listItem = db.Items.AsNoTracking().Include(i => i.VAT1).Select(s => new
                 {
                     s.ID,
                     s.ItemCode,
                     s.Description,
-                    Quantity = (double?)s.ItemStocks.Where(w => w.ItemId == s.ID).FirstOrDefault().Quantity,
+                    Quantity = (double?)s.ItemStocks.Where(w => w.ItemId == s.ID && w.WarehouseId == warehouse.ID).FirstOrDefault().Quantity,
                     s.VAT1.VatValue
                 })
                 .ToDictionary(d=>d.ID, s => new ItemsStockModel
