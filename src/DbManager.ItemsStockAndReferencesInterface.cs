@@ -164,20 +164,20 @@ namespace DbManager
                         // times entries.
                         foreach (var sale in sales_from_date.Where(w => w.ItemId == item.Key).ToArray())
                         {
-                            // Sale, PurchaseReturn and Injury subtract the entry quantity, and
-                            // Purchase, Transfer and SaleReturn add it. Any other entry type
-                            // leaves stock unchanged. Each step rounds to two decimals.
+                            // Rolling back, Sale, PurchaseReturn and Injury add the entry quantity
+                            // back, and Purchase, Transfer and SaleReturn take it away. Any other
+                            // entry type leaves stock unchanged. Each step rounds to two decimals.
                             switch (sale.EntryType.ToEnum<EntryType>())
                             {
                                 case EntryType.Sale:
                                 case EntryType.PurchaseReturn:
                                 case EntryType.Injury:
-                                    item.Value.Stock = Math.Round(item.Value.Stock - sale.Quantity,2);
+                                    item.Value.Stock = Math.Round(item.Value.Stock + sale.Quantity,2);
                                     break;
                                 case EntryType.Purchase:
                                 case EntryType.Transfer:
                                 case EntryType.SaleReturn:
-                                    item.Value.Stock = Math.Round(item.Value.Stock + sale.Quantity, 2);
+                                    item.Value.Stock = Math.Round(item.Value.Stock - sale.Quantity, 2);
                                     break;
                             }
                         }
@@ -192,12 +192,12 @@ namespace DbManager
                                 case EntryType.Sale:
                                 case EntryType.PurchaseReturn:
                                 case EntryType.Injury:
-                                    item.Value.Value = Math.Round(item.Value.Value - val.Value, 2);
+                                    item.Value.Value = Math.Round(item.Value.Value + val.Value, 2);
                                     break;
                                 case EntryType.Purchase:
                                 case EntryType.Transfer:
                                 case EntryType.SaleReturn:
-                                    item.Value.Value = Math.Round(item.Value.Value + val.Value, 2);
+                                    item.Value.Value = Math.Round(item.Value.Value - val.Value, 2);
                                     break;
                             }
                         }
