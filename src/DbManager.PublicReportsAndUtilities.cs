@@ -52,12 +52,12 @@ namespace DbManager
                         if(sendFromClient || SchedulerWindowsHelper.ScheduleAndStart("InvioVendutoVeltatec", pathToBatch)) {
                         }
 						else {
-							Logger.Error("Error to send sell.");
+							throw new InvalidOperationException("Error to send sell.");
 						}
 					}
-                    else
+                    else if (!sendFromClient)
                     {
-                        Logger.Error($"File '{pathToBatch}' for send sell not found");
+                        throw new FileNotFoundException($"File '{pathToBatch}' for send sell not found");
 					}
                     db.Documents.Where(w => w.ID == documentsConfirmed.ID).UpdateFromQuery(u => new Documents { Sended = true });
                 }

@@ -154,6 +154,8 @@ namespace DbManager.Tests
             var sale = documents.AddOrUpdateDocument(new DocumentsModel(DocumentType.CashSell) { Date = Now.Date, DocumentCode = "SELL-1", Warehouse = new WarehouseModel { ID = warehouseId }, UpdateBy = "t", UpdateDate = Now, DocLinesModel = new System.Collections.Generic.List<DocumentLinesModel>(), MeatControls = new System.Collections.Generic.List<MeatControlModel>() }, false);
 
             var folder = Path.Combine(Folder, "veltatec");
+            manager.sendFileVeltatec(new DevicesConfigModel { ErgoPath = folder }, sale, false);
+            Assert.False(documents.GetDocument(sale.ID, false).Sended);
             Directory.CreateDirectory(Path.Combine(folder, "BATCH"));
             File.WriteAllText(Path.Combine(folder, "BATCH", "Invio_Ticket.bat"), "echo sent > ../sent\n");
             manager.sendFileVeltatec(new DevicesConfigModel { ErgoPath = folder }, sale, false);
@@ -163,7 +165,7 @@ namespace DbManager.Tests
             manager.sendFileVeltatec(new DevicesConfigModel(), sale, false);
             using (var db = new DatabaseEntities(true))
             {
-                Assert.Equal(new[] { "SendFileVeltatecHeader", "SendErrorFileVeltatecHeader" }, db.Events.OrderBy(o => o.ID).Select(s => s.HeaderKey).ToArray());
+                Assert.Equal(new[] { "SendErrorFileVeltatecHeader", "SendFileVeltatecHeader", "SendErrorFileVeltatecHeader" }, db.Events.OrderBy(o => o.ID).Select(s => s.HeaderKey).ToArray());
                 Assert.Equal(Now.Date.ToString("d") + "|SELL-1", db.Events.First().HeaderParams);
             }
         }
