@@ -365,32 +365,38 @@ namespace DbManager
             return itemsSold;
         }
 
+        private DatabaseEntities _transactionDb;
+
         public bool BeginTransaction()
         {
-            var db = new DatabaseEntities();
+            var db = _transactionDb = new DatabaseEntities();
             var trans = db.Database.BeginTransaction();
             return true;
         }
 
         public bool CommitTransaction()
         {
-            var db = new DatabaseEntities();
-            var trans = db.Database.CurrentTransaction;
+            var db = _transactionDb;
+            var trans = db?.Database.CurrentTransaction;
             if (trans == null)
                 return false;
 
             trans.Commit();
+            db.Dispose();
+            _transactionDb = null;
 
             return true;
         }
 
         public bool RollbackTransaction()
         {
-            var db = new DatabaseEntities();
-            var trans = db.Database.CurrentTransaction;
+            var db = _transactionDb;
+            var trans = db?.Database.CurrentTransaction;
             if (trans == null)
                 return false;
             trans.Rollback();
+            db.Dispose();
+            _transactionDb = null;
 
             return true;
         }

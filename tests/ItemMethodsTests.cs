@@ -169,7 +169,7 @@ namespace DbManager.Tests
         }
 
         [StandInFact]
-        public void Server_date_is_now_and_the_transaction_calls_find_no_transaction_to_end()
+        public void Server_date_is_now_and_commit_or_rollback_end_the_transaction_begun_on_the_same_manager()
         {
             var library = Library();
             var before = DateTime.Now;
@@ -177,8 +177,10 @@ namespace DbManager.Tests
             Assert.InRange(onServer.Value, before, DateTime.Now);
 
             Assert.True(library.BeginTransaction());
-            Assert.False(library.CommitTransaction());
+            Assert.True(library.CommitTransaction());
             Assert.False(library.RollbackTransaction());
+            Assert.True(library.BeginTransaction());
+            Assert.True(library.RollbackTransaction());
         }
     }
 }
