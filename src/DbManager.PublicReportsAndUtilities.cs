@@ -1061,11 +1061,11 @@ namespace DbManager
 " USE [" + dbNerp?.Replace("]", "]]") + @"];
  
 WITH R  
-     AS (SELECT  RestaurantIngredient item_qty.Recipe, 
-                 ItemId, 
+     AS (SELECT  RestaurantIngredient, item_qty.Recipe, 
+                 item_qty.ItemId, 
                  items.Categories, 
                  items.TimeCooking items_time_cooking, 
-                 [Quantity] AS recipe_check, 
+                 rest_ing.[Quantity] AS recipe_check, 
                  isnull(items.RestaurantWeight, 0) items_restaurant_weight, 
                  cat.RestaurantRecipe id_for_category, 
                  item_qty.Quantity total_item_qty, 
@@ -1079,7 +1079,7 @@ WITH R
                 LEFT JOIN dbo.RestaurantIngredients rest_ing 
                        ON ( rest_ing.Recipe = item_qty.ItemId ) 
          WHERE  RestaurantIngredient != 0 
-                AND RestaurantIngredient != ItemId),
+                AND RestaurantIngredient != item_qty.ItemId),
 R2
      AS (
 	 SELECT
