@@ -1170,7 +1170,7 @@ OPTION(MAXRECURSION 2000);
 		            [dbo].[ItemStocks]  WITH (NOLOCK)
 	                INNER JOIN [dbo].[ItemVariant]  WITH (NOLOCK)  ON [dbo].[ItemStocks].ItemId = [dbo].[ItemVariant].ItemId
 	                WHERE
-				    WarehouseId = " + balanceModel.Warehouse.ToString() + " AND (ItemStocks.ItemVariantId IS NULL OR ItemStocks.ItemVariantId = 0)" +
+				    WarehouseId = " + balanceModel.Warehouse.ToString() + " AND ItemStocks.ItemVariantId = ItemVariant.ID" +
                    " AND " +
                    "(ItemVariant.UpdateDate >= (SELECT STARTDATE FROM BALANCES WHERE ID = " + balanceModel.ID.ToString() + @")
 		            AND
