@@ -818,6 +818,11 @@ namespace DbManager
                     items = res.Where(itemFilter).ToList();
                     if (filter.BestSellerType != BestSeller.NONE)
                     {
+                        foreach (var item in items)
+                        {
+                            item.PercOfTotalSold = Applicator.RoundHalfAwayFromZero(((item.Quantity / totalQtdSold) * 100), 1);
+                            item.Incassato = Applicator.RoundHalfAwayFromZero(((item.Total * item.PercOfTotalSold) / 100), 2);
+                        }
                         switch (filter.BestSellerType)
                         {
                             case BestSeller.QTA:

@@ -78,6 +78,11 @@ namespace DbManager.Tests
             Assert.Equal("Grocery", sold[2].Department);
             Assert.Equal("22", sold[2].VatCode);
 
+            // Best sellers by amount collected: each row's share of the quantity times its total, largest first.
+            filter.BestSellerType = BestSeller.INCASSATO;
+            Assert.Equal(new[] { 15.25, 4.88, 0.61 }, reports.getSoldItemReport(filter, 0).Select(r => r.Incassato).ToArray());
+            filter.BestSellerType = BestSeller.NONE;
+
             // Documents keep the day only; the end day is included.
             filter.Supplier = supplier;
             filter.DateEnd = Day;
