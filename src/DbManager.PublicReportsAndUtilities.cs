@@ -577,7 +577,7 @@ namespace DbManager
                 var itemsList = items.ToList();
                 itemsList.AddRange(itemsStock.Where(w => w.Items.ItemsQuantityType == Common.Enum.ItemsQuantityType.LOADED && w.Items != null).Select(s => s.Items));
 
-                var itemsDict = itemsList.ToDictionary(it => it.ID);
+                var itemsDict = itemsList.GroupBy(it => it.ID).ToDictionary(g => g.Key, g => g.First());
                 for (var i = 0; i < itemIds.Length; i++)
                 {
                     var it = itemsDict[itemIds[i]];

@@ -134,6 +134,18 @@ namespace DbManager.Tests
             Assert.Empty(reports.getItemsStockGroupByWarehouse(null));
             var moves = new MovimentoFilter { DateFrom = Day.AddDays(-1), DateTo = Day.AddDays(1) };
             Assert.Empty(reports.getItemMovementReport(moves, 0, new ItemStockSmall[0], true));
+
+            // An item stocked both plain and in a variant has two stock rows.
+            Lib.Instance(out IDbItemVariant variants);
+            var size = variants.AddOrUpdateItemVariant(new ItemVariantModel { Code = "SIZE", Description = "Sizes", UpdateBy = "t", UpdateDate = Now, ItemVariantLines = new ItemVariantLineModel[0] });
+            using (var db = new DbOperatons.DatabaseEntities(false))
+            {
+                db.ItemStocks.Add(new DbOperatons.ItemStocks { ItemId = itemIds[0], WarehouseId = warehouse.ID, Quantity = 4 });
+                db.ItemStocks.Add(new DbOperatons.ItemStocks { ItemId = itemIds[0], WarehouseId = warehouse.ID, Quantity = 2, Variant1 = size.ID });
+                db.SaveChanges();
+            }
+            Assert.Equal(2, reports.getItemsStock(new ItemsStockFilter { Warehouse = warehouse, Promo = 0 }, keyStock, status));
+            Assert.Equal(new Dictionary<long, double> { { 0, 4 }, { size.ID, 2 } }, keyStock[itemIds[0]]);
         }
     }
 }
