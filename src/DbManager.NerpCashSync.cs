@@ -540,7 +540,7 @@ namespace DbManager
                 foreach (CashBarrier barrier in sendToNerp)
                 {
                     //INVIO DATI AL REGISTRATORE
-                    using (NerpCashEntities dbCash = new NerpCashEntities(true, 360, barrier.Address, "NerpCash", "sa", "YOUR_DB_PASSWORD"))
+                    using (NerpCashEntities dbCash = new NerpCashEntities(true, 360, barrier.Address, "NerpCash", ConfigHelper.GetValue("NerpCash", "User"), ConfigHelper.GetValue("NerpCash", "Password")))
                     {
                         // Each till gets its own transaction. The first failure returns false, and
                         // tills after it in the list are not processed in this call.
