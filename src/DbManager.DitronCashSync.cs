@@ -134,8 +134,8 @@ namespace DbManager
                     }
 
                     // Adds the rows derived from the item's PLUs on active scales, after the rows
-                    // for its own barcodes.
-                    currentItemString.AddRange(buildRowWeightItemDitron(null, item, balances, currentItemPromoCode, priceTmp));
+                    // for its own barcodes. An item without department or price adds none.
+                    currentItemString.AddRange(buildRowWeightItemDitron(null, item, balances, currentItemPromoCode, priceTmp) ?? new List<string>());
                     if (currentItemString != null && currentItemString.Count > 0) outList.AddRange(currentItemString);
                     // This stays in step with the codes stored in currentItemPromoCode. The offer
                     // row and the article rows of the same item therefore carry the same

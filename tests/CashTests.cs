@@ -45,12 +45,12 @@ namespace DbManager.Tests
             });
         }
 
-        private ItemModel Item(string code, double price, BarcodeModel[] barcodes, PluModel[] plus, StandardHelper.Enum.SellType sellType = StandardHelper.Enum.SellType.Pz, bool promo = false)
+        private ItemModel Item(string code, double price, BarcodeModel[] barcodes, PluModel[] plus, StandardHelper.Enum.SellType sellType = StandardHelper.Enum.SellType.Pz, bool promo = false, bool noDepartment = false)
         {
             var items = Get<IDbItems>();
             Assert.True(items.AddOrUpdateItem(new ItemModel
             {
-                ItemCode = code, Description = "Ham", ShortDescription = "Ham", VatId = vatId, DepartmentId = departmentId, CategoryId = categoryId, SellType = sellType, Promo = promo,
+                ItemCode = code, Description = "Ham", ShortDescription = "Ham", VatId = vatId, DepartmentId = noDepartment ? null : departmentId, CategoryId = categoryId, SellType = sellType, Promo = promo,
                 UpdateBy = "t", UpdateDate = Now, Barcodes = barcodes, PluModels = plus, ServerMaps = NoMaps,
                 PriceTable = new[] { new PriceTableModel { PriceGroupID = priceGroupId, Price = price, UpdateBy = "t", UpdateDate = Now } },
                 SupplierReferences = new SupplierReferenceModel[0], BillOfMaterials = new BillOfMaterialModel[0], RestaurantIngredients = new RestaurantItemIngredientModel[0],
@@ -242,6 +242,17 @@ namespace DbManager.Tests
             Assert.True(Build(false, 0, out _));
             var articles = Output("ArticoliDitron.txt").Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(new[] { "* Ham!000000990", "Ham!000000300" }, articles.Select(a => string.Join("!", a.Split('!'), 3, 2)).ToArray());
+        }
+
+        [StandInFact]
+        public void BuildVariations_writes_the_ditron_files_past_an_item_without_department()
+        {
+            Catalogue();
+            StoreRegister("Ditron", 3, warehouseId);
+            Item("100", 12.5, Barcode("8001234567890"), new PluModel[0]);
+            Item("200", 3, new BarcodeModel[0], new PluModel[0], noDepartment: true);
+            Assert.True(Build(false, 0, out _));
+            Assert.StartsWith("I!8001234567890 ", Output("ArticoliDitron.txt"));
         }
 
         private static object MariaDb(string sql, long id)
