@@ -99,10 +99,10 @@ namespace DbManager
                             }
                         }
                         // Runs only when no discount row was written for this item. Among the
-                        // take/buy offers, the one with the smallest Take is used.
+                        // active take/buy offers, the one with the smallest Take is used.
                         if (currentItemPromoCode == 0 && item != null && item.SellPromoTakeBuy.Any())
                         {
-                            SellPromoTakeBuy _spdMxN = item?.SellPromoTakeBuy.OrderBy(o => o.Take).FirstOrDefault();
+                            SellPromoTakeBuy _spdMxN = item?.SellPromoTakeBuy.Where(w => w.SellPromo.Active).OrderBy(o => o.Take).FirstOrDefault();
                             if (_spdMxN != null)
                             {
                                 outList2.Add(buildRowSellPromoMxNDitron(item, _spdMxN, ref promoInit));

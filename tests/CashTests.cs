@@ -245,6 +245,24 @@ namespace DbManager.Tests
         }
 
         [StandInFact]
+        public void BuildVariations_sends_ditron_no_offer_of_an_inactive_take_buy_promo()
+        {
+            Catalogue();
+            StoreRegister("Ditron", 3, warehouseId);
+            var item = Item("100", 12.5, Barcode("8001234567890"), new PluModel[0], promo: true);
+            Get<IDbSellPromo>().AddOrUpdateSellPromo(new SellPromoModel(PromoType.BuyPromo)
+            {
+                SellPromoCode = "P2", Description = "3x2", Active = false, FromDatetime = Now, ToDatetime = Now.AddDays(7), ServerMaps = NoMaps,
+                SellPromoTakeBuyModel = new[] { new SellPromoTakeBuyModel { ItemId = item.ID, Take = 3, Buy = 2 } }, SellPromoDiscountModel = new SellPromoDiscountModel[0],
+                SellPromoTriggerModel = new SellPromoTriggerModel[0], SellPromoExtraPointModel = new SellPromoExtraPointModel[0], SellPromoLastCallModel = new SellPromoLastCallModel[0],
+            }, true);
+
+            Assert.True(Build(false, 0, out _));
+            Assert.DoesNotContain("I!", Output("OfferteDitron.txt"));
+            Assert.Contains("!00000!", Output("ArticoliDitron.txt"));
+        }
+
+        [StandInFact]
         public void BuildVariations_writes_the_ditron_files_past_an_item_without_department()
         {
             Catalogue();
