@@ -123,10 +123,10 @@ namespace DbManager
                         plutxt += "0".PadLeft(6, '0');
                         plutxt += "0".PadLeft(3, '0');
                         plutxt += "0".PadLeft(3, '0');
-                        // Group and PLU are inlined without a fixed width. Group 1 with PLU 42
-                        // gives "210042" followed by "0000011", and a two-digit group adds a
-                        // character.
-                        plutxt += $"2{plu.Balances.BalanceGroup}{plu.PLU.ToString().PadLeft(4, '0')}0000011";
+                        // The group's last digit, as in the Ditron scale codes, then the PLU
+                        // padded to four. Group 1 (or 11) with PLU 42 gives "210042" followed by
+                        // "0000011".
+                        plutxt += $"2{plu.Balances.BalanceGroup.ToString().Right(1)}{plu.PLU.ToString().PadLeft(4, '0')}0000011";
 
                         plutxt += "0".PadLeft(6, '0');
                         plutxt += "0".PadLeft(6, '0');

@@ -206,7 +206,7 @@ namespace DbManager.Tests
         {
             Catalogue();
             StoreRegister("Ditron", 3, warehouseId);
-            Item("100", 12.5, Barcode("8001234567890"), new[] { Plu(Scale("Omega", BalanceBrandsEnum.OMEGA, 1), 42), Plu(Scale("Bizerba", BalanceBrandsEnum.BIZERBA, 2), 43) });
+            Item("100", 12.5, Barcode("8001234567890"), new[] { Plu(Scale("Omega", BalanceBrandsEnum.OMEGA, 1), 42), Plu(Scale("Bizerba", BalanceBrandsEnum.BIZERBA, 12), 43) });
 
             Assert.True(Build(false, 0, out bool updateBalances));
             Assert.True(updateBalances);
@@ -217,7 +217,7 @@ namespace DbManager.Tests
             var omegaRow = Output("Manbil.txt").TrimEnd();
             Assert.Equal((663, "1042000022002"), (omegaRow.Length, omegaRow.Substring(0, 13)));
             var bizerbaRow = Output("Bizerba.txt");
-            Assert.Equal((744, "0020430001250"), (bizerbaRow.Length, bizerbaRow.Substring(0, 13)));
+            Assert.Equal((744, "0120430001250"), (bizerbaRow.Length, bizerbaRow.Substring(0, 13)));
 
             Assert.True(Get<IDbCashBarrier>().ClearVariationsArchive(Now));
             Assert.True(Build(false, 0, out updateBalances));
@@ -374,7 +374,7 @@ namespace DbManager.Tests
         public void Scale_rows_wider_than_their_fixed_layout_are_left_out()
         {
             Catalogue();
-            Item("100", 12.5, new BarcodeModel[0], new[] { Plu(Scale("Omega", BalanceBrandsEnum.OMEGA, 1), 1000), Plu(Scale("Bizerba", BalanceBrandsEnum.BIZERBA, 10), 43) });
+            Item("100", 12.5, new BarcodeModel[0], new[] { Plu(Scale("Omega", BalanceBrandsEnum.OMEGA, 1), 1000), Plu(Scale("Bizerba", BalanceBrandsEnum.BIZERBA, 10), 10000) });
             Assert.True(Build(false, 0, out bool updateBalances));
             Assert.False(updateBalances);
             Assert.Equal("", Output("Manbil.txt") + Output("Bizerba.txt"));
